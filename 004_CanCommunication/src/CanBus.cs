@@ -192,6 +192,11 @@ namespace CanCommunication
             get { return deltaAsMs; }
         }
 
+        /// <summary>
+        /// Live counts, not settings: not saved, so a loaded bus keeps the ten rows its
+        /// constructor made.
+        /// </summary>
+        [XmlIgnore]
         public CanBusStatistics CanBusStatistics
         {
             get { return canBusStatistics; }
@@ -635,7 +640,7 @@ namespace CanCommunication
                             {
                                 if (updatedDataBits.Get(startBit + i))
                                 {
-                                    Utilities.BitIsSet(tempdata, i);
+                                    tempdata |= (byte)(1 << i);
                                 }
                             }
                             string hexformat = "x2";
@@ -659,7 +664,7 @@ namespace CanCommunication
                             {
                                 if (updatedDataBits.Get(startBit + i))
                                 {
-                                    Utilities.BitIsSet(tempdata, i);
+                                    tempdata |= (byte)(1 << i);
                                 }
                             }                           
                             return tempdata.ToString();

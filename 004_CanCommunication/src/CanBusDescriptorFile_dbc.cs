@@ -29,13 +29,14 @@ namespace CanCommunication
         }
         
         /// <summary>
-        /// Only the message list is reset. SignalDescriptors keeps earlier entries and each load
-        /// appends to it, so reloading repeats signals. An empty path or a missing file leaves the
-        /// message list empty and FilePath unchanged, without error.
+        /// Both lists are reset, SignalDescriptors in place so that grids bound to it follow. An
+        /// empty path or a missing file leaves the lists empty and FilePath unchanged, without
+        /// error.
         /// </summary>
         public void LoadFile(string filePath)
         {
             messageDescriptors = new List<DbcMessageDescriptor>();
+            signalDescriptors.Clear();
 
             if (string.IsNullOrEmpty(filePath))
                 return;
@@ -102,11 +103,11 @@ namespace CanCommunication
                         messageDescriptor.SignalDescriptors.Add(signalDescriptor);
                         signalDescriptors.Add(signalDescriptor);
 
-                        // Matched on the MessageID text as stored, after any "x" conversion above.
-                        // When several comments match, the last one wins.
+                        // Matched on the ID as the file writes it, before any "x" conversion
+                        // above. When several comments match, the last one wins.
                         foreach (Match comment in mColSignalComments)
                         {
-                            if ((comment.Groups["MessageID"].Value == messageDescriptor.MessageID) & (comment.Groups["SignalName"].Value == signalDescriptor.SignalName))
+                            if ((comment.Groups["MessageID"].Value == message.Groups["MessageID"].Value) & (comment.Groups["SignalName"].Value == signalDescriptor.SignalName))
                             {
                                 signalDescriptor.Comment = comment.Groups["SignalComment"].Value;
                             }
@@ -114,7 +115,7 @@ namespace CanCommunication
 
                         foreach (Match valueType in mColSignalValueType)
                         {
-                            if ((valueType.Groups["MessageID"].Value == messageDescriptor.MessageID) & (valueType.Groups["SignalName"].Value == signalDescriptor.SignalName))
+                            if ((valueType.Groups["MessageID"].Value == message.Groups["MessageID"].Value) & (valueType.Groups["SignalName"].Value == signalDescriptor.SignalName))
                             {
                                 // SIG_VALTYPE_ codes: 1 marks a 32-bit float and 2 a 64-bit float.
                                 // The default 0 means integer.
@@ -125,8 +126,8 @@ namespace CanCommunication
 
                     foreach (Match comment in mColComments)
                     {
-                        // Same match on the stored ID, and again the last matching comment wins.
-                        if (comment.Groups["MessageID"].Value == messageDescriptor.MessageID)
+                        // Same match on the file's ID, and again the last matching comment wins.
+                        if (comment.Groups["MessageID"].Value == message.Groups["MessageID"].Value)
                             messageDescriptor.Comment = comment.Groups["MessageComment"].Value;
                     }
 

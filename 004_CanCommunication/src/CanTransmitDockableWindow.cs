@@ -9,7 +9,6 @@ using System.Text;
 using System.Windows.Forms;
 using DataGridViewTextButton;
 using DataGridViewTextButton.DataGridViewElements.TextButton;
-using Ixxat.Vci4;
 using WeifenLuo.WinFormsUI.Docking;
 
 
@@ -82,10 +81,10 @@ namespace CanCommunication
             // Only the channel column is checked, and only once a bus is assigned. Cancelling
             // keeps focus in the cell until the value parses to a channel in AvailableChannels.
             // For example, with channels 1 and 2, typing 3 sets "Choose an available CAN channel:
-            // 1, 2".
+            // 1, 2". The empty new row is not checked: Mono enters it while binding the grid.
             this.dataGridView_CanBusTransmit.CellValidating += (s, e) =>
             {
-                if (this.dataGridView_CanBusTransmit.Columns[e.ColumnIndex].Name == "CHANNELNUMBER" && this.canBus != null)
+                if (this.dataGridView_CanBusTransmit.Columns[e.ColumnIndex].Name == "CHANNELNUMBER" && this.canBus != null && !this.dataGridView_CanBusTransmit.Rows[e.RowIndex].IsNewRow)
                 {
                     if (!int.TryParse(Convert.ToString(e.FormattedValue), out int ch) || !this.canBus.AvailableChannels.Contains(ch))
                     {

@@ -142,8 +142,8 @@ namespace CanCommunication
 
                 bool hasFormula = false;
 
-                // Text containing '%' skips variable substitution and is used as typed.
-                if (strData.Contains("%") == false)
+                // %var% names in the text are replaced with the variables' values.
+                if (strData.Contains("%"))
                     strData = Utilities.ReplaceVariablesNameWithValues(strData);
                 
                 // Builds the receive dictionary key "<channel>_<decimal id>[x]". Example: "2_ 1A0h

@@ -70,24 +70,26 @@ namespace Tests.Common
             Assert.Equal(new byte[] { 0x05 }, Utilities.ByteArrayBitSubset(new byte[] { 0x00, 0x05 }, 8, 3));
             Assert.True(Utilities.ByteArrayIsBitSet(new byte[] { 0x00, 0x02 }, 9));
             Assert.False(Utilities.ByteArrayIsBitSet(new byte[] { 0x00, 0x02 }, 8));
-            Assert.True(Utilities.BitIsSet(0x80, 7));
         }
 
         [Fact]
         public void VariablesAreSetAndSubstitutedByName()
         {
-            var variables = new SyncList<AutoResponseStaticVariable>();
-            var changes = new System.Collections.Generic.List<ListChangedEventArgs>();
-            variables.ListChanged += (s, e) => changes.Add(e);
-            Utilities.SimulatorVariablesReference = variables;
+            lock (VariablesLock.Instance)
+            {
+                var variables = new SyncList<AutoResponseStaticVariable>();
+                var changes = new System.Collections.Generic.List<ListChangedEventArgs>();
+                variables.ListChanged += (s, e) => changes.Add(e);
+                Utilities.SimulatorVariablesReference = variables;
 
-            Utilities.SetSimulatorVariableValue("Temp", "20");
-            Utilities.SetSimulatorVariableValue("Temp", "21");
+                Utilities.SetSimulatorVariableValue("Temp", "20");
+                Utilities.SetSimulatorVariableValue("Temp", "21");
 
-            Assert.Single(variables);
-            Assert.Equal(ListChangedType.ItemChanged, changes.Last().ListChangedType);
-            Assert.Equal("Value", changes.Last().PropertyDescriptor.Name);
-            Assert.Equal("T=21 %Unknown% 50%", Utilities.ReplaceVariablesNameWithValues("T=%Temp% %Unknown% 50%"));
+                Assert.Single(variables);
+                Assert.Equal(ListChangedType.ItemChanged, changes.Last().ListChangedType);
+                Assert.Equal("Value", changes.Last().PropertyDescriptor.Name);
+                Assert.Equal("T=21 %Unknown% 50%", Utilities.ReplaceVariablesNameWithValues("T=%Temp% %Unknown% 50%"));
+            }
         }
     }
 }

@@ -315,11 +315,6 @@ namespace Common
 
         // Bit i of a byte array is bit i % 8 of byte i / 8, as System.Collections.BitArray counts.
 
-        public static bool BitIsSet(byte value, int bit)
-        {
-            return (value & (1 << bit)) != 0;
-        }
-
         public static bool ByteArrayIsBitSet(byte[] data, int bit)
         {
             return new BitArray(data).Get(bit);
