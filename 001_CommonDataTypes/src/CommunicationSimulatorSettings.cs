@@ -55,7 +55,7 @@ namespace Common_DataTypes
             // No handler can be attached while the constructor runs, so this setter raises nothing
             // here.
             Communication_Type = CommunicationType.Serial;
-            Message_Window_Converter = MessageWindowConverter.ASCII;
+            Message_Window_Converter = MessageWindowConverter.Ascii;
             // Default user script for a new simulator. A loaded file that stores its own script
             // replaces it. The template is a verbatim string, so each quote inside it is doubled.
             // The class implements the interfaces it names, so those interface names must stay in
@@ -189,7 +189,7 @@ class SimulatorScripting : IMessageWindowConverters, ISendBoxConverters, IAutoRe
 
             FilterSystemEnabled = false;
             FilterRules = new FilterRuleLines();
-            FilteringMode = FilterSystemMode.Allow;
+            FilteringMode = FilterSystemMode.Blacklist;
 
             Device_Commands = new DeviceCommands();
 
@@ -278,7 +278,7 @@ class SimulatorScripting : IMessageWindowConverters, ISendBoxConverters, IAutoRe
             Sniffer_ShowPings = true;
             Sniffer_ShowSynAckFins = false;
             // Same as Communication_Type: the setter fires, but nobody is subscribed yet.
-            PacketLogging_Options = PacketLogging_Options.Off;
+            PacketLogging_Options = PacketLogging_Options.None;
             EtherCAT_Sniffer_DefaultLocalAdapterIP = "";
 
             // Message Window
@@ -1055,8 +1055,8 @@ class SimulatorScripting : IMessageWindowConverters, ISendBoxConverters, IAutoRe
 
         #region Filters
         /// <summary>
-        /// The constructor leaves filtering off and sets the mode to Allow, so a new simulator
-        /// filters nothing.
+        /// The constructor leaves filtering off and sets the mode to Blacklist, which blocks
+        /// only what a rule names, so a new simulator filters nothing.
         /// </summary>
         public Boolean FilterSystemEnabled { get; set; }
 

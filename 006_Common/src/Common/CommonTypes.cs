@@ -78,7 +78,9 @@ namespace Common
         Byte_Count,
         Script,
         RegEx,
-        CommandResponse
+        CommandResponse,
+        // no end detection: received bytes stay in the buffer until it is dumped
+        Disabled
     };
 
     public enum SendBoxConverter
