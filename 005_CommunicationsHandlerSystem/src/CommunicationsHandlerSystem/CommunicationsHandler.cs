@@ -81,7 +81,7 @@ namespace CommunicationsHandlerSystem
         private List<int> mDestinationPortsFilters;
         private List<int> mSourcePortsFilters;
         /// <summary>
-        /// Message size in MaxLength mode.
+        /// Message size in Byte_Count mode.
         /// </summary>
         public int Term_Byte_Count = 1;
         private CanBus mCanBus;
@@ -211,7 +211,7 @@ namespace CommunicationsHandlerSystem
         }
 
         /// <summary>
-        /// Milliseconds of silence that end a message in UseTimout mode. Reading the property also
+        /// Milliseconds of silence that end a message in Timeout mode. Reading the property also
         /// creates the timer. Setting 0 is ignored, and the previous period stays.
         /// </summary>
         public int TerminatorTimeout
@@ -384,10 +384,10 @@ namespace CommunicationsHandlerSystem
 
         private void AutoDisconnectTCP_Elapsed(object sender, ElapsedEventArgs e)
         {
-            // Reports ConnectionLost once; the socket itself is not closed here.
+            // Reports ForcedClosed once; the socket itself is not closed here.
             mTimer_AutoDisconnectTCP.Stop();
 
-            ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ConnectionLost, Message = "Connection closed due to timeout: " + AutoTCPListenDisconnectTimeMS.ToString() });
+            ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ForcedClosed, Message = "Connection closed due to timeout: " + AutoTCPListenDisconnectTimeMS.ToString() });
         }
 
         #region Serial Port
@@ -402,7 +402,7 @@ namespace CommunicationsHandlerSystem
         /// <param name="handshake">The handshake.</param>
         public void Serial_SetupCommunications(string PortName, int BaudRate, int DataBits, Parity Parity, StopBits StopBits, Handshake Handshake)
         {
-            mCommunicationType = CommunicationType.SerialPort;
+            mCommunicationType = CommunicationType.Serial;
 
             mSerialPort_Primary = new SerialPort();
 
@@ -484,7 +484,7 @@ namespace CommunicationsHandlerSystem
             string chn1BaudRate, string chn1DescriptorFilePath,
             string chn2BaudRate, string chn2DescriptorFilePath)
         {
-            mCommunicationType = CommunicationType.CanbusManual;
+            mCommunicationType = CommunicationType.CAN;
 
             // An already open device is kept with its old settings; only the communication type
             // changes.
@@ -524,7 +524,7 @@ namespace CommunicationsHandlerSystem
         /// <param name="UdpWriteIpMask">The UDP write ip mask.</param>
         public void UDP_SetupCommunications(int UdpListenPort, string ListenIpMask, int UdpWritePort, string UdpWriteIpMask)
         {
-            mCommunicationType = CommunicationType.Udp;
+            mCommunicationType = CommunicationType.UDP;
 
             mStopwatchMessage = new Stopwatch();
             mStopwatchMessage.Start();
@@ -665,7 +665,7 @@ namespace CommunicationsHandlerSystem
         /// <returns></returns>
         public bool TCP_Connect_SetupCommunications(string Host, int TcpPortNumber)
         {
-            mCommunicationType = CommunicationType.TcpConnect;
+            mCommunicationType = CommunicationType.TCP_Connect;
 
             mStopwatchMessage = new Stopwatch();
             mStopwatchData = new Stopwatch();
@@ -742,7 +742,7 @@ namespace CommunicationsHandlerSystem
                     //----Shipoff decetect message to event----
                     if (ConnectionEvents != null)
                     {
-                        ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Connected, Message = "Connected to: " + mTCP_Remote_EndPoint.Address.ToString() + ":" + mTCP_Remote_EndPoint.Port.ToString() });
+                        ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Opened, Message = "Connected to: " + mTCP_Remote_EndPoint.Address.ToString() + ":" + mTCP_Remote_EndPoint.Port.ToString() });
                     }
 
                     //----complete the BeginConnect() asynchronous call by calling EndConnect()-----
@@ -811,7 +811,7 @@ namespace CommunicationsHandlerSystem
                     // receive is posted.
                     if (ConnectionEvents != null)
                     {
-                        ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ConnectionLost, Message = "Remote device has disconnected..." });
+                        ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ForcedClosed, Message = "Remote device has disconnected..." });
                     }
                     mPortsAlreadOpen = false;
                 }
@@ -843,7 +843,7 @@ namespace CommunicationsHandlerSystem
         /// <param name="TcpPortNumber"></param>
         public void TCP_Listen_SetupCommunications(int TcpPortNumber)
         {
-            mCommunicationType = CommunicationType.TcpListen;
+            mCommunicationType = CommunicationType.TCP_Listen;
 
             mStopwatchMessage = new Stopwatch();
             mStopwatchMessage.Start();
@@ -870,7 +870,7 @@ namespace CommunicationsHandlerSystem
                 {
                     ConnectionEvents(this, new ConnectionArgs()
                     {
-                        connectionEventTypes = ConnectionEventTypes.Connected,
+                        connectionEventTypes = ConnectionEventTypes.Opened,
                         Message = "Accepted remote connection from: " + Utilities.ByteArrayToIPV4String(((IPEndPoint)mTCP_Listener_Handler_Socket.RemoteEndPoint).Address.GetAddressBytes()) + ":" + ((IPEndPoint)mTCP_Listener_Handler_Socket.RemoteEndPoint).Port.ToString() + " on port " + ((IPEndPoint)mTCP_Listener_Handler_Socket.LocalEndPoint).Port.ToString()
                     });
                 }
@@ -942,7 +942,7 @@ namespace CommunicationsHandlerSystem
                     Console.WriteLine("Remote device has disconnected...");
                     if (ConnectionEvents != null)
                     {
-                        ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ConnectionLost, Message = "Remote device has disconnected..." });
+                        ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ForcedClosed, Message = "Remote device has disconnected..." });
                     }
                     mPortsAlreadOpen = false;
                 }
@@ -1004,7 +1004,7 @@ namespace CommunicationsHandlerSystem
 
         /// <summary>
         /// mTimerTerminator is created only by TerminatorTimeout, so that property must have been
-        /// used before this call. The flush emits a message only in UseTimout mode.
+        /// used before this call. The flush emits a message only in Timeout mode.
         /// </summary>
         public void SendCurrentBufferDataAsMessage()
         {
@@ -1025,13 +1025,8 @@ namespace CommunicationsHandlerSystem
             {
                 switch (mCommunicationType)
                 {
-                    // Textual and Binary need no opening and return false.
-                    case CommunicationType.Textual:
-                    case CommunicationType.Binary:
-
-                        break;
                     #region Serial Port
-                    case CommunicationType.SerialPort:
+                    case CommunicationType.Serial:
                         try
                         {
                             mSerialPort_Primary.Open();
@@ -1041,7 +1036,7 @@ namespace CommunicationsHandlerSystem
                             {
                                 ConnectionEvents(this, new ConnectionArgs() 
                                 { 
-                                    connectionEventTypes = ConnectionEventTypes.Connected, 
+                                    connectionEventTypes = ConnectionEventTypes.Opened, 
                                     Message = "Serial Port Open: " + 
                                         mSerialPort_Primary.PortName + ", " + 
                                         mSerialPort_Primary.BaudRate.ToString() + ", " + 
@@ -1052,7 +1047,7 @@ namespace CommunicationsHandlerSystem
                                 });
                             }
 
-                            // Connected is raised before this returns.
+                            // Opened is raised before this returns.
                             return mSerialPort_Primary.IsOpen;
 
                         }
@@ -1080,7 +1075,7 @@ namespace CommunicationsHandlerSystem
                     // TCP_Listen_AcceptCallback accepts a client. The socket comes from
                     // TCP_Listen_SetupCommunications, and CloseCommunications clears it, so setup
                     // must run again before reopening.
-                    case CommunicationType.TcpListen:
+                    case CommunicationType.TCP_Listen:
                         if (mTCP_Listener_Socket != null)
                         {
                             try
@@ -1095,7 +1090,7 @@ namespace CommunicationsHandlerSystem
 
                                 if (ConnectionEvents != null)
                                 {
-                                    ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ListeningTcp, Message = "Waiting for incoming TCP connection on port " + mTCP_Local_EndPoint.Port.ToString() + "..." });
+                                    ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Listening, Message = "Waiting for incoming TCP connection on port " + mTCP_Local_EndPoint.Port.ToString() + "..." });
                                 }
 
                             }
@@ -1103,7 +1098,7 @@ namespace CommunicationsHandlerSystem
                             {
                                 if (ConnectionEvents != null)
                                 {
-                                    ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ConnectionLost, Message = ex.Message, errorCode = ex.ErrorCode });
+                                    ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ForcedClosed, Message = ex.Message, errorCode = ex.ErrorCode });
                                 }
                             }
                         }
@@ -1111,7 +1106,7 @@ namespace CommunicationsHandlerSystem
                     #endregion
 
                     #region TCP Connect
-                    case CommunicationType.TcpConnect:
+                    case CommunicationType.TCP_Connect:
                         if (mTCP_Connect_Socket != null)
                         {
                             // BeginConnect returns at once, so Connected is normally still false
@@ -1136,8 +1131,8 @@ namespace CommunicationsHandlerSystem
                 }
 
                 #region UDP
-                // Udp and CanbusManual have no case in the switch above and are opened here.
-                if (mCommunicationType == CommunicationType.Udp)
+                // UDP and CAN have no case in the switch above and are opened here.
+                if (mCommunicationType == CommunicationType.UDP)
                 {
                     //----Create Send/Receive Socket----
                     try
@@ -1188,7 +1183,7 @@ namespace CommunicationsHandlerSystem
 
                             if (ConnectionEvents != null)
                             {
-                                ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Connected, Message = "UPD  - Listening: " + mUDP_Local_EndPoint.Port.ToString() + " Sending: " + tempPort + " IP: " + tempIP });
+                                ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Opened, Message = "UPD  - Listening: " + mUDP_Local_EndPoint.Port.ToString() + " Sending: " + tempPort + " IP: " + tempIP });
                             }
                             return true;
                         }
@@ -1216,7 +1211,7 @@ namespace CommunicationsHandlerSystem
                 #endregion
 
                 #region CANBus
-                if (mCommunicationType == CommunicationType.CanbusManual)
+                if (mCommunicationType == CommunicationType.CAN)
                 {
                     try
                     {
@@ -1251,7 +1246,7 @@ namespace CommunicationsHandlerSystem
                         {
                             ConnectionEvents(this, new ConnectionArgs()
                             {
-                                connectionEventTypes = ConnectionEventTypes.Connected,
+                                connectionEventTypes = ConnectionEventTypes.Opened,
                                 Message = "CAN Device Open: " + mCanDevice.DeviceFriendlyName
                             });
                         }
@@ -1306,7 +1301,7 @@ namespace CommunicationsHandlerSystem
                     mTCP_Connect_Socket.Close();
                     if (ConnectionEvents != null)
                     {
-                        ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.CommunicationTimeout, Message = "Connection timeout..." });
+                        ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ConnectionTimeout, Message = "Connection timeout..." });
                     }
                 }
             }
@@ -1367,7 +1362,7 @@ namespace CommunicationsHandlerSystem
             // While queuing, data is stored before the open and null checks, so sends made with
             // the port closed, and null data, are still queued. A queued or rejected send returns
             // null. Otherwise the input comes back even if writing failed; failures are only
-            // reported as ConnectionLost.
+            // reported as ForcedClosed.
             if(mQueueSendsUntilReponse)
             {
                 SendQueue.Enqueue(Data);
@@ -1388,21 +1383,21 @@ namespace CommunicationsHandlerSystem
                 // Data is still returned.
                 switch (mCommunicationType)
                 {
-                    case CommunicationType.SerialPort:
+                    case CommunicationType.Serial:
                         mSerialPort_Primary.Write(Data, 0, Data.Length);
                         break;
-                    case CommunicationType.TcpConnect:
+                    case CommunicationType.TCP_Connect:
                         // Asynchronous: the call returns before the bytes leave, and
                         // TCP_Connect_SendData completes it. mTCP_Socket_Client is set only after
                         // a connect callback has run.
                         mTCP_Socket_Client.BeginSend(Data, 0, Data.Length, SocketFlags.None, new AsyncCallback(TCP_Connect_SendData), mTCP_Socket_Client);
                         break;
-                    case CommunicationType.TcpListen:
+                    case CommunicationType.TCP_Listen:
                         // Blocking send on the accepted client socket. Before a client connects
-                        // this socket is null, and the catch below reports ConnectionLost.
+                        // this socket is null, and the catch below reports ForcedClosed.
                         mTCP_Listener_Handler_Socket.Send(Data);
                         break;
-                    case CommunicationType.Udp:
+                    case CommunicationType.UDP:
                         // Outgoing UDP needs a write port. UDP_SetupCommunications leaves the
                         // remote endpoint null when that port is 0, and then nothing is sent.
                         if (mUDP_Remote_EndPoint != null)
@@ -1416,7 +1411,7 @@ namespace CommunicationsHandlerSystem
             {
                 if (ConnectionEvents != null)
                 {
-                    ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ConnectionLost, Message = "Fatal error with communicaiton system..." });
+                    ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ForcedClosed, Message = "Fatal error with communicaiton system..." });
                 }
 
             }
@@ -1427,24 +1422,20 @@ namespace CommunicationsHandlerSystem
 
         private string MessageToStringConverter(byte[] Bytes)
         {
-            // None gives an empty string; an enum value without a case gives the fixed text below.
+            // A converter type without a case gives the fixed text below.
             switch (mMessageConverterType)
             {
-                case MessageConverterType.AsciiString:
+                case MessageConverterType.Ascii:
 
                     return Utilities.ByteArrayToString(Bytes);
 
-                case MessageConverterType.Hexidecimal:
+                case MessageConverterType.Hex:
 
                     return Utilities.ByteArrayToHexString(Bytes);
 
                 case MessageConverterType.Binary:
 
                     return Utilities.ByteArrayToBinaryString(Bytes);
-
-                case MessageConverterType.None:
-
-                    return "";
 
                 default:
                     return "Converter Type Not Defined";
@@ -1578,9 +1569,9 @@ namespace CommunicationsHandlerSystem
                 this.mlastDataPacket = dataPacket;
                 this.mByteBufferList.AddRange(dataPacket.Data);
             }
-            else if (messageDetectionOverride == MessageDetectionOverride.SendMessageWithCurrentBufferData && this.ReceiveTermMode == ReceiveTermMode.UseTimout && this.mlastDataPacket != null)
+            else if (messageDetectionOverride == MessageDetectionOverride.SendMessageWithCurrentBufferData && this.ReceiveTermMode == ReceiveTermMode.Timeout && this.mlastDataPacket != null)
             {
-                // A flush proceeds only in UseTimout mode and only after at least one packet has
+                // A flush proceeds only in Timeout mode and only after at least one packet has
                 // arrived. Every other null call ends below with just the empty-buffer check.
                 dataPacket = this.mlastDataPacket;
             }
@@ -1593,9 +1584,9 @@ namespace CommunicationsHandlerSystem
             }
 
             #region No Termination
-            // None mode discards the buffered bytes and raises no MessageReceived. Subscribers see
+            // Script mode discards the buffered bytes and raises no MessageReceived. Subscribers see
             // the data only through PacketRecevied.
-            if (ReceiveTermMode == ReceiveTermMode.None)
+            if (ReceiveTermMode == ReceiveTermMode.Script)
             {
                 mByteBufferList.Clear();
                 this.CheckForEmptyBuffer();
@@ -1607,10 +1598,10 @@ namespace CommunicationsHandlerSystem
 
             #region Termination Reading
 
-            #region..special 'ALL' message type
-            // All mode turns each arriving packet into a message of its own. The buffer is
+            #region..special 'Packet' message type
+            // Packet mode turns each arriving packet into a message of its own. The buffer is
             // cleared, so bytes held from earlier packets are dropped.
-            if (ReceiveTermMode == ReceiveTermMode.All)
+            if (ReceiveTermMode == ReceiveTermMode.Packet)
             {
                 byte[] bytes = dataPacket.Data;
                 // SynchronousResponse records whether sends were being queued when the message
@@ -1640,9 +1631,9 @@ namespace CommunicationsHandlerSystem
             }
             #endregion
             #region..EOM - message terminated by buffer inactivity timeout
-            else if ((ReceiveTermMode == ReceiveTermMode.UseTimout || ReceiveTermMode == ReceiveTermMode.Manual) && messageDetectionOverride == MessageDetectionOverride.SendMessageWithCurrentBufferData)
+            else if (ReceiveTermMode == ReceiveTermMode.Timeout && messageDetectionOverride == MessageDetectionOverride.SendMessageWithCurrentBufferData)
             {
-                // In UseTimout mode an arriving packet matches none of these branches and is only
+                // In Timeout mode an arriving packet matches none of these branches and is only
                 // buffered. The bytes leave as one message when the terminator tick calls back
                 // with no packet. An empty buffer at that point raises nothing and skips the post
                 // handler, so a pending send queue stays as it is.
@@ -1673,7 +1664,7 @@ namespace CommunicationsHandlerSystem
 
             #endregion
             #region..NOM message terminated by max length
-            else if (ReceiveTermMode == ReceiveTermMode.MaxLength)
+            else if (ReceiveTermMode == ReceiveTermMode.Byte_Count)
             {
                 // Term_Byte_Count must be at least 1: at 0, GetRange and RemoveRange take nothing
                 // and the loop never ends. Each pass cuts one message from the front. With a count
@@ -1711,9 +1702,9 @@ namespace CommunicationsHandlerSystem
 
             #endregion
             #region ..EOM message terminated fixed delimited or with start/stop definition
-            else if ((ReceiveTermMode == ReceiveTermMode.KeyBased && mEndTerminatorsForReading != null) || ReceiveTermMode == ReceiveTermMode.RegEx)
+            else if ((ReceiveTermMode == ReceiveTermMode.STX_ETX_Bytes && mEndTerminatorsForReading != null) || ReceiveTermMode == ReceiveTermMode.RegEx)
             {
-                // KeyBased runs only when end terminators are set; without them the bytes are
+                // STX_ETX_Bytes runs only when end terminators are set; without them the bytes are
                 // added to the buffer and no message is raised. Start terminators may be null and
                 // then count as empty, so each message runs from the head of the buffer to the
                 // next end terminator.
@@ -1730,7 +1721,7 @@ namespace CommunicationsHandlerSystem
                 string _byteBufferString = mEncoder.GetString(mByteBufferList.ToArray());
                 MatchCollection matchedMessage;
                 // Both modes use Singleline so '.' also matches CR and LF bytes inside a message.
-                if (ReceiveTermMode == ReceiveTermMode.KeyBased)
+                if (ReceiveTermMode == ReceiveTermMode.STX_ETX_Bytes)
                 {
                     // Builds "(start.*?end)" from the terminator text. The lazy ".*?" ends each
                     // match at the first end terminator after it. With start 02 and end 03, a
@@ -1777,7 +1768,7 @@ namespace CommunicationsHandlerSystem
 
                 this.CheckForEmptyBuffer();
 
-                // As in MaxLength mode, any arriving chunk releases the send queue, even one that
+                // As in Byte_Count mode, any arriving chunk releases the send queue, even one that
                 // completed no message.
                 MessageReceivedPostHandeler();
 
@@ -1809,7 +1800,7 @@ namespace CommunicationsHandlerSystem
             // Capture modes have no case here; PCAP_StopCapturing ends them.
             switch (mCommunicationType)
             {
-                case CommunicationType.SerialPort:
+                case CommunicationType.Serial:
                     if (mSerialPort_Primary != null)
                     {
                         try
@@ -1821,12 +1812,12 @@ namespace CommunicationsHandlerSystem
 
                         if (ConnectionEvents != null)
                         {
-                            ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Disconnected, Message = "Serial port closed... (" + mSerialPort_Primary.PortName + ")" });
+                            ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Closed, Message = "Serial port closed... (" + mSerialPort_Primary.PortName + ")" });
                         }
                     }
 
                     break;
-                case CommunicationType.TcpConnect:
+                case CommunicationType.TCP_Connect:
                     if (mTCP_Connect_Socket != null)
                     {
                         // Shutdown throws when the socket never connected. The error is ignored so
@@ -1844,14 +1835,14 @@ namespace CommunicationsHandlerSystem
 
                         if (ConnectionEvents != null)
                         {
-                            ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Disconnected, Message = "Connection closed..." });
+                            ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Closed, Message = "Connection closed..." });
                         }
 
                         mTCP_Connect_Socket = null;
                         MPortsAlreadOpen = false;
                     }
                     break;
-                case CommunicationType.TcpListen:
+                case CommunicationType.TCP_Listen:
                     // With a client connected, both the client socket and the listening socket are
                     // closed. While still waiting, only the listener is closed, which ends the
                     // pending accept.
@@ -1870,7 +1861,7 @@ namespace CommunicationsHandlerSystem
 
                         if (ConnectionEvents != null)
                         {
-                            ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Disconnected, Message = "Connection closed..." });
+                            ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Closed, Message = "Connection closed..." });
                         }
                     }
                     else if (mTCP_Listener_Socket != null)
@@ -1880,11 +1871,11 @@ namespace CommunicationsHandlerSystem
                         MPortsAlreadOpen = false;
                         if (ConnectionEvents != null)
                         {
-                            ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Disconnected, Message = "Waiting canceled..." });
+                            ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Closed, Message = "Waiting canceled..." });
                         }
                     }
                     break;
-                case CommunicationType.Udp:
+                case CommunicationType.UDP:
                     if (mUDP_Client != null)
                     {
                         // Closing ends the pending receive, which UDP_Receive absorbs.
@@ -1893,11 +1884,11 @@ namespace CommunicationsHandlerSystem
                     MPortsAlreadOpen = false;
                     if (ConnectionEvents != null)
                     {
-                        ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Disconnected, Message = "Connection closed..." });
+                        ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Closed, Message = "Connection closed..." });
                     }
                     break;
 
-                case CommunicationType.CanbusManual:
+                case CommunicationType.CAN:
                     try
                     {
                         mCanDevice?.Close();
@@ -1914,14 +1905,14 @@ namespace CommunicationsHandlerSystem
                         }
                     }
 
-                    // A close failure is reported as Error, and Disconnected is still raised
+                    // A close failure is reported as Error, and Closed is still raised
                     // afterwards.
                     MPortsAlreadOpen = false;
                     if (ConnectionEvents != null)
                     {
                         ConnectionEvents(this, new ConnectionArgs()
                         {
-                            connectionEventTypes = ConnectionEventTypes.Disconnected,
+                            connectionEventTypes = ConnectionEventTypes.Closed,
                             Message = "CAN device closed... "
                         });
                     }
@@ -1967,8 +1958,17 @@ namespace CommunicationsHandlerSystem
                     int readTimeoutMilliseconds = 1000;
                     // Each device is opened only long enough to read its attributes, then closed
                     // again. The Device stored in each PCAP_Adapter is closed, and
-                    // PCAP_StartCapturing opens it.
-                    dev.Open(SharpPcap.DeviceModes.None, readTimeoutMilliseconds);
+                    // PCAP_StartCapturing opens it. A device that cannot be opened, such as
+                    // Linux's D-Bus and Bluetooth monitors without their services, cannot be
+                    // captured on and is left out.
+                    try
+                    {
+                        dev.Open(SharpPcap.DeviceModes.None, readTimeoutMilliseconds);
+                    }
+                    catch (PcapException)
+                    {
+                        continue;
+                    }
 
                     thisAdapter.Device = dev;
 
@@ -2006,7 +2006,7 @@ namespace CommunicationsHandlerSystem
 
                         if (ConnectionEvents != null)
                         {
-                            ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Disconnected, Message = "WinPcap capture mode stopped..." });
+                            ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Closed, Message = "WinPcap capture mode stopped..." });
                         }
                     }
                     catch { }
@@ -2033,20 +2033,20 @@ namespace CommunicationsHandlerSystem
             //Define our packet capture filters();
 
             string filterString = "";
-            if (mCommunicationType == CommunicationType.EtherNetIp)
+            if (mCommunicationType == CommunicationType.LAN_Sniffer)
             {
-                if (SnifferProtocol == Lan_Protocol.Udp)
+                if (SnifferProtocol == Lan_Protocol.UDP)
                 {
                     // pcap filter syntax gives "and" and "or" equal precedence, read left to
-                    // right, so this means "(ip and udp) or icmp". ICMP passes in every EtherNetIp
+                    // right, so this means "(ip and udp) or icmp". ICMP passes in every LAN_Sniffer
                     // setting.
                     filterString = "ip and udp or icmp";
                 }
-                else if (SnifferProtocol == Lan_Protocol.Tcp)
+                else if (SnifferProtocol == Lan_Protocol.TCP)
                 {
                     filterString = "ip and tcp or icmp";
                 }
-                else if (SnifferProtocol == Lan_Protocol.Both)
+                else if (SnifferProtocol == Lan_Protocol.TCP_UDP)
                 {
                     filterString = "(ip and (udp or tcp)) or icmp";
                 }
@@ -2058,7 +2058,7 @@ namespace CommunicationsHandlerSystem
 
             }
 
-            if (mCommunicationType == CommunicationType.EtherCAT)
+            if (mCommunicationType == CommunicationType.EtherCAT_Sniffer)
             {
                 filterString = "ether proto 0x88a4";
             }
@@ -2066,14 +2066,14 @@ namespace CommunicationsHandlerSystem
             // Other communication types keep the empty filter, which captures everything.
             dev.Filter = filterString;
             dev.StartCapture();
-            if (mCommunicationType == CommunicationType.EtherNetIp && ConnectionEvents != null)
+            if (mCommunicationType == CommunicationType.LAN_Sniffer && ConnectionEvents != null)
             {
-                ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Connected, Message = "WinPcap LAN capture mode started..." });
+                ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Opened, Message = "WinPcap LAN capture mode started..." });
             }
 
-            if (mCommunicationType == CommunicationType.EtherCAT && ConnectionEvents != null)
+            if (mCommunicationType == CommunicationType.EtherCAT_Sniffer && ConnectionEvents != null)
             {
-                ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Connected, Message = "WinPcap EtherCAT capture mode started..." });
+                ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Opened, Message = "WinPcap EtherCAT capture mode started..." });
             }
 
         }
@@ -2135,12 +2135,12 @@ namespace CommunicationsHandlerSystem
             {
                 Packet p = Packet.ParsePacket(captured.LinkLayerType, captured.Data);
 
-                // AllPackets logs every parsed frame before any filter. FilteredPackets logs
+                // All logs every parsed frame before any filter. Selected_IP logs
                 // frames that pass the IP filters, before the port check.
-                if (mCommunicationType == CommunicationType.EtherNetIp)
+                if (mCommunicationType == CommunicationType.LAN_Sniffer)
                 {
                     //Log the individual packet if the logging is set to "All Packets"
-                    if (mPacketLogging_Options == PacketLogging_Options.AllPackets)
+                    if (mPacketLogging_Options == PacketLogging_Options.All)
                         ipPacketLogging(p, receivedTime);
 
                     // Walks from the link layer to IP to the transport layer. A frame without
@@ -2190,7 +2190,7 @@ namespace CommunicationsHandlerSystem
                     }
                     else if (p.PayloadPacket.PayloadPacket is TcpPacket)
                     {
-                        if ((SnifferProtocol == Lan_Protocol.Tcp) || (SnifferProtocol == Lan_Protocol.Both))
+                        if ((SnifferProtocol == Lan_Protocol.TCP) || (SnifferProtocol == Lan_Protocol.TCP_UDP))
                         {
                             TcpPacket tcp = null;
                             tcp = ExtractPacket<TcpPacket>(p);
@@ -2220,7 +2220,7 @@ namespace CommunicationsHandlerSystem
                             if (ListContainsIPAddress(mDestinationIpFilters, recDestination) && ListContainsIPAddress(mSourceIpFilters, recSource))
                             {
 
-                                if (mPacketLogging_Options == PacketLogging_Options.FilteredPackets)
+                                if (mPacketLogging_Options == PacketLogging_Options.Selected_IP)
                                     ipPacketLogging(p, receivedTime);
 
                                 // The port lists are ORed: a match on either port is enough. Both
@@ -2290,7 +2290,7 @@ namespace CommunicationsHandlerSystem
                     }
                     else if (p.PayloadPacket.PayloadPacket is UdpPacket)
                     {
-                        if (SnifferProtocol == Lan_Protocol.Udp || SnifferProtocol == Lan_Protocol.Both)
+                        if (SnifferProtocol == Lan_Protocol.UDP || SnifferProtocol == Lan_Protocol.TCP_UDP)
                         {
                             IPPacket ipPacket = null;
                             UdpPacket udp = ExtractPacket<UdpPacket>(p);
@@ -2318,7 +2318,7 @@ namespace CommunicationsHandlerSystem
                             // addresses.
                             if (ListContainsIPAddress(mDestinationIpFilters, recDestination) && ListContainsIPAddress(mSourceIpFilters, recSource))
                             {
-                                if (mPacketLogging_Options == PacketLogging_Options.FilteredPackets)
+                                if (mPacketLogging_Options == PacketLogging_Options.Selected_IP)
                                     ipPacketLogging(p, receivedTime);
 
                                 // Same OR rule on ports as for TCP.
@@ -2357,7 +2357,7 @@ namespace CommunicationsHandlerSystem
                 }
 
 
-                if (mCommunicationType == CommunicationType.EtherCAT)
+                if (mCommunicationType == CommunicationType.EtherCAT_Sniffer)
                 {
                     // The first 2 bytes (elt) are split off. The rest is walked datagram by
                     // datagram: a 10-byte header whose first byte is the command, then a data
@@ -2441,13 +2441,13 @@ namespace CommunicationsHandlerSystem
         }
 
         /// <summary>
-        /// Acts only in UseTimout mode, and only after TerminatorTimeout was read or set, since the
+        /// Acts only in Timeout mode, and only after TerminatorTimeout was read or set, since the
         /// timer is created there. Restarting on each arrival means the tick comes
         /// TerminatorTimeout ms after the last bytes, which ends the message.
         /// </summary>
         private void ResetTerminatorTimer()
         {
-            if (ReceiveTermMode == ReceiveTermMode.UseTimout && mTimerTerminator != null)
+            if (ReceiveTermMode == ReceiveTermMode.Timeout && mTimerTerminator != null)
             {
 
                 mTimerTerminator.Stop();
