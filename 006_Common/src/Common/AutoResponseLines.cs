@@ -57,7 +57,7 @@ namespace Common
 
     // auto response line
     [Serializable]
-    public class AutoResponseLine
+    public class AutoResponseLine : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
         private PatternMatchMode mMode;
@@ -134,7 +134,7 @@ namespace Common
         public String StaticVariables
         {
             get { return AutoResponseStaticVariableListToString(mStaticVariablesKeyValuePairs); }
-            set { mStaticVariablesKeyValuePairs = AutoResponseStaticVariablesAsStringToList(value); NotifyPropertyChanged("ReceivedMessage"); }
+            set { mStaticVariablesKeyValuePairs = AutoResponseStaticVariablesAsStringToList(value); NotifyPropertyChanged("StaticVariables"); }
         }
 
 
@@ -221,7 +221,7 @@ namespace Common
         public String ReceivedMessagePattern
         {
             get { return mReceivedMessagePattern; }
-            set { mReceivedMessagePattern = value; NotifyPropertyChanged("ReceivedMessage"); }
+            set { mReceivedMessagePattern = value; NotifyPropertyChanged("ReceivedMessagePattern"); }
         }
 
         public String ResponseDelayMs

@@ -48,7 +48,7 @@ namespace Common
 
     // filter rule line
     [Serializable]
-    public class FilterRuleLine
+    public class FilterRuleLine : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
         private bool mApplyToLocalOrDevice1;
@@ -121,7 +121,7 @@ namespace Common
             set
             {
                 mApplyToRemoteOrDevice2 = value;
-                NotifyPropertyChanged("ApplyToLocalOrDevice1");
+                NotifyPropertyChanged("ApplyToRemoteOrDevice2");
             }
         }
 

@@ -108,7 +108,7 @@ namespace Common
 
     // Sequence line
     [Serializable]
-    public class SequenceLine
+    public class SequenceLine : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
         private SequenceLineMode mMode;
@@ -205,7 +205,7 @@ namespace Common
             set
             {
                 mArguments = value;
-                NotifyPropertyChanged("MatchPattern");
+                NotifyPropertyChanged("Arguments");
             }
         }
 
@@ -215,7 +215,7 @@ namespace Common
             set
             {
                 mIfPassGoto = value;
-                NotifyPropertyChanged("mIfPassGoto");
+                NotifyPropertyChanged("IfPassGoto");
             }
         }
 
