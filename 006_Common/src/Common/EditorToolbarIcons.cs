@@ -31,7 +31,9 @@ namespace Common
                 // Both events rerun Refresh, which redraws only when the DPI gives a new pixel
                 // size.
                 toolbar.HandleCreated += RefreshOnEvent;
-                toolbar.DpiChangedAfterParent += RefreshOnEvent;
+                // Read through reflection: Mono's ToolStrip has neither DpiChangedAfterParent nor
+                // DeviceDpi, and there the icons stay at 96 DPI.
+                typeof(ToolStrip).GetEvent("DpiChangedAfterParent")?.AddEventHandler(toolbar, new System.EventHandler(RefreshOnEvent));
                 // The cached bitmaps are released only here, together with the toolbar.
                 toolbar.Disposed += delegate
                 {
@@ -53,7 +55,7 @@ namespace Common
                     return;
 
                 float dpi = 96f;
-                dpi = toolbar.DeviceDpi;
+                dpi = (int)(typeof(Control).GetProperty("DeviceDpi")?.GetValue(toolbar) ?? 96);
 
                 // Example: 96 DPI gives 16 px, 120 gives 20, 144 gives 24 and 192 gives 32. The
                 // result never drops below 16.
