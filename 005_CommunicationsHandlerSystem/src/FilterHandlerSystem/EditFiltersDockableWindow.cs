@@ -1,47 +1,33 @@
 using System;
 using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Forms;
 using Common;
-using WeifenLuo.WinFormsUI.Docking;
+using CommunicationSimulator;
 
 namespace FilterHandlerSystem
 {
     /// <summary>
     /// Edits a copy of the filter rules and the mode; Apply hands them on.
     /// </summary>
-    public class EditFiltersDockableWindow : DockContent
+    public class EditFiltersDockableWindow : GridDockableWindow
     {
-        private readonly DataGridView dataGridView_Filters = new DataGridView();
         private readonly ToolStripComboBox toolStripComboBox_Mode = new ToolStripComboBox() { DropDownStyle = ComboBoxStyle.DropDownList };
-        private FilterRuleLines mFilterRuleLines = new FilterRuleLines();
 
         public event FilterRuleLinesUpdatedEventArgs ChangesApplied;
 
-        public EditFiltersDockableWindow()
+        public EditFiltersDockableWindow() : base("Filters", ("Pattern", "MatchPattern"))
         {
-            Text = "Filters";
-            ClientSize = new Size(700, 250);
-
+            ClientSize = new System.Drawing.Size(700, 250);
             toolStripComboBox_Mode.Items.AddRange(new object[] { FilterSystemMode.Whitelist, FilterSystemMode.Blacklist });
             toolStripComboBox_Mode.SelectedItem = FilterSystemMode.Blacklist;
-            var apply = new ToolStripButton("Apply");
-            apply.Click += (s, e) => Apply();
-            var toolStrip = new ToolStrip() { GripStyle = ToolStripGripStyle.Hidden };
-            toolStrip.Items.AddRange(new ToolStripItem[] { new ToolStripLabel("Mode"), toolStripComboBox_Mode, apply });
+            ToolStrip.Items.AddRange(new ToolStripItem[] { new ToolStripSeparator(), new ToolStripLabel("Mode"), toolStripComboBox_Mode });
+            ToolStrip.Items.Add("Apply", null, (s, e) => Apply());
 
-            dataGridView_Filters.Dock = DockStyle.Fill;
-            dataGridView_Filters.AutoGenerateColumns = false;
-            dataGridView_Filters.Columns.Add(new DataGridViewComboBoxColumn() { HeaderText = "Match", DataPropertyName = "Mode", DataSource = Enum.GetValues(typeof(PatternMatchMode)), ValueType = typeof(PatternMatchMode), Width = 110 });
-            dataGridView_Filters.Columns.Add(new DataGridViewTextBoxColumn() { HeaderText = "Pattern", DataPropertyName = "MatchPattern", AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill });
-            dataGridView_Filters.Columns.Add(new DataGridViewCheckBoxColumn() { HeaderText = "Local / Device 1", DataPropertyName = "ApplyToLocalOrDevice1", Width = 100 });
-            dataGridView_Filters.Columns.Add(new DataGridViewCheckBoxColumn() { HeaderText = "Remote / Device 2", DataPropertyName = "ApplyToRemoteOrDevice2", Width = 110 });
-            dataGridView_Filters.Columns.Add(new DataGridViewCheckBoxColumn() { HeaderText = "Disable", DataPropertyName = "Disable", Width = 60 });
-            dataGridView_Filters.DataSource = mFilterRuleLines;
-
-            Controls.Add(dataGridView_Filters);
-            Controls.Add(toolStrip);
-            FormClosing += (s, e) => { e.Cancel = true; Hide(); };
+            Grid.Columns.Insert(0, new DataGridViewComboBoxColumn() { HeaderText = "Match", DataPropertyName = "Mode", DataSource = Enum.GetValues(typeof(PatternMatchMode)), ValueType = typeof(PatternMatchMode), Width = 110 });
+            Grid.Columns.Add(new DataGridViewCheckBoxColumn() { HeaderText = "Local / Device 1", DataPropertyName = "ApplyToLocalOrDevice1", Width = 100 });
+            Grid.Columns.Add(new DataGridViewCheckBoxColumn() { HeaderText = "Remote / Device 2", DataPropertyName = "ApplyToRemoteOrDevice2", Width = 110 });
+            Grid.Columns.Add(new DataGridViewCheckBoxColumn() { HeaderText = "Disable", DataPropertyName = "Disable", Width = 60 });
+            List = new FilterRuleLines();
         }
 
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
@@ -57,18 +43,14 @@ namespace FilterHandlerSystem
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public FilterRuleLines FilterRuleLines
         {
-            get { return mFilterRuleLines; }
-            set
-            {
-                mFilterRuleLines = new FilterRuleLines(value);
-                dataGridView_Filters.DataSource = mFilterRuleLines;
-            }
+            get { return (FilterRuleLines)List; }
+            set { List = new FilterRuleLines(value); }
         }
 
         private void Apply()
         {
-            dataGridView_Filters.EndEdit();
-            ChangesApplied?.Invoke(this, FilterSystemMode, new FilterRuleLines(mFilterRuleLines));
+            Grid.EndEdit();
+            ChangesApplied?.Invoke(this, FilterSystemMode, new FilterRuleLines(FilterRuleLines));
         }
     }
 }

@@ -1,10 +1,25 @@
+using System.ComponentModel;
+
 namespace Common
 {
     // one named command of the device commands tool window; saved in the simulator file
-    public class DeviceCommand
+    public class DeviceCommand : INotifyPropertyChanged
     {
-        public string Name { get; set; }
+        private string mName;
+        private string mSendText;
 
-        public string SendText { get; set; }
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public string Name
+        {
+            get { return mName; }
+            set { mName = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("Name")); }
+        }
+
+        public string SendText
+        {
+            get { return mSendText; }
+            set { mSendText = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("SendText")); }
+        }
     }
 }

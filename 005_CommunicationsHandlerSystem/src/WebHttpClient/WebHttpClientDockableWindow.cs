@@ -1,0 +1,12 @@
+using WeifenLuo.WinFormsUI.Docking;
+
+namespace WebHttpClient
+{
+    public class WebHttpClientDockableWindow : DockContent
+    {
+        public WebHttpClientDockableWindow()
+        {
+            Text = "Web Client";
+        }
+    }
+}
