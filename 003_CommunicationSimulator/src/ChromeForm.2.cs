@@ -25,14 +25,14 @@ namespace CommunicationSimulator
             // Stays empty when the hex selection fails validation or the render type is neither
             // Hex nor Dec. Size is then 0 and the fallback menu below is used.
             byte[] fulldata = new byte[0];
-            if (m.DataRenderType == CanCommunication.CanBusDataType.Hex)
+            if (m.DataRenderType == CanCommunication.CanBusDataType.RawHex)
             {
                 if (Utilities.HexStringCheckIfValid(selectedText))
                 {
                     fulldata = Utilities.HexStringToByteArray(selectedText);
                 }
             }
-            if (m.DataRenderType == CanCommunication.CanBusDataType.Dec)
+            if (m.DataRenderType == CanCommunication.CanBusDataType.RawDec)
             {
                 fulldata = Utilities.DecStringToByteArray(selectedText);
             }
@@ -60,45 +60,45 @@ namespace CommunicationSimulator
                 data = fulldata;
                 // Tag carries the data type that WatchAsDataType receives. The raw views always
                 // pass Msb because they show the bytes in selection order.
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawHex [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Hex) + "]", Tag = CanCommunication.CanBusDataType.Hex };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawHex [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.RawHex) + "]", Tag = CanCommunication.CanBusDataType.RawHex };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawDec [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Dec) + "]", Tag = CanCommunication.CanBusDataType.Dec };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawDec [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.RawDec) + "]", Tag = CanCommunication.CanBusDataType.RawDec };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
                 // In ToolStripMenuItem text "&&" shows a single '&'. A lone '&' would mark a
                 // mnemonic key instead.
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawBin [1's && 0's]", Tag = CanCommunication.CanBusDataType.Bin01 };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawBin [1's && 0's]", Tag = CanCommunication.CanBusDataType.RawBin };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());
 
                 data = fulldata;
                 // The (MSB) and (LSB) items below carry the same Tag. Only their Text differs.
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "Float 64 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Float8) + "]", Tag = CanCommunication.CanBusDataType.Float8 };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "Float 64 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.Float64) + "]", Tag = CanCommunication.CanBusDataType.Float64 };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
                 // The (LSB) item reads the same bytes in the opposite order. With two bytes 01 02,
                 // one order gives 0x0102 = 258 and the other gives 0x0201 = 513.
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "Float 64 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Lsb, CanCommunication.CanBusDataType.Float8) + "]", Tag = CanCommunication.CanBusDataType.Float8 };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "Float 64 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.LSB, CanCommunication.CanBusDataType.Float64) + "]", Tag = CanCommunication.CanBusDataType.Float64 };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());
 
                 data = fulldata;
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "Signed Integer 64 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Int64S) + "]", Tag = CanCommunication.CanBusDataType.Int64S };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "Signed Integer 64 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.SInt64) + "]", Tag = CanCommunication.CanBusDataType.SInt64 };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "Signed Integer 64 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Lsb, CanCommunication.CanBusDataType.Int64S) + "]", Tag = CanCommunication.CanBusDataType.Int64S };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "Signed Integer 64 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.LSB, CanCommunication.CanBusDataType.SInt64) + "]", Tag = CanCommunication.CanBusDataType.SInt64 };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());
 
                 data = fulldata;
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "UnSigned Integer 64 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Int64U) + "]", Tag = CanCommunication.CanBusDataType.Int64U };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "UnSigned Integer 64 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.UInt64) + "]", Tag = CanCommunication.CanBusDataType.UInt64 };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "UnSigned Integer 64 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Lsb, CanCommunication.CanBusDataType.Int64U) + "]", Tag = CanCommunication.CanBusDataType.Int64U };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "UnSigned Integer 64 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.LSB, CanCommunication.CanBusDataType.UInt64) + "]", Tag = CanCommunication.CanBusDataType.UInt64 };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());
@@ -130,40 +130,40 @@ namespace CommunicationSimulator
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());
 
                 data = fulldata;
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawHex [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Hex) + "]", Tag = CanCommunication.CanBusDataType.Hex };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawHex [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.RawHex) + "]", Tag = CanCommunication.CanBusDataType.RawHex };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawDec [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Dec) + "]", Tag = CanCommunication.CanBusDataType.Dec };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawDec [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.RawDec) + "]", Tag = CanCommunication.CanBusDataType.RawDec };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawBin [1's && 0's]", Tag = CanCommunication.CanBusDataType.Bin01 };
-                toolStripMenuItem.Click += WatchAsDataType;
-                contextMenuStrip1.Items.Add(toolStripMenuItem);
-                contextMenuStrip1.Items.Add(new ToolStripSeparator());
-
-                data = fulldata;
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "Float 32 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Float4) + "]", Tag = CanCommunication.CanBusDataType.Float4 };
-                toolStripMenuItem.Click += WatchAsDataType;
-                contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "Float 32 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Lsb, CanCommunication.CanBusDataType.Float4) + "]", Tag = CanCommunication.CanBusDataType.Float4 };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawBin [1's && 0's]", Tag = CanCommunication.CanBusDataType.RawBin };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());
 
                 data = fulldata;
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "Signed Integer 32 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Int32S) + "]", Tag = CanCommunication.CanBusDataType.Int32S };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "Float 32 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.Float32) + "]", Tag = CanCommunication.CanBusDataType.Float32 };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "Signed Integer 32 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Lsb, CanCommunication.CanBusDataType.Int32S) + "]", Tag = CanCommunication.CanBusDataType.Int32S };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "Float 32 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.LSB, CanCommunication.CanBusDataType.Float32) + "]", Tag = CanCommunication.CanBusDataType.Float32 };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());
 
                 data = fulldata;
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "UnSigned Integer 32 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Int32U) + "]", Tag = CanCommunication.CanBusDataType.Int32U };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "Signed Integer 32 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.SInt32) + "]", Tag = CanCommunication.CanBusDataType.SInt32 };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "UnSigned Integer 32 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Lsb, CanCommunication.CanBusDataType.Int32U) + "]", Tag = CanCommunication.CanBusDataType.Int32U };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "Signed Integer 32 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.LSB, CanCommunication.CanBusDataType.SInt32) + "]", Tag = CanCommunication.CanBusDataType.SInt32 };
+                toolStripMenuItem.Click += WatchAsDataType;
+                contextMenuStrip1.Items.Add(toolStripMenuItem);
+                contextMenuStrip1.Items.Add(new ToolStripSeparator());
+
+                data = fulldata;
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "UnSigned Integer 32 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.UInt32) + "]", Tag = CanCommunication.CanBusDataType.UInt32 };
+                toolStripMenuItem.Click += WatchAsDataType;
+                contextMenuStrip1.Items.Add(toolStripMenuItem);
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "UnSigned Integer 32 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.LSB, CanCommunication.CanBusDataType.UInt32) + "]", Tag = CanCommunication.CanBusDataType.UInt32 };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());
@@ -191,31 +191,31 @@ namespace CommunicationSimulator
 
 
                 data = fulldata;
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawHex [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Hex) + "]", Tag = CanCommunication.CanBusDataType.Hex };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawHex [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.RawHex) + "]", Tag = CanCommunication.CanBusDataType.RawHex };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawDec [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Dec) + "]", Tag = CanCommunication.CanBusDataType.Dec };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawDec [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.RawDec) + "]", Tag = CanCommunication.CanBusDataType.RawDec };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawBin [1's && 0's]", Tag = CanCommunication.CanBusDataType.Bin01 };
-                toolStripMenuItem.Click += WatchAsDataType;
-                contextMenuStrip1.Items.Add(toolStripMenuItem);
-                contextMenuStrip1.Items.Add(new ToolStripSeparator());
-
-                data = fulldata;
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "Signed Word 16 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Int16S) + "]", Tag = CanCommunication.CanBusDataType.Int16S };
-                toolStripMenuItem.Click += WatchAsDataType;
-                contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "Signed Word 16 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Lsb, CanCommunication.CanBusDataType.Int16S) + "]", Tag = CanCommunication.CanBusDataType.Int16S };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawBin [1's && 0's]", Tag = CanCommunication.CanBusDataType.RawBin };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());
 
                 data = fulldata;
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "UnSigned Word 16 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Int16U) + "]", Tag = CanCommunication.CanBusDataType.Int16U };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "Signed Word 16 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.SInt16) + "]", Tag = CanCommunication.CanBusDataType.SInt16 };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "UnSigned Word 16 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Lsb, CanCommunication.CanBusDataType.Int16U) + "]", Tag = CanCommunication.CanBusDataType.Int16U };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "Signed Word 16 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.LSB, CanCommunication.CanBusDataType.SInt16) + "]", Tag = CanCommunication.CanBusDataType.SInt16 };
+                toolStripMenuItem.Click += WatchAsDataType;
+                contextMenuStrip1.Items.Add(toolStripMenuItem);
+                contextMenuStrip1.Items.Add(new ToolStripSeparator());
+
+                data = fulldata;
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "UnSigned Word 16 (MSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.UInt16) + "]", Tag = CanCommunication.CanBusDataType.UInt16 };
+                toolStripMenuItem.Click += WatchAsDataType;
+                contextMenuStrip1.Items.Add(toolStripMenuItem);
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "UnSigned Word 16 (LSB) [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.LSB, CanCommunication.CanBusDataType.UInt16) + "]", Tag = CanCommunication.CanBusDataType.UInt16 };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());
@@ -243,13 +243,13 @@ namespace CommunicationSimulator
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());
 
                 data = fulldata;
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawHex [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Hex) + "]", Tag = CanCommunication.CanBusDataType.Hex };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawHex [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.RawHex) + "]", Tag = CanCommunication.CanBusDataType.RawHex };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawDec [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Dec) + "]", Tag = CanCommunication.CanBusDataType.Dec };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawDec [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.RawDec) + "]", Tag = CanCommunication.CanBusDataType.RawDec };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawBin [1's && 0's]", Tag = CanCommunication.CanBusDataType.Bin01 };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawBin [1's && 0's]", Tag = CanCommunication.CanBusDataType.RawBin };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
                 // The parent item has no Click handler and only opens the submenu. The per-bit
@@ -260,28 +260,28 @@ namespace CommunicationSimulator
                 // All eight children carry the same Bit tag, and the bit number appears only in
                 // Text. Bit 1 is the rightmost, least significant position, and bit 8 is the
                 // leftmost.
-                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 1 - [oooo oooX]", Tag = CanCommunication.CanBusDataType.Bit };
+                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 1 - [oooo oooX]", Tag = CanCommunication.CanBusDataType.RawBit };
                 childToolStripMenuItem.Click += WatchAsDataType;
                 toolStripMenuItem.DropDownItems.Add(childToolStripMenuItem);
-                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 2 - [oooo ooXo]", Tag = CanCommunication.CanBusDataType.Bit };
+                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 2 - [oooo ooXo]", Tag = CanCommunication.CanBusDataType.RawBit };
                 childToolStripMenuItem.Click += WatchAsDataType;
                 toolStripMenuItem.DropDownItems.Add(childToolStripMenuItem);
-                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 3 - [oooo oXoo]", Tag = CanCommunication.CanBusDataType.Bit };
+                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 3 - [oooo oXoo]", Tag = CanCommunication.CanBusDataType.RawBit };
                 childToolStripMenuItem.Click += WatchAsDataType;
                 toolStripMenuItem.DropDownItems.Add(childToolStripMenuItem);
-                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 4 - [oooo Xooo]", Tag = CanCommunication.CanBusDataType.Bit };
+                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 4 - [oooo Xooo]", Tag = CanCommunication.CanBusDataType.RawBit };
                 childToolStripMenuItem.Click += WatchAsDataType;
                 toolStripMenuItem.DropDownItems.Add(childToolStripMenuItem);
-                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 5 - [oooX oooo]", Tag = CanCommunication.CanBusDataType.Bit };
+                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 5 - [oooX oooo]", Tag = CanCommunication.CanBusDataType.RawBit };
                 childToolStripMenuItem.Click += WatchAsDataType;
                 toolStripMenuItem.DropDownItems.Add(childToolStripMenuItem);
-                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 6 - [ooXo oooo]", Tag = CanCommunication.CanBusDataType.Bit };
+                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 6 - [ooXo oooo]", Tag = CanCommunication.CanBusDataType.RawBit };
                 childToolStripMenuItem.Click += WatchAsDataType;
                 toolStripMenuItem.DropDownItems.Add(childToolStripMenuItem);
-                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 7 - [oXoo oooo]", Tag = CanCommunication.CanBusDataType.Bit };
+                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 7 - [oXoo oooo]", Tag = CanCommunication.CanBusDataType.RawBit };
                 childToolStripMenuItem.Click += WatchAsDataType;
                 toolStripMenuItem.DropDownItems.Add(childToolStripMenuItem);
-                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 8 - [Xooo oooo]", Tag = CanCommunication.CanBusDataType.Bit };
+                childToolStripMenuItem = new ToolStripMenuItem() { Text = "RawBit 8 - [Xooo oooo]", Tag = CanCommunication.CanBusDataType.RawBit };
                 childToolStripMenuItem.Click += WatchAsDataType;
                 toolStripMenuItem.DropDownItems.Add(childToolStripMenuItem);
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());
@@ -289,10 +289,10 @@ namespace CommunicationSimulator
                 data = fulldata;
                 // A single byte has no byte order, so only one signed and one unsigned item are
                 // offered.
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "Signed Byte 8 [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Int8S) + "]", Tag = CanCommunication.CanBusDataType.Int8S };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "Signed Byte 8 [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.SInt8) + "]", Tag = CanCommunication.CanBusDataType.SInt8 };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "UnSigned Byte 8 [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.Msb, CanCommunication.CanBusDataType.Int8U) + "]", Tag = CanCommunication.CanBusDataType.Int8U };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "UnSigned Byte 8 [" + ConvertBytesToString(data, CanCommunication.CanBusByteOrder.MSB, CanCommunication.CanBusDataType.UInt8) + "]", Tag = CanCommunication.CanBusDataType.UInt8 };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());
@@ -321,7 +321,7 @@ namespace CommunicationSimulator
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());
 
                 data = fulldata;
-                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawBin [1's && 0's]", Tag = CanCommunication.CanBusDataType.Bin01 };
+                toolStripMenuItem = new ToolStripMenuItem() { Text = "RawBin [1's && 0's]", Tag = CanCommunication.CanBusDataType.RawBin };
                 toolStripMenuItem.Click += WatchAsDataType;
                 contextMenuStrip1.Items.Add(toolStripMenuItem);
                 contextMenuStrip1.Items.Add(new ToolStripSeparator());

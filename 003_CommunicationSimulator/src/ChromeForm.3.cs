@@ -68,9 +68,9 @@ namespace CommunicationSimulator
                     // tracer and the wire both get the bytes after the script, so the output
                     // window can differ from what is actually sent.
                     newMessagePacket = mFilterHandlerSystem.Filter(newMessagePacket, mSimulatorSettings.Bracket_DataType,
-                   CommunicationsHandler.MessageSource.Sending, mSimulatorSettings.FilterSystemEnabled);
+                   CommunicationsHandler.MessageSource.Local, mSimulatorSettings.FilterSystemEnabled);
 
-                    PrintMessagePacketToOutputWindow(newMessagePacket, CommunicationsHandler.MessageSource.Sending);
+                    PrintMessagePacketToOutputWindow(newMessagePacket, CommunicationsHandler.MessageSource.Local);
 
                     newMessagePacket = mMessageHandler.SendingBytesManipulationScript(newMessagePacket);
 
@@ -374,19 +374,19 @@ namespace CommunicationSimulator
 
                 // Each connection type picks its own BlankLineAfter value. Types not listed here
                 // keep whatever value they already had.
-                if (communicationType == CommunicationType.TcpListen || communicationType == CommunicationType.UDP)
+                if (communicationType == CommunicationType.TCP_Listen || communicationType == CommunicationType.UDP)
                 {
-                    mSimulatorSettings.BlankLineAfter = CRPoints.Two;
+                    mSimulatorSettings.BlankLineAfter = CRPoints.Local;
                 }
 
-                if (communicationType == CommunicationType.TcpClient || communicationType == CommunicationType.SerialTransmitOnly)
+                if (communicationType == CommunicationType.TCP_Connect || communicationType == CommunicationType.Serial)
                 {
-                    mSimulatorSettings.BlankLineAfter = CRPoints.Three;
+                    mSimulatorSettings.BlankLineAfter = CRPoints.Remote;
                 }
 
-                if (communicationType == CommunicationType.TcpSniffer || communicationType == CommunicationType.SerialReceiveOnly || communicationType == CommunicationType.TcpMitm)
+                if (communicationType == CommunicationType.LAN_Sniffer || communicationType == CommunicationType.Serial_Sniffer || communicationType == CommunicationType.TCP_MITM)
                 {
-                    mSimulatorSettings.BlankLineAfter = CRPoints.Five;
+                    mSimulatorSettings.BlankLineAfter = CRPoints.Deivce2;
                 }
 
                 if (communicationType == CommunicationType.CAN)
@@ -574,7 +574,7 @@ namespace CommunicationSimulator
                 return;
             }
 
-            if (mSimulatorSettings.Communication_Type == CommunicationType.TcpSniffer || mSimulatorSettings.Communication_Type == CommunicationType.EtherCATSniffer)
+            if (mSimulatorSettings.Communication_Type == CommunicationType.LAN_Sniffer || mSimulatorSettings.Communication_Type == CommunicationType.EtherCAT_Sniffer)
             {
                 // The runtime is checked before the adapter picker opens, since the picker depends
                 // on the capture library.
@@ -589,17 +589,17 @@ namespace CommunicationSimulator
                 }
             }
 
-            if (mSimulatorSettings.Communication_Type == CommunicationType.TcpSniffer || mSimulatorSettings.Communication_Type == CommunicationType.EtherCATSniffer)
+            if (mSimulatorSettings.Communication_Type == CommunicationType.LAN_Sniffer || mSimulatorSettings.Communication_Type == CommunicationType.EtherCAT_Sniffer)
             {
                 pickNetworkAdapterWindow = new PickNetworkAdapterWindow();
                 pickNetworkAdapterWindow.CommunicationsHelper = mCommunicationsHandler1;
 
-                if (mSimulatorSettings.Communication_Type == CommunicationType.TcpSniffer)
+                if (mSimulatorSettings.Communication_Type == CommunicationType.LAN_Sniffer)
                 {
                     defaultAdapterIpAddress = mSimulatorSettings.Sniffer_DefaultLocalAdapterIP;
                 }
 
-                if (mSimulatorSettings.Communication_Type == CommunicationType.EtherCATSniffer)
+                if (mSimulatorSettings.Communication_Type == CommunicationType.EtherCAT_Sniffer)
                 {
                     defaultAdapterIpAddress = mSimulatorSettings.EtherCAT_Sniffer_DefaultLocalAdapterIP;
                 }
@@ -635,8 +635,8 @@ namespace CommunicationSimulator
 
             switch (mSimulatorSettings.Communication_Type)
             {
-                case CommunicationType.TcpClient:
-                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Module_UNKNOWN;
+                case CommunicationType.TCP_Connect:
+                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Remote;
                     if (!mCommunicationsHandler1.TCP_Connect_SetupCommunications(mSimulatorSettings.TCP_Remote_IP, mSimulatorSettings.TCP_Port))
                     {
                         mCommunicationsDockableWindow.AppendTextToLog(GenerateMessageHeader("SYSTEM", DateTime.Now) + "Could not find host: " + mSimulatorSettings.TCP_Remote_IP + Environment.NewLine);
@@ -644,32 +644,32 @@ namespace CommunicationSimulator
                     }
                     mCommunicationsHandler1.Remote1_Nickname = mSimulatorSettings.TCP_Remote_Nickname;
                     break;
-                case CommunicationType.TcpListen:
-                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Module_UNKNOWN;
+                case CommunicationType.TCP_Listen:
+                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Remote;
                     mCommunicationsHandler1.TCP_Listen_SetupCommunications(mSimulatorSettings.TCP_Port);
                     mCommunicationsHandler1.Remote1_Nickname = mSimulatorSettings.TCP_Remote_Nickname;
                     mCommunicationsHandler1.AutoTCPListenDisconnectTimeMS = mSimulatorSettings.AutoTCPListenDisconnectTimeMS;
                     break;
                 case CommunicationType.UDP:
-                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Module_UNKNOWN;
+                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Remote;
                     mCommunicationsHandler1.UDP_SetupCommunications(mSimulatorSettings.UDP_Receive_Port, mSimulatorSettings.UDP_Local_IP, mSimulatorSettings.UDP_Destination_Port, mSimulatorSettings.UDP_Remote_IP);
                     mCommunicationsHandler1.Remote1_Nickname = mSimulatorSettings.UDP_Remote_Nickname;
                     break;
-                case CommunicationType.SerialTransmitOnly:
-                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Module_UNKNOWN;
+                case CommunicationType.Serial:
+                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Remote;
                     mCommunicationsHandler1.Serial_SetupCommunications(mSimulatorSettings.Serial_Port_Name, mSimulatorSettings.Serial_BaudRate, mSimulatorSettings.Serial_DataBits, mSimulatorSettings.Serial_Parity, mSimulatorSettings.Serial_StopBits, mSimulatorSettings.Serial_Handshake);
                     mCommunicationsHandler1.Remote1_Nickname = mSimulatorSettings.Serial_Remote_Nickname;
                     break;
-                case CommunicationType.SerialTransmitToReceive:
-                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Module_1_Sending;
+                case CommunicationType.Serial_MITM:
+                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Device1;
                     mCommunicationsHandler1.Serial_SetupCommunications(mSimulatorSettings.Serial_Port_Name, mSimulatorSettings.Serial_BaudRate, mSimulatorSettings.Serial_DataBits, mSimulatorSettings.Serial_Parity, mSimulatorSettings.Serial_StopBits, mSimulatorSettings.Serial_Handshake);
                     mCommunicationsHandler1.Remote1_Nickname = mSimulatorSettings.Serial_Remote_Nickname;
-                    mCommunicationsHandler2.DeviceID = CommunicationsHandler.MessageSource.Module_2_Receiving;
+                    mCommunicationsHandler2.DeviceID = CommunicationsHandler.MessageSource.Device2;
                     mCommunicationsHandler2.Serial_SetupCommunications(mSimulatorSettings.Serial2_Port_Name, mSimulatorSettings.Serial_BaudRate, mSimulatorSettings.Serial_DataBits, mSimulatorSettings.Serial_Parity, mSimulatorSettings.Serial_StopBits, mSimulatorSettings.Serial_Handshake);
                     mCommunicationsHandler2.Remote1_Nickname = mSimulatorSettings.Serial2_Remote_Nickname;
                     break; ;
-                case CommunicationType.TcpSniffer:
-                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Module_1_Sending;
+                case CommunicationType.LAN_Sniffer:
+                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Device1;
                     // IPAddress.Parse throws FormatException if a device IP setting is not a valid
                     // address.
                     mCommunicationsHandler1.Device1IP = IPAddress.Parse(mSimulatorSettings.Device1_IP);
@@ -707,31 +707,31 @@ namespace CommunicationSimulator
                     mCommunicationsHandler1.ShowPings = mSimulatorSettings.Sniffer_ShowPings;
                     mCommunicationsHandler1.ShowSynAckFin = mSimulatorSettings.Sniffer_ShowSynAckFins;
                     break;
-                case CommunicationType.EtherCATSniffer:
-                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Module_1_Sending;
+                case CommunicationType.EtherCAT_Sniffer:
+                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Device1;
                     mCommunicationsHandler1.Remote1_Nickname = "";
                     break;
 
-                case CommunicationType.TcpMitm:
-                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Module_1_Sending;
+                case CommunicationType.TCP_MITM:
+                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Device1;
                     mCommunicationsHandler1.Remote1_Nickname = mSimulatorSettings.TCP_MITM_Device1_Nickname;
 
-                    mCommunicationsHandler2.DeviceID = CommunicationsHandler.MessageSource.Module_2_Receiving;
+                    mCommunicationsHandler2.DeviceID = CommunicationsHandler.MessageSource.Device2;
                     mCommunicationsHandler2.Remote1_Nickname = mSimulatorSettings.TCP_MITM_Device2_Nickname;
                     mCommunicationsHandler2.TCP_Connect_SetupCommunications(mSimulatorSettings.TCP_MITM_Device2_Connection_IP, mSimulatorSettings.TCP_MITM_Device2_Connection_Port);
 
                     mCommunicationsHandler1.TCP_Listen_SetupCommunications(mSimulatorSettings.TCP_MITM_Device1_Listen_Port);
                     break;
 
-                case CommunicationType.SerialReceiveOnly:
-                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Module_1_Sending;
+                case CommunicationType.Serial_Sniffer:
+                    mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Device1;
                     mCommunicationsHandler1.Serial_SetupCommunications(mSimulatorSettings.Serial_Port_Name,
                         mSimulatorSettings.Serial_BaudRate, mSimulatorSettings.Serial_DataBits,
                         mSimulatorSettings.Serial_Parity, mSimulatorSettings.Serial_StopBits,
                         mSimulatorSettings.Serial_Handshake);
                     mCommunicationsHandler1.Remote1_Nickname = mSimulatorSettings.Serial_Remote_Nickname;
 
-                    mCommunicationsHandler2.DeviceID = CommunicationsHandler.MessageSource.Module_2_Receiving;
+                    mCommunicationsHandler2.DeviceID = CommunicationsHandler.MessageSource.Device2;
                     mCommunicationsHandler2.Serial_SetupCommunications(mSimulatorSettings.Serial2_Port_Name,
                         mSimulatorSettings.Serial_BaudRate, mSimulatorSettings.Serial_DataBits,
                         mSimulatorSettings.Serial_Parity, mSimulatorSettings.Serial_StopBits,
@@ -752,31 +752,31 @@ namespace CommunicationSimulator
             UpdateSupportSystemsWithCurrentSettings(mCommunicationsHandler1, compileScripts, 1);
             UpdateSupportSystemsWithCurrentSettings(mCommunicationsHandler2, false, 2);
 
-            if ((mSimulatorSettings.Communication_Type == CommunicationType.TcpSniffer) && pickNetworkAdapterWindow != null)
+            if ((mSimulatorSettings.Communication_Type == CommunicationType.LAN_Sniffer) && pickNetworkAdapterWindow != null)
             {
                 // Sniffer modes start capture on the chosen adapter and return, so
                 // OpenCommunications is never called for them. pickNetworkAdapterWindow is
                 // non-null only when the adapter step above completed.
-                mCommunicationsHandler1.PCAP_StartCapturing(pcapAdapter.Device, CommunicationType.TcpSniffer);
+                mCommunicationsHandler1.PCAP_StartCapturing(pcapAdapter.Device, CommunicationType.LAN_Sniffer);
                 mPcapDevice = pcapAdapter.Device;
                 return;
             }
 
-            if ((mSimulatorSettings.Communication_Type == CommunicationType.EtherCATSniffer) && pickNetworkAdapterWindow != null)
+            if ((mSimulatorSettings.Communication_Type == CommunicationType.EtherCAT_Sniffer) && pickNetworkAdapterWindow != null)
             {
-                mCommunicationsHandler1.PCAP_StartCapturing(pcapAdapter.Device, CommunicationType.EtherCATSniffer);
+                mCommunicationsHandler1.PCAP_StartCapturing(pcapAdapter.Device, CommunicationType.EtherCAT_Sniffer);
                 mPcapDevice = pcapAdapter.Device;
                 return;
             }
 
-            if (mSimulatorSettings.Communication_Type is (CommunicationType.SerialTransmitToReceive or CommunicationType.SerialReceiveOnly))
+            if (mSimulatorSettings.Communication_Type is (CommunicationType.Serial_MITM or CommunicationType.Serial_Sniffer))
             {
                 // Both two-port serial modes need both handlers open.
                 mCommunicationsHandler1.OpenCommunications();
                 mCommunicationsHandler2.OpenCommunications();
                 return;
             }
-            else if (mSimulatorSettings.Communication_Type == CommunicationType.TcpMitm)
+            else if (mSimulatorSettings.Communication_Type == CommunicationType.TCP_MITM)
             {
                 mCommunicationsHandler1.OpenCommunications();
                 return;

@@ -12,11 +12,8 @@ using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Text;
 using System.Windows.Forms.VisualStyles;
-using Tx;
 using Common_DataTypes;
 using Common_UI;
-using Common_UI.Configuration;
-using SerialCommunication;
 using System.Management;
 using System.Net.Sockets;
 using System.Net;
@@ -25,7 +22,6 @@ using SequenceHandlerSystem;
 using FilterHandlerSystem;
 using MessageHandlerSystem;
 using Common_Win_UI;
-using CommunicationSimulator.Datatypes;
 using System.ComponentModel;
 using CanCommunication;
 using System.Reflection;
@@ -66,7 +62,7 @@ namespace CommunicationSimulator
 
                     break;
 
-                case Common.CommunicationType.SerialLoopTest:
+                case Common.CommunicationType.Serial_Sniffer:
 
                     if (CommunicationIndex == 1)
                     {
@@ -80,19 +76,19 @@ namespace CommunicationSimulator
 
                     break;
 
-                case Common.CommunicationType.TCP_Client:
+                case Common.CommunicationType.TCP_Connect:
 
                     communicationsHelper.Remote1_Nickname = mSimulatorSettings.TCP_Remote_Nickname;
 
                     break;
 
-                case Common.CommunicationType.TCP_Server:
+                case Common.CommunicationType.TCP_Listen:
 
                     communicationsHelper.Remote1_Nickname = mSimulatorSettings.TCP_Remote_Nickname;
 
                     break;
 
-                case Common.CommunicationType.TCP_SnifferInterceptor:
+                case Common.CommunicationType.LAN_Sniffer:
 
                     communicationsHelper.Remote1_Nickname = mSimulatorSettings.Device1_Nickname;
 
@@ -214,14 +210,14 @@ namespace CommunicationSimulator
         {
             switch (connectionArgs.connectionEventTypes)
             {
-                case ConnectionEventTypes.ConnectionMade:
+                case ConnectionEventTypes.Opened:
 
                     mCommunicationsDockableWindow.AppendTextToLog(GenerateMessageHeader("SYSTEM", DateTime.Now) + connectionArgs.Message + Environment.NewLine);
 
                     // In SerialLoopTest and TCP_SnifferInterceptor modes, the send and sequence
                     // controls are left as they were.
-                    if ((mSimulatorSettings.Communication_Type != Common.CommunicationType.SerialLoopTest) &&
-                       (mSimulatorSettings.Communication_Type != Common.CommunicationType.TCP_SnifferInterceptor))
+                    if ((mSimulatorSettings.Communication_Type != Common.CommunicationType.Serial_Sniffer) &&
+                       (mSimulatorSettings.Communication_Type != Common.CommunicationType.LAN_Sniffer))
                     {
                         ThreadHelpers.EnableControl(this, mCommunicationsDockableWindow.SendButton, true);
                         ThreadHelpers.EnableControl(this, mCommunicationsDockableWindow.RepeatButton, true);
@@ -230,7 +226,7 @@ namespace CommunicationSimulator
                         ThreadHelpers.EnableToolStripItem(this, mSequenceBuilderDockableWindow.StopButton, false);
                     }
 
-                    if (mSimulatorSettings.Communication_Type == Common.CommunicationType.Can)
+                    if (mSimulatorSettings.Communication_Type == Common.CommunicationType.CAN)
                     {
                         // CAN capabilities come from the channel numbers reported by handler 1's
                         // device. The three repeat timers start after that.
@@ -245,7 +241,7 @@ namespace CommunicationSimulator
                     // CommunicationsHandler on every ConnectionMade, not only in TCP_Loop. In
                     // TCP_Loop, Device1 connecting opens handler 2, so the two sides come up one
                     // after the other.
-                    if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_Loop)
+                    if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_MITM)
                          & ((CommunicationsHandler)sender).DeviceID == CommunicationsHandler.MessageSource.Device1)
                     {
                         mCommunicationsHandler2.OpenCommunications();
@@ -253,7 +249,7 @@ namespace CommunicationSimulator
 
                     // The man-in-the-middle line is logged only when the second side, Device2, has
                     // connected.
-                    if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_Loop)
+                    if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_MITM)
                         & ((CommunicationsHandler)sender).DeviceID == CommunicationsHandler.MessageSource.Device2)
                     {
                         mCommunicationsDockableWindow.AppendTextToLog(
@@ -276,7 +272,7 @@ namespace CommunicationSimulator
                     ConnectionMadeCallScriptEvent();
 
                     break;
-                case ConnectionEventTypes.ConnectingFailure:
+                case ConnectionEventTypes.Error:
 
                     mCommunicationsDockableWindow.AppendTextToLog(GenerateMessageHeader("SYSTEM", DateTime.Now) + connectionArgs.Message + Environment.NewLine);
 
@@ -299,7 +295,7 @@ namespace CommunicationSimulator
 
                     break;
 
-                case ConnectionEventTypes.ConnectionClosed:
+                case ConnectionEventTypes.Closed:
 
                     mCommunicationsDockableWindow.AppendTextToLog(GenerateMessageHeader("SYSTEM", DateTime.Now) + connectionArgs.Message + Environment.NewLine);
 
@@ -321,7 +317,7 @@ namespace CommunicationSimulator
 
                     break;
 
-                case ConnectionEventTypes.ConnectionLost:
+                case ConnectionEventTypes.ForcedClosed:
 
                     mCommunicationsDockableWindow.AppendTextToLog(GenerateMessageHeader("SYSTEM", DateTime.Now) + connectionArgs.Message + Environment.NewLine);
 
@@ -338,7 +334,7 @@ namespace CommunicationSimulator
                     // Close/Disconnect button is disabled.
                     if (connectionArgs.errorCode != 10048)
                     {
-                        if (mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_Server)
+                        if (mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_Listen)
                         {
                             if (toolStripButtonCloseDisconnect.Enabled == false)
                             {
@@ -349,7 +345,7 @@ namespace CommunicationSimulator
 
                     if (connectionArgs.errorCode != 10048)
                     {
-                        if (mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_Loop)
+                        if (mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_MITM)
                         {
                             if (toolStripButtonCloseDisconnect.Enabled == false)
                             {
@@ -359,7 +355,7 @@ namespace CommunicationSimulator
                     }
                     break;
 
-                case ConnectionEventTypes.PortsAlreadyOpen:
+                case ConnectionEventTypes.Listening:
 
                     mCommunicationsDockableWindow.AppendTextToLog(GenerateMessageHeader("SYSTEM", DateTime.Now) + connectionArgs.Message + Environment.NewLine);
 
@@ -370,7 +366,7 @@ namespace CommunicationSimulator
 
                     break;
 
-                case ConnectionEventTypes.PortInUse:
+                case ConnectionEventTypes.ConnectionTimeout:
 
                     // Communications are closed before logging and resetting the controls to the
                     // disconnected state.
@@ -402,7 +398,7 @@ namespace CommunicationSimulator
             {
                 switch (mSimulatorSettings.Message_Window_Converter)
                 {
-                    case MessageWindowConverter.StringConverter:
+                    case MessageWindowConverter.Ascii:
 
                         tempString = Common.Utilities.ByteArrayToString(messagePacket.Data);
 
@@ -419,13 +415,13 @@ namespace CommunicationSimulator
 
                         break;
 
-                    case MessageWindowConverter.HexConverter:
+                    case MessageWindowConverter.Hex:
 
                         tempString = Common.Utilities.ByteArrayToHexString(messagePacket.Data);
 
                         break;
 
-                    case MessageWindowConverter.ScriptConverter:
+                    case MessageWindowConverter.Script:
 
                         tempString = MessageWindowConverterViaScript(messagePacket.Data);
 
@@ -473,7 +469,7 @@ namespace CommunicationSimulator
         {
             CommunicationsHandler commsHelper = ((CommunicationsHandler)sender);
 
-            if (mSimulatorSettings.Receive_End_Mode == ReceiveTermMode.UserScriptMode)
+            if (mSimulatorSettings.Receive_End_Mode == ReceiveTermMode.Script)
             {
                 object[] paramters = new object[] { packet };
 
@@ -515,7 +511,7 @@ namespace CommunicationSimulator
             // In TCP_Loop, Device1 data is forwarded only once handler 2 is open, and Device2 data
             // only while handler 1 is open. Only the Device1-to-Device2 direction resets the
             // heartbeat timer.
-            if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_Loop)
+            if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_MITM)
              & (mCommunicationsHandler1.PortsAlreadyOpen))
             {
                 if ((commsHelper.DeviceID == CommunicationsHandler.MessageSource.Device1) &
@@ -532,7 +528,7 @@ namespace CommunicationSimulator
             }
 
             // UDP interception forwards in either direction only while both handlers are open.
-            if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.Udp_SnifferInterceptor)
+            if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.Serial_MITM)
               & (mCommunicationsHandler1.PortsAlreadyOpen)
               & (mCommunicationsHandler2.PortsAlreadyOpen))
             {
@@ -571,9 +567,9 @@ namespace CommunicationSimulator
             {
                 List<string> headerParts = new List<string>();
 
-                bool isEcho = messageSource == CommunicationsHandler.MessageSource.Unknown;
+                bool isEcho = messageSource == CommunicationsHandler.MessageSource.Remote;
 
-                if (messageSource == CommunicationsHandler.MessageSource.Unknown && mSimulatorSettings.UDP_PrintSenderIP)
+                if (messageSource == CommunicationsHandler.MessageSource.Remote && mSimulatorSettings.UDP_PrintSenderIP)
                 {
                     headerParts.Add("Sender=" + (messagePacket.DataPacket.SourceIP == null ? "unknown" : messagePacket.DataPacket.SourceIP.ToString()));
                 }
@@ -649,7 +645,7 @@ namespace CommunicationSimulator
             {
                 if (mSimulatorSettings.Auto_Respond == true)
                 {
-                    if ((mSimulatorSettings.Communication_Type != Common.CommunicationType.TCP_SnifferInterceptor) && (mSimulatorSettings.Communication_Type != Common.CommunicationType.SerialLoopTest))
+                    if ((mSimulatorSettings.Communication_Type != Common.CommunicationType.LAN_Sniffer) && (mSimulatorSettings.Communication_Type != Common.CommunicationType.Serial_Sniffer))
                     {
                         byte[] autoResponseBytes = null;
 
@@ -689,9 +685,9 @@ namespace CommunicationSimulator
 
                                 // The sent response goes through the filters as AutoResponse, so
                                 // filters can hide auto-responses from the log as well.
-                                autoResponsePacket = mFilterHandlerSystem.Filter(autoResponsePacket, mSimulatorSettings.Bracket_DataType, CommunicationsHandler.MessageSource.AutoResponse, mSimulatorSettings.FilterSystemEnabled);
+                                autoResponsePacket = mFilterHandlerSystem.Filter(autoResponsePacket, mSimulatorSettings.Bracket_DataType, CommunicationsHandler.MessageSource.Local, mSimulatorSettings.FilterSystemEnabled);
 
-                                PrintMessagePacketToOutputWindow(autoResponsePacket, CommunicationsHandler.MessageSource.AutoResponse);
+                                PrintMessagePacketToOutputWindow(autoResponsePacket, CommunicationsHandler.MessageSource.Local);
                             }
                             else
                             {
@@ -709,15 +705,15 @@ namespace CommunicationSimulator
         /// </summary>
         private void DetermineIfPostMesseageLineShouldBeAddedToLog(MessagePacket receivedMessagePacket, CommunicationsHandler.MessageSource messageSource)
         {
-            if ((messageSource == CommunicationsHandler.MessageSource.AutoResponse) & (mSimulatorSettings.BlankLineAfter == CRPoints.AutoResponse))
+            if ((messageSource == CommunicationsHandler.MessageSource.Local) & (mSimulatorSettings.BlankLineAfter == CRPoints.Local))
             {
                 mCommunicationsDockableWindow.AppendTextToLog(Environment.NewLine);
             }
-            else if ((messageSource == CommunicationsHandler.MessageSource.Unknown) & (mSimulatorSettings.BlankLineAfter == CRPoints.Sequence))
+            else if ((messageSource == CommunicationsHandler.MessageSource.Remote) & (mSimulatorSettings.BlankLineAfter == CRPoints.Remote))
             {
                 mCommunicationsDockableWindow.AppendTextToLog(Environment.NewLine);
             }
-            else if (mSimulatorSettings.BlankLineAfter == CRPoints.Any)
+            else if (mSimulatorSettings.BlankLineAfter == CRPoints.All)
             {
                 mCommunicationsDockableWindow.AppendTextToLog(Environment.NewLine);
             }
@@ -729,25 +725,25 @@ namespace CommunicationSimulator
                 if ((mSimulatorSettings.Serial_Remote_Nickname == receivedMessagePacket.DataPacket.DeviceNickname) ||
                    (mSimulatorSettings.Device1_Nickname == receivedMessagePacket.DataPacket.DeviceNickname))
                 {
-                    if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.SerialLoopTest) ||
-                       (mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_Loop) ||
-                       (mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_SnifferInterceptor) ||
-                       (mSimulatorSettings.Communication_Type == Common.CommunicationType.Udp_SnifferInterceptor))
+                    if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.Serial_Sniffer) ||
+                       (mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_MITM) ||
+                       (mSimulatorSettings.Communication_Type == Common.CommunicationType.LAN_Sniffer) ||
+                       (mSimulatorSettings.Communication_Type == Common.CommunicationType.Serial_MITM))
                     {
                         mCommunicationsDockableWindow.AppendTextToLog(Environment.NewLine);
                     }
                 }
             }
 
-            if (mSimulatorSettings.BlankLineAfter == CRPoints.Device2)
+            if (mSimulatorSettings.BlankLineAfter == CRPoints.Deivce2)
             {
                 if ((mSimulatorSettings.Serial2_Remote_Nickname == receivedMessagePacket.DataPacket.DeviceNickname) ||
                    (mSimulatorSettings.Device2_Nickname == receivedMessagePacket.DataPacket.DeviceNickname))
                 {
-                    if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.SerialLoopTest) ||
-                       (mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_Loop) ||
-                       (mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_SnifferInterceptor) ||
-                       (mSimulatorSettings.Communication_Type == Common.CommunicationType.Udp_SnifferInterceptor))
+                    if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.Serial_Sniffer) ||
+                       (mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_MITM) ||
+                       (mSimulatorSettings.Communication_Type == Common.CommunicationType.LAN_Sniffer) ||
+                       (mSimulatorSettings.Communication_Type == Common.CommunicationType.Serial_MITM))
                     {
                         mCommunicationsDockableWindow.AppendTextToLog(Environment.NewLine);
                     }

@@ -39,7 +39,7 @@ namespace CommunicationSimulator
                     messageSource = CommunicationsHandler.MessageSource.Remote;
                     mMessageTracerDockableWindow.CommandAndResponsesHandler.CurrentResponse = receivedMessagePacket;
                     break;
-                case CommunicationType.DualSerial:
+                case CommunicationType.Serial_Sniffer:
                     // The sender must be a CommunicationsHandler here; the cast throws otherwise.
                     messageSource = ((CommunicationsHandler)sender).DeviceID;
                     if (messageSource == CommunicationsHandler.MessageSource.Device1)
@@ -51,15 +51,15 @@ namespace CommunicationSimulator
                         mMessageTracerDockableWindow.CommandAndResponsesHandler.CurrentResponse = receivedMessagePacket;
                     }
                     break;
-                case CommunicationType.TCPListen:
+                case CommunicationType.TCP_Listen:
                     messageSource = CommunicationsHandler.MessageSource.Remote;
                     mMessageTracerDockableWindow.CommandAndResponsesHandler.CurrentResponse = receivedMessagePacket;
                     break;
-                case CommunicationType.TCPConnect:
+                case CommunicationType.TCP_Connect:
                     messageSource = CommunicationsHandler.MessageSource.Remote;
                     mMessageTracerDockableWindow.CommandAndResponsesHandler.CurrentResponse = receivedMessagePacket;
                     break;
-                case CommunicationType.LANSniffer:
+                case CommunicationType.LAN_Sniffer:
                     // The source IP is compared as text with the configured Device1_IP, so both
                     // must use the same notation. Any other source, including a third host, counts
                     // as Device2.
@@ -82,7 +82,7 @@ namespace CommunicationSimulator
                     break;
                 // The MITM modes always return Device1. Only the tracer slot follows the sending
                 // handler: Device1 traffic is the command, anything else is the response.
-                case CommunicationType.MITMSerial:
+                case CommunicationType.Serial_MITM:
                     messageSource = CommunicationsHandler.MessageSource.Device1;
                     if (((CommunicationsHandler)sender).DeviceID == CommunicationsHandler.MessageSource.Device1)
                     {
@@ -93,7 +93,7 @@ namespace CommunicationSimulator
                         mMessageTracerDockableWindow.CommandAndResponsesHandler.CurrentResponse = receivedMessagePacket;
                     }
                     break;
-                case CommunicationType.MITMTCP:
+                case CommunicationType.TCP_MITM:
                     messageSource = CommunicationsHandler.MessageSource.Device1;
                     if (((CommunicationsHandler)sender).DeviceID == CommunicationsHandler.MessageSource.Device1)
                     {
@@ -249,11 +249,11 @@ namespace CommunicationSimulator
             // handlers are still closed.
             try
             {
-                if (mSimulatorSettings.Communication_Type == CommunicationType.LANSniffer)
+                if (mSimulatorSettings.Communication_Type == CommunicationType.LAN_Sniffer)
                 {
                     mCommunicationsHandler1.PCAP_StopCapturing(mPcapDevice);
                 }
-                else if (mSimulatorSettings.Communication_Type == CommunicationType.EtherCATSniffer)
+                else if (mSimulatorSettings.Communication_Type == CommunicationType.EtherCAT_Sniffer)
                 {
                     mCommunicationsHandler1.PCAP_StopCapturing(mPcapDevice);                    
                 }
@@ -333,10 +333,10 @@ namespace CommunicationSimulator
                 switch (mSimulatorSettings.Send_Box_Converter)
                 {
                     // String to data bytes based on selected settings for send box converters
-                    case SendBoxConverter.String:
+                    case SendBoxConverter.Ascii:
                         OutBytes = mStandardStringEncoder.GetBytes(ParsedString);
                         break;
-                    case SendBoxConverter.HexString:
+                    case SendBoxConverter.Hex:
                         // Spaces and dashes are separators and are removed before counting. For
                         // example, "0A 1B-2C" counts 6 digits and gives 3 bytes, while "0A1"
                         // counts 3 digits and is rejected.
@@ -357,7 +357,7 @@ namespace CommunicationSimulator
 
                         OutBytes = Common.Utilities.HexStringToByteArray(ParsedString);
                         break;
-                    case SendBoxConverter.ScriptString:
+                    case SendBoxConverter.Script:
                         OutBytes = mMessageHandler.SendBoxConverterViaScript(ParsedString);
                         break;
                     default:
@@ -376,8 +376,8 @@ namespace CommunicationSimulator
                 OutMessageTimeStamp = DateTime.Now;
 
                 /// D - Send data based on communication type
-                if ((mSimulatorSettings.Communication_Type != CommunicationType.MITMSerial &&
-                     mSimulatorSettings.Communication_Type != CommunicationType.MITMTCP) ||
+                if ((mSimulatorSettings.Communication_Type != CommunicationType.Serial_MITM &&
+                     mSimulatorSettings.Communication_Type != CommunicationType.TCP_MITM) ||
                     ((Control.ModifierKeys & Keys.Control) != 0))
                 {
                     // Terminators are appended before the log packet is built, so the log shows
@@ -435,12 +435,12 @@ namespace CommunicationSimulator
                 // In TCPConnect mode TCP_Remote_IP is left hidden, and in TCPListen mode
                 // AutoTCPListenDisconnectTimeMS is left hidden, even though their category is
                 // exposed.
-                if ((css.Communication_Type == CommunicationType.TCPConnect) &&
+                if ((css.Communication_Type == CommunicationType.TCP_Connect) &&
                     (pd.Name == "TCP_Remote_IP"))
                 {
                     return;
                 }
-                if ((css.Communication_Type == CommunicationType.TCPListen) &&
+                if ((css.Communication_Type == CommunicationType.TCP_Listen) &&
                     (pd.Name == "AutoTCPListenDisconnectTimeMS"))
                 {
                     return;
@@ -480,7 +480,7 @@ namespace CommunicationSimulator
                 switch(mSimulatorSettings.Communication_Type)
                 {
 
-                    case CommunicationType.TCPListen:
+                    case CommunicationType.TCP_Listen:
                         IfInCatagoryMakeBrowsable(css, "Simulator Settings", pd);
                         IfInCatagoryMakeBrowsable(css, "TCP Settings", pd);
                         IfInCatagoryMakeBrowsable(css, "Send And Auto Response Settings", pd);
@@ -489,7 +489,7 @@ namespace CommunicationSimulator
                         IfInCatagoryMakeBrowsable(css, "Message Termination", pd);
                         IfInCatagoryMakeBrowsable(css, "Heartbeat Settings", pd);
                         break;
-                    case CommunicationType.TCPConnect:
+                    case CommunicationType.TCP_Connect:
                         IfInCatagoryMakeBrowsable(css, "Simulator Settings", pd);
                         IfInCatagoryMakeBrowsable(css, "TCP Settings", pd);
                         IfInCatagoryMakeBrowsable(css, "Send And Auto Response Settings", pd);
@@ -516,7 +516,7 @@ namespace CommunicationSimulator
                         IfInCatagoryMakeBrowsable(css, "Message Termination", pd);
                         IfInCatagoryMakeBrowsable(css, "Heartbeat Settings", pd);
                         break;
-                    case CommunicationType.DualSerial:
+                    case CommunicationType.Serial_Sniffer:
                         IfInCatagoryMakeBrowsable(css, "Simulator Settings", pd);
                         IfInCatagoryMakeBrowsable(css, "Primary Serial Port Settings", pd);
                         IfInCatagoryMakeBrowsable(css, "Secondary Serial Port Settings", pd);                        
@@ -525,7 +525,7 @@ namespace CommunicationSimulator
                         IfInCatagoryMakeBrowsable(css, "Auto Response System", pd);
                         IfInCatagoryMakeBrowsable(css, "Message Termination", pd);
                         break;
-                    case CommunicationType.LANSniffer:
+                    case CommunicationType.LAN_Sniffer:
                         IfInCatagoryMakeBrowsable(css, "Simulator Settings", pd);
                         IfInCatagoryMakeBrowsable(css, "LAN Sniffer Settings", pd);
                         IfInCatagoryMakeBrowsable(css, "Send And Auto Response Settings", pd);
@@ -533,11 +533,11 @@ namespace CommunicationSimulator
                         IfInCatagoryMakeBrowsable(css, "Auto Response System", pd);
                         IfInCatagoryMakeBrowsable(css, "Message Termination", pd);
                         break;
-                    case CommunicationType.EtherCATSniffer:
+                    case CommunicationType.EtherCAT_Sniffer:
                         IfInCatagoryMakeBrowsable(css, "Simulator Settings", pd);
                         IfInCatagoryMakeBrowsable(css, "EtherCAT Sniffer Settings", pd);
                         break;
-                    case CommunicationType.MITMSerial:
+                    case CommunicationType.TCP_MITM:
                         IfInCatagoryMakeBrowsable(css, "Simulator Settings", pd);
                         IfInCatagoryMakeBrowsable(css, "MITM Settings", pd);
                         IfInCatagoryMakeBrowsable(css, "Send And Auto Response Settings", pd);
@@ -546,7 +546,7 @@ namespace CommunicationSimulator
                         IfInCatagoryMakeBrowsable(css, "Message Termination", pd);
                         IfInCatagoryMakeBrowsable(css, "Heartbeat Settings", pd);
                         break;
-                    case CommunicationType.MITMTCP:
+                    case CommunicationType.Serial_MITM:
                         IfInCatagoryMakeBrowsable(css, "Simulator Settings", pd);
                         IfInCatagoryMakeBrowsable(css, "Primary Serial Port Settings", pd);
                         IfInCatagoryMakeBrowsable(css, "Secondary Serial Port Settings", pd);

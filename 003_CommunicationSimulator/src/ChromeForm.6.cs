@@ -19,7 +19,6 @@ using Common.HelperClasses;
 using Common_DataTypes;
 using Common_UI;
 using MessageHandlerSystem;
-using Crc;
 using ScriptingHandlerSystem;
 using AIAgent;
 
@@ -299,8 +298,8 @@ namespace CommunicationSimulator
 		{
 			SaveDesktopLayout();
 			StopRepeat();
-			if (mSimulatorSettings.Communication_Type == CommunicationType.PCAP_Live ||
-				mSimulatorSettings.Communication_Type == CommunicationType.PCAP_File)
+			if (mSimulatorSettings.Communication_Type == CommunicationType.LAN_Sniffer ||
+				mSimulatorSettings.Communication_Type == CommunicationType.EtherCAT_Sniffer)
 			{
 				mCommunicationsHandler1.PCAP_StopCapturing(mPcapDevice);
 			}
@@ -455,7 +454,7 @@ namespace CommunicationSimulator
 			// mStandardStringEncoder, and whitespace is optionally shown in brackets.
 			byte[] tBytesInBuffer = mCommunicationsHandler1.DumpBuffer();
 			string tDumpString = "";
-			if (mSimulatorSettings.Message_Window_Converter == MessageWindowConverter.UseByteForByte)
+			if (mSimulatorSettings.Message_Window_Converter == MessageWindowConverter.Hex)
 			{
 				tDumpString = Utilities.ByteArrayToHexString(tBytesInBuffer);
 			}

@@ -95,7 +95,7 @@ namespace CommunicationSimulator
             // The same multicast group and port are used on both sides, so every running copy
             // shares one channel for variable sync.
             mCommunicationsHandlerVariablesynchroniser.UDP_SetupCommunications(20000, "224.0.0.200", 20000, "224.0.0.200");
-            mCommunicationsHandlerVariablesynchroniser.ReceiveTermMode = ReceiveTermMode.Complete_Messages;
+            mCommunicationsHandlerVariablesynchroniser.ReceiveTermMode = ReceiveTermMode.Packet;
             mCommunicationsHandlerVariablesynchroniser.MessageReceived += MCommunicationsHandlerVariablesynchroniser_MessageReceived;
 
             mCommunicationsHandler1 = new CommunicationsHandler();
@@ -177,11 +177,11 @@ namespace CommunicationSimulator
             // between start and stop.
             if ((sender as ToolStripButton).Checked)
             {
-                mMessageHandler.UserPressedStartStopToolbarButtonViaScript(StartStopNotification.STARTED);
+                mMessageHandler.UserPressedStartStopToolbarButtonViaScript(StartStopNotification.Start);
             }
             else
             {
-                mMessageHandler.UserPressedStartStopToolbarButtonViaScript(StartStopNotification.STOPED);
+                mMessageHandler.UserPressedStartStopToolbarButtonViaScript(StartStopNotification.Stop);
             }
         }
 
@@ -328,16 +328,16 @@ namespace CommunicationSimulator
                 {
                     switch (dataType)
                     {
-                        case CanBusDataType.Hex:
+                        case CanBusDataType.RawHex:
                             // Hex that fails the check is not an error: tmpData stays empty and
                             // dlc zero bytes are sent.
                             if(Utilities.HexStringCheckIfValid(dataString))
                                 tmpData = Utilities.HexStringToByteArray(dataString);
                             break;
-                        case CanBusDataType.Decimal:
+                        case CanBusDataType.RawDec:
                             tmpData = Utilities.DecStringToByteArray(dataString);
                             break;
-                        case CanBusDataType.Bit_M:
+                        case CanBusDataType.RawBin:
                             dataString = dataString.Replace("-", "").Replace(" ", "");
                             // Character i lands on bit i + startBit, where bit 0 is the least
                             // significant bit of byte 0. Any character other than '1' gives 0.
@@ -356,7 +356,7 @@ namespace CommunicationSimulator
                             // shift below from moving the bits a second time.
                             startBit = 0;
                             break;
-                        case CanBusDataType.Bit_L:
+                        case CanBusDataType.RawBit:
                             dataString = dataString.Replace("-", "").Replace(" ", "");
                             var arrayBitLtoR = new BitArray(dlc * 8);
 
@@ -369,7 +369,7 @@ namespace CommunicationSimulator
                             arrayBitLtoR.CopyTo(tmpData, 0);
                             startBit = 0;
                             break;
-                        case CanBusDataType.FLOAT:
+                        case CanBusDataType.Float32:
                             // Physical to raw value is raw = (value - Offset) / Gain; for example,
                             // value 100, Offset 20 and Gain 0.5 give 160. Convert.ToSingle(string)
                             // parses with the current culture's decimal separator.
@@ -379,42 +379,42 @@ namespace CommunicationSimulator
                                 Array.Reverse(tmpData);
                             }
                             break;
-                        case CanBusDataType.DOUBLE:
+                        case CanBusDataType.Float64:
                             tmpData = BitConverter.GetBytes((Convert.ToDouble(dataString) - canTxMessage.Offset) / canTxMessage.Gain);
                             if (byteOrder == "MSB")
                             {
                                 Array.Reverse(tmpData);
                             }
                             break;
-                        case CanBusDataType.INT64:
+                        case CanBusDataType.SInt64:
                             tmpData = BitConverter.GetBytes(Convert.ToInt64((Convert.ToDouble(dataString) - canTxMessage.Offset) / canTxMessage.Gain));
                             if (byteOrder == "MSB")
                             {
                                 Array.Reverse(tmpData);
                             }
                             break;
-                        case CanBusDataType.UINT64:
+                        case CanBusDataType.UInt64:
                             tmpData = BitConverter.GetBytes(Convert.ToUInt64((Convert.ToDouble(dataString) - canTxMessage.Offset) / canTxMessage.Gain));
                             if (byteOrder == "MSB")
                             {
                                 Array.Reverse(tmpData);
                             }
                             break;
-                        case CanBusDataType.INT32:
+                        case CanBusDataType.SInt32:
                             tmpData = BitConverter.GetBytes(Convert.ToInt32((Convert.ToSingle(dataString) - canTxMessage.Offset) / canTxMessage.Gain));
                             if (byteOrder == "MSB")
                             {
                                 Array.Reverse(tmpData);
                             }
                             break;
-                        case CanBusDataType.UINT32:
+                        case CanBusDataType.UInt32:
                             tmpData = BitConverter.GetBytes(Convert.ToUInt32((Convert.ToSingle(dataString) - canTxMessage.Offset) / canTxMessage.Gain));
                             if (byteOrder == "MSB")
                             {
                                 Array.Reverse(tmpData);
                             }
                             break;
-                        case CanBusDataType.INT16:
+                        case CanBusDataType.SInt16:
                             // With raw 160, the bytes are A0 00 on a little-endian machine, or 00
                             // A0 with MSB. Convert rounds to the nearest integer with halves to
                             // even. It throws OverflowException outside the type's range, for
@@ -425,22 +425,22 @@ namespace CommunicationSimulator
                                 Array.Reverse(tmpData);
                             }
                             break;
-                        case CanBusDataType.UINT16:
+                        case CanBusDataType.UInt16:
                             tmpData = BitConverter.GetBytes(Convert.ToUInt16((Convert.ToSingle(dataString) - canTxMessage.Offset) / canTxMessage.Gain));
                             if (byteOrder == "MSB")
                             {
                                 Array.Reverse(tmpData);
                             }
                             break;
-                        case CanBusDataType.Sbyte:
+                        case CanBusDataType.SInt8:
                             var sByteData = Convert.ToSByte((Convert.ToSingle(dataString) - canTxMessage.Offset) / canTxMessage.Gain);
                             tmpData = new[] { (byte)sByteData };
                             break;
-                        case CanBusDataType.Byte:
+                        case CanBusDataType.UInt8:
                             var byteData = Convert.ToByte((Convert.ToSingle(dataString) - canTxMessage.Offset) / canTxMessage.Gain);
                             tmpData = new[] { byteData };
                             break;
-                        case CanBusDataType.ASCII:
+                        case CanBusDataType.Ascii:
                             tmpData = Utilities.StringToByteArray(dataString);
                             // Text keeps its typed order for MSB and is reversed for LSB, the
                             // opposite of the numeric cases.
@@ -689,7 +689,7 @@ namespace CommunicationSimulator
             toolStripStatusLabel_IpAddresses.Text = "Local IPs:   " + NetworkTools.GetLocalIpAddressesAsString("  -  "); ;
 
             // Show Jitter Alert Messages
-            if (SystemInformation.PowerStatus.PowerLineStatus == PowerLineStatus.Offline)
+            if (OnBatteryPower)
             {
                 toolStripStatusLabel_PowerStatus.Text = @"Warning: On Battery Power";
                 toolStripStatusLabel_PowerStatus.BackColor = Color.Yellow;
@@ -707,7 +707,7 @@ namespace CommunicationSimulator
         private void MHeartbeatMessageTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // Heartbeats go out only in TCP modes, through the second handler.
-            if (mSimulatorSettings.Communication_Type == CommunicationType.TCP_SERVER || mSimulatorSettings.Communication_Type == CommunicationType.TCP_CLIENT)
+            if (mSimulatorSettings.Communication_Type == CommunicationType.TCP_Listen || mSimulatorSettings.Communication_Type == CommunicationType.TCP_Connect)
             {
                 mCommunicationsHandler2.SendData(Utilities.StringToByteArray(mMessageHandler.ReplaceAllTokensInString(mSimulatorSettings.Heartbeat_Message, mSimulatorSettings.Bracket_DataType)));
                 if (mSimulatorSettings.Heartbeat_Message_Timeout > 0)
@@ -784,7 +784,8 @@ namespace CommunicationSimulator
         private void CleanUpTempFiles()
         {
             // Find the PIDs of all running simulator instances
-            var activeCsPids = Process.GetProcesses().Where(p => p.ProcessName.Contains("CommunicationSimulator")).Select(p => p.Id).ToList();
+            // A process that exits while the list is read has no name any more, and is skipped.
+            var activeCsPids = Process.GetProcesses().Where(p => { try { return p.ProcessName.Contains("CommunicationSimulator"); } catch (InvalidOperationException) { return false; } }).Select(p => p.Id).ToList();
 
             // If the temp folder exists, look for folders
             if (Directory.Exists(mAppTempFolderPath))

@@ -4,8 +4,6 @@ using Newtonsoft.Json;
 using SequenceHandlerSystem;
 using MessageHandlerSystem;
 using CommunicationsHandlerSystem;
-using CommunicationsHandlerSystem.Forms;
-using static CommunicationsHandlerSystem.SimulatorUtilities;
 using CanCommunication;
 using System.Drawing.Design;
 

@@ -32,13 +32,13 @@ namespace CommunicationSimulator
             {
                 switch (dataType)
                 {
-                    case CanBusDataType.Hex:
+                    case CanBusDataType.RawHex:
                         result = databytes.ByteArrayToHexString();
                         break;
-                    case CanBusDataType.DecimalByteArray:
+                    case CanBusDataType.RawDec:
                         result = databytes.ByteArrayToDecString(" ");
                         break;
-                    case CanBusDataType.Double:
+                    case CanBusDataType.Float64:
                         if (length == 8)
                         {
                             if (ByteOrder == CanBusByteOrder.MSB)
@@ -48,17 +48,17 @@ namespace CommunicationSimulator
                                 // 0x00} as UInt16 is 1 as LSB and 256 as MSB.
                                 Array.Reverse(databytes);
                             }
-                            result += BitConverter.ToDouble(databytes).ToString();
+                            result += BitConverter.ToDouble(databytes, 0).ToString();
                         }
                         break;
-                    case CanBusDataType.Int64:
+                    case CanBusDataType.SInt64:
                         if (length == 8)
                         {
                             if (ByteOrder == CanBusByteOrder.MSB)
                             {
                                 Array.Reverse(databytes);
                             }
-                            result += BitConverter.ToInt64(databytes).ToString();
+                            result += BitConverter.ToInt64(databytes, 0).ToString();
                         }
                         break;
                     case CanBusDataType.UInt64:
@@ -68,27 +68,27 @@ namespace CommunicationSimulator
                             {
                                 Array.Reverse(databytes);
                             }
-                            result += BitConverter.ToUInt64(databytes).ToString();
+                            result += BitConverter.ToUInt64(databytes, 0).ToString();
                         }
                         break;
-                    case CanBusDataType.Single:
+                    case CanBusDataType.Float32:
                         if (length == 4)
                         {
                             if (ByteOrder == CanBusByteOrder.MSB)
                             {
                                 Array.Reverse(databytes);
                             }
-                            result += BitConverter.ToSingle(databytes).ToString();
+                            result += BitConverter.ToSingle(databytes, 0).ToString();
                         }
                         break;
-                    case CanBusDataType.Int32:
+                    case CanBusDataType.SInt32:
                         if (length == 4)
                         {
                             if (ByteOrder == CanBusByteOrder.MSB)
                             {
                                 Array.Reverse(databytes);
                             }
-                            result += BitConverter.ToInt32(databytes).ToString();
+                            result += BitConverter.ToInt32(databytes, 0).ToString();
                         }
                         break;
                     case CanBusDataType.UInt32:
@@ -98,17 +98,17 @@ namespace CommunicationSimulator
                             {
                                 Array.Reverse(databytes);
                             }
-                            result += BitConverter.ToUInt32(databytes).ToString();
+                            result += BitConverter.ToUInt32(databytes, 0).ToString();
                         }
                         break;
-                    case CanBusDataType.Int16:
+                    case CanBusDataType.SInt16:
                         if (length == 2)
                         {
                             if (ByteOrder == CanBusByteOrder.MSB)
                             {
                                 Array.Reverse(databytes);
                             }
-                            result += BitConverter.ToInt16(databytes).ToString();
+                            result += BitConverter.ToInt16(databytes, 0).ToString();
                         }
                         break;
                     case CanBusDataType.UInt16:
@@ -118,10 +118,10 @@ namespace CommunicationSimulator
                             {
                                 Array.Reverse(databytes);
                             }
-                            result += BitConverter.ToUInt16(databytes).ToString();
+                            result += BitConverter.ToUInt16(databytes, 0).ToString();
                         }
                         break;
-                    case CanBusDataType.Int8:
+                    case CanBusDataType.SInt8:
                         if (length == 1)
                         {
                             // A single byte has no byte order, so ByteOrder is ignored here; 0xFF
@@ -135,7 +135,7 @@ namespace CommunicationSimulator
                             result = ((byte)databytes[0]).ToString();
                         }
                         break;
-                    case CanBusDataType.ASCIIString:
+                    case CanBusDataType.Ascii:
                         result = databytes.ByteArrayToString();
                         break;
                     default:
@@ -181,12 +181,12 @@ namespace CommunicationSimulator
             // Bit positions come from the number of bytes parsed out of the text, times 8. If the
             // text before the caret parses to 2 bytes and the selection to 1, startBit is 16 and
             // length 8. Other render types keep startBit 0 and length 1.
-            if (selectedRow.DataRenderType == CanBusDataType.Hex)
+            if (selectedRow.DataRenderType == CanBusDataType.RawHex)
             {
                 startBit = ((TextBox)textboxEditControl).Text.Substring(0, selectionStart).HexStringToByteArray().Length * 8;
                 length = SelectedText.HexStringToByteArray().Length * 8;
             }
-            if (selectedRow.DataRenderType == CanBusDataType.DecimalByteArray)
+            if (selectedRow.DataRenderType == CanBusDataType.RawDec)
             {
                 startBit = ((TextBox)textboxEditControl).Text.Substring(0, selectionStart).DecStringToByteArray().Length * 8;
                 length = SelectedText.DecStringToByteArray().Length * 8;
@@ -367,7 +367,7 @@ namespace CommunicationSimulator
             if (selectedText == "Watch Message")
             {
                 // Watches the whole message from bit 0 over 64 bits, shown as hex in LSB order.
-                RenderableCanMessage rcm = new RenderableCanMessage(selectedRow, 0, 64, CanBusDataType.Hex, CanBusByteOrder.LSB.ToString(), selectedRow.Notes);
+                RenderableCanMessage rcm = new RenderableCanMessage(selectedRow, 0, 64, CanBusDataType.RawHex, CanBusByteOrder.LSB.ToString(), selectedRow.Notes);
                 mCanBus.AddMessageToWatchList(rcm);
             }
             else if (selectedText == "Watch All Signals")

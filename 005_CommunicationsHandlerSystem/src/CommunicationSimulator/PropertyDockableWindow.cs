@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
@@ -15,6 +16,16 @@ namespace CommunicationSimulator
             ClientSize = new Size(350, 600);
             Properties = new PropertyGrid() { Dock = DockStyle.Fill };
             Controls.Add(Properties);
+            // Mono's grid does not follow TypeDescriptor.Refresh, which is how the settings
+            // report properties hidden, shown or locked: it is given the object again.
+            TypeDescriptor.Refreshed += e =>
+            {
+                if ((e.ComponentChanged != null) && (e.ComponentChanged == Properties.SelectedObject))
+                {
+                    Properties.SelectedObject = null;
+                    Properties.SelectedObject = e.ComponentChanged;
+                }
+            };
             FormClosing += (s, e) => { e.Cancel = true; Hide(); };
         }
 

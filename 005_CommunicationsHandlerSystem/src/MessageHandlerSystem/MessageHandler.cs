@@ -30,7 +30,7 @@ namespace MessageHandlerSystem
         /// The variables the whole program shares (the same list as
         /// Utilities.SimulatorVariablesReference).
         /// </summary>
-        public SyncList<AutoResponseStaticVariable> LocalVariables { get; set; }
+        public SyncList<AutoResponseStaticVariable> LocalVariables { get; set; } = new SyncList<AutoResponseStaticVariable>();
 
         public BindingList<AutoResponseStaticVariable> IntiVariables { get; set; }
 

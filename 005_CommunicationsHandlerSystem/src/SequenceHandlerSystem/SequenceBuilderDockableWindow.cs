@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Common;
-using Common_UI;
+using Common_Win_UI;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace SequenceHandlerSystem

@@ -1,7 +1,7 @@
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace Common_UI
+namespace Common_Win_UI
 {
     public static class Dialogs
     {

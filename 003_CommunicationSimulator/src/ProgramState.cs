@@ -1,0 +1,10 @@
+namespace Common.HelperClasses
+{
+    /// <summary>
+    /// What the program remembers between runs, in CommunicationsSimulatorLocalInstance.settings.
+    /// </summary>
+    public class ProgramState
+    {
+        public string LastFileOpenPath { get; set; }
+    }
+}

@@ -1,0 +1,81 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using CanCommunication;
+using Common_DataTypes;
+using CommunicationSimulator;
+using CommunicationsHandlerSystem;
+using Xunit;
+
+namespace Tests.Form
+{
+    /// <summary>
+    /// The main window as the program builds it, reached through its own private members.
+    /// </summary>
+    public class MainWindow : IDisposable
+    {
+        public readonly ChromeForm Form = new ChromeForm();
+
+        public T Field<T>(string name) => (T)typeof(ChromeForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
+
+        public void SetField(string name, object value) => typeof(ChromeForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Form, value);
+
+        public object Call(string name, params object[] arguments)
+        {
+            try
+            {
+                return typeof(ChromeForm).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, arguments);
+            }
+            catch (TargetInvocationException e)
+            {
+                throw e.InnerException;
+            }
+        }
+
+        public void Dispose() => Form.Dispose();
+    }
+
+    [Collection("WinForms")]
+    public class ChromeFormTests : IClassFixture<MainWindow>
+    {
+        private readonly MainWindow mWindow;
+
+        public ChromeFormTests(MainWindow window)
+        {
+            mWindow = window;
+        }
+
+        [Theory]
+        [InlineData("RawHex", "12-34", 2, 0, "LSB", 1, 0, "12-34")]
+        [InlineData("RawDec", "1 2 3", 3, 0, "LSB", 1, 0, "01-02-03")]
+        [InlineData("RawBin", "101", 2, 3, "LSB", 1, 0, "28-00")]
+        [InlineData("SInt16", "160", 8, 4, "LSB", 1, 0, "00-0A-00-00-00-00-00-00")]
+        [InlineData("SInt16", "160", 2, 0, "MSB", 1, 0, "00-A0")]
+        [InlineData("UInt8", "50", 1, 0, "LSB", 0.5, 10, "50")]
+        [InlineData("Ascii", "AB", 2, 0, "LSB", 1, 0, "42-41")]
+        public void CanRowsAreSentAsThePayloadsTheyDescribe(string dataType, string data, int dlc, int startBit, string byteOrder, double gain, double offset, string payload)
+        {
+            var handler = mWindow.Field<CommunicationsHandler>("mCommunicationsHandler1");
+            if (handler.CanDevice == null)
+            {
+                handler.CAN_SetupCommunications(LoopbackCanDevice.LoopbackHardwareID, "500000", "", "500000", "");
+                handler.OpenCommunications();
+            }
+            string id = (1 + Array.IndexOf(new[] { "RawHex", "RawDec", "RawBin", "SInt16", "UInt8", "Ascii" }, dataType) * 10 + dlc).ToString();
+
+            mWindow.Call("BuildAndTransmitCanRow", new CanTxMessage() { ChannelNumber = "1", MessageId = id, DataType = dataType, Data = data, Dlc = dlc, StartBit = startBit, ByteOrder = byteOrder, Gain = gain, Offset = offset, Function = "None" });
+            handler.CanDevice.ReadMessages();
+
+            Assert.Equal(payload, BitConverter.ToString(mWindow.Field<CanBus>("mCanBus").CanMessages.Single(m => m.MessageId == id).RawBytes));
+        }
+
+        [Fact]
+        public void CanRowsTheBusCannotCarryAreRefused()
+        {
+            Assert.Throws<ArgumentException>(() => mWindow.Call("BuildAndTransmitCanRow", new CanTxMessage() { ChannelNumber = "1", MessageId = "1", DataType = "RawHex", Data = "00", Dlc = 9, Function = "None" }));
+            Assert.Throws<ArgumentException>(() => mWindow.Call("BuildAndTransmitCanRow", new CanTxMessage() { ChannelNumber = "1", MessageId = "h800", DataType = "RawHex", Data = "00", Dlc = 1, Function = "None" }));
+            Assert.Throws<ArgumentException>(() => mWindow.Call("BuildAndTransmitCanRow", new CanTxMessage() { ChannelNumber = "1", MessageId = "1", DataType = "UInt8", Data = "300", Dlc = 1, Function = "None" }));
+        }
+    }
+}
