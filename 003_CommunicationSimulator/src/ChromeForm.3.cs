@@ -226,6 +226,9 @@ namespace CommunicationSimulator
 
             mPropertyDockableWindow.refreshGrid();
 
+            // Unbound while the rows are added: Mono's grid fails on items added to an empty list
+            // behind its new row. It is bound again below.
+            mCanTransmitDockableWindow.DataGridView.DataSource = null;
             mCanBus.CanTxMessages.Load(mSimulatorSettings.CanBus.CanTxMessages);
             mCanBus.LoadRenderableCanMessages(mSimulatorSettings.CanBus.CanMessagesWatchList);
 

@@ -59,18 +59,39 @@ namespace DockPanelTheme
             public AutoHideStripBase CreateAutoHideStrip(DockPanel panel) => new PlainAutoHideStrip(panel);
             public DockPanel.AutoHideWindowControl CreateAutoHideWindow(DockPanel panel) => new PlainAutoHideWindow(panel);
             public DockWindow CreateDockWindow(DockPanel panel, DockState state) => new PlainDockWindow(panel, state);
-            public SplitterBase CreateSplitterControl(ISplitterHost host) => new PlainSplitter();
+            public SplitterBase CreateSplitterControl(ISplitterHost host) => new PlainSplitter(host);
             public DockPane.SplitterControlBase CreateSplitterControl(DockPane pane) => new DockPane.SplitterControlBase(pane);
             public DockOutlineBase CreateDockOutline() => new PlainOutline();
             public DockPanel.DockDragHandler.DockIndicator CreateDockIndicator(DockPanel.DockDragHandler h) => new DockPanel.DockDragHandler.DockIndicator(h);
-            public DockPanel.IPaneIndicator CreatePaneIndicator(ThemeBase theme) => new PaneIndicator();
-            public DockPanel.IPanelIndicator CreatePanelIndicator(DockStyle style, ThemeBase theme) => new PanelIndicator(style);
+            public DockPanel.IPaneIndicator CreatePaneIndicator(ThemeBase theme) =>
+                new DropTarget(DockStyle.Left, DockStyle.Right, DockStyle.Top, DockStyle.Bottom, DockStyle.Fill);
+            public DockPanel.IPanelIndicator CreatePanelIndicator(DockStyle style, ThemeBase theme) => new DropTarget(style);
+        }
+
+        /// <summary>Repaints a strip or caption when the focus moves into or out of its pane: under Mono
+        /// DockPanelSuite tracks no active pane (no focus hook) and Enter/Leave do not reach the pane, so
+        /// the focus is looked at whenever the message queue is idle.</summary>
+        private sealed class FocusWatch
+        {
+            private readonly Control _control;
+            private readonly DockPane _pane;
+            public bool Painted;
+            public FocusWatch(Control control, DockPane pane)
+            {
+                _control = control;
+                _pane = pane;
+                Application.Idle += OnIdle;
+                control.Disposed += (s, e) => Application.Idle -= OnIdle;
+            }
+            private void OnIdle(object sender, EventArgs e)
+            {
+                if (!_control.IsDisposed && _control.IsHandleCreated && IsActive(_pane) != Painted) _control.Invalidate();
+            }
         }
 
         /// <summary>A small flat button that paints a text glyph ("x", "-", "+").</summary>
         internal sealed class GlyphButton : Control
         {
-            private bool _over;
             public GlyphButton(string glyph)
             {
                 Text = glyph;
@@ -78,17 +99,18 @@ namespace DockPanelTheme
                 SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
                 SetStyle(ControlStyles.Selectable, false);
             }
-            protected override void OnMouseEnter(EventArgs e) { _over = true; Invalidate(); base.OnMouseEnter(e); }
-            protected override void OnMouseLeave(EventArgs e) { _over = false; Invalidate(); base.OnMouseLeave(e); }
+            protected override void OnMouseEnter(EventArgs e) { Invalidate(); base.OnMouseEnter(e); }
+            protected override void OnMouseLeave(EventArgs e) { Invalidate(); base.OnMouseLeave(e); }
             protected override void OnPaint(PaintEventArgs e)
             {
                 var r = ClientRectangle;
-                if (_over)
+                bool over = r.Contains(PointToClient(MousePosition));   // (no MouseLeave when moved away by a layout)
+                if (over)
                 {
                     e.Graphics.FillRectangle(SystemBrushes.ControlLight, r);
                     e.Graphics.DrawRectangle(SystemPens.ControlDark, r.X, r.Y, r.Width - 1, r.Height - 1);
                 }
-                TextRenderer.DrawText(e.Graphics, Text, TextFont, r, _over ? SystemColors.ControlText : ForeColor,
+                TextRenderer.DrawText(e.Graphics, Text, TextFont, r, over ? SystemColors.ControlText : ForeColor,
                     TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
             }
         }
@@ -98,6 +120,7 @@ namespace DockPanelTheme
         {
             private readonly PlainTheme _theme;
             private readonly GlyphButton _close = new GlyphButton("x");
+            private readonly FocusWatch _focus;
             private const int Pad = 6, MaxTab = 200;
 
             public PlainStrip(DockPane pane, PlainTheme theme) : base(pane)
@@ -107,23 +130,10 @@ namespace DockPanelTheme
                          | ControlStyles.OptimizedDoubleBuffer, true);
                 _close.Click += (s, e) => _theme.CloseActive(DockPane);
                 Controls.Add(_close);
-                Application.Idle += RepaintOnFocusChange;
+                _focus = new FocusWatch(this, pane);
             }
 
             private bool IsDocument => Appearance == DockPane.AppearanceStyle.Document;
-
-            // Under Mono, DockPanelSuite tracks no active pane and Enter/Leave do not reach the pane:
-            // look at the focus when the message queue is idle and repaint when it moved in or out.
-            private bool _paintedActive;
-            private void RepaintOnFocusChange(object sender, EventArgs e)
-            {
-                if (!IsDisposed && IsHandleCreated && IsActive(DockPane) != _paintedActive) Invalidate();
-            }
-            protected override void Dispose(bool disposing)
-            {
-                if (disposing) Application.Idle -= RepaintOnFocusChange;
-                base.Dispose(disposing);
-            }
 
             protected override int MeasureHeight()
             {
@@ -134,7 +144,6 @@ namespace DockPanelTheme
             protected override void EnsureTabVisible(IDockContent content) => Invalidate();
             protected override void OnRefreshChanges() { LayoutTabs(); Invalidate(); }
             protected override void OnLayout(LayoutEventArgs e) { LayoutTabs(); base.OnLayout(e); }
-            protected override void OnResize(EventArgs e) { LayoutTabs(); base.OnResize(e); }
 
             /// <summary>Widths from the texts; shrunk evenly when they do not fit.</summary>
             private void LayoutTabs()
@@ -168,7 +177,7 @@ namespace DockPanelTheme
                 var g = e.Graphics;
                 g.FillRectangle(SystemBrushes.Control, ClientRectangle);
                 LayoutTabs();
-                _paintedActive = IsActive(DockPane);
+                _focus.Painted = IsActive(DockPane);
                 for (int i = 0; i < Tabs.Count; i++)
                 {
                     var r = GetTabBounds(Tabs[i]);
@@ -217,6 +226,7 @@ namespace DockPanelTheme
         {
             private readonly PlainTheme _theme;
             private readonly GlyphButton _close = new GlyphButton("x"), _pin = new GlyphButton("-");
+            private readonly FocusWatch _focus;
 
             public PlainCaption(DockPane pane, PlainTheme theme) : base(pane)
             {
@@ -227,24 +237,12 @@ namespace DockPanelTheme
                 _pin.Click += (s, e) => DockPane.DockState = DockHelper.ToggleAutoHideState(DockPane.DockState);
                 Controls.Add(_close);
                 Controls.Add(_pin);
-                Application.Idle += RepaintOnFocusChange;
+                _focus = new FocusWatch(this, pane);
             }
 
             protected override int MeasureHeight() => TextFont.Height + 8;
             protected override void OnRefreshChanges() { PlaceButtons(); Invalidate(); }
-
-            private bool _paintedActive;   // see PlainStrip.RepaintOnFocusChange
-            private void RepaintOnFocusChange(object sender, EventArgs e)
-            {
-                if (!IsDisposed && IsHandleCreated && IsActive(DockPane) != _paintedActive) Invalidate();
-            }
-            protected override void Dispose(bool disposing)
-            {
-                if (disposing) Application.Idle -= RepaintOnFocusChange;
-                base.Dispose(disposing);
-            }
             protected override void OnLayout(LayoutEventArgs e) { PlaceButtons(); base.OnLayout(e); }
-            protected override void OnResize(EventArgs e) { PlaceButtons(); base.OnResize(e); }
 
             private bool _showClose, _showPin;
 
@@ -264,7 +262,7 @@ namespace DockPanelTheme
             {
                 var g = e.Graphics;
                 bool active = IsActive(DockPane);
-                _paintedActive = active;
+                _focus.Painted = active;
                 var back = active ? SystemColors.ActiveCaption : SystemColors.InactiveCaption;
                 var fore = active ? SystemColors.ActiveCaptionText : SystemColors.InactiveCaptionText;
                 using (var b = new SolidBrush(back)) g.FillRectangle(b, ClientRectangle);
@@ -401,6 +399,18 @@ namespace DockPanelTheme
         {
             public PlainAutoHideWindow(DockPanel panel) : base(panel) { BackColor = SystemColors.ControlDark; }
 
+            // The panel keeps this window first among its children, but under Mono its X window can stay
+            // below a docked window shown later (SetChildIndex to the same place does nothing): moving it
+            // one place back and to the front again restacks it each time it slides out.
+            protected override void OnActiveContentChanged(EventArgs e)
+            {
+                base.OnActiveContentChanged(e);
+                var siblings = Parent?.Controls;
+                if (ActiveContent == null || siblings == null || siblings.Count < 2 || siblings.GetChildIndex(this) != 0) return;
+                siblings.SetChildIndex(this, 1);
+                siblings.SetChildIndex(this, 0);
+            }
+
             protected override void OnLayout(LayoutEventArgs levent)
             {
                 DockPadding.All = 0;
@@ -424,52 +434,72 @@ namespace DockPanelTheme
             public PlainDockWindow(DockPanel panel, DockState state) : base(panel, state) { }
         }
 
+        /// <summary>Edge of a docked or auto-hide window. SplitterBase does no dragging of its own and the
+        /// library's drag helper is internal, so the window is resized live through ISplitterDragSource.</summary>
         private sealed class PlainSplitter : SplitterBase
         {
+            private readonly ISplitterDragSource _source;
+            private Point? _last;
+            public PlainSplitter(ISplitterHost host) { _source = host as ISplitterDragSource; }
             protected override int SplitterSize => 4;
+
+            protected override void StartDrag()
+            {
+                if (_source == null) return;
+                _source.BeginDrag(RectangleToScreen(ClientRectangle));
+                _last = MousePosition;
+                Capture = true;
+            }
+
+            protected override void OnMouseMove(MouseEventArgs e)
+            {
+                base.OnMouseMove(e);
+                if (_last == null) return;
+                Point p = MousePosition, last = _last.Value;
+                var lim = _source.DragLimitBounds;
+                if (lim.Width > 0) p.X = Math.Max(lim.Left, Math.Min(lim.Right, p.X));
+                if (lim.Height > 0) p.Y = Math.Max(lim.Top, Math.Min(lim.Bottom, p.Y));
+                int offset = _source.IsVertical ? p.X - last.X : p.Y - last.Y;
+                if (offset == 0) return;
+                _source.MoveSplitter(offset);
+                _last = p;
+            }
+
+            protected override void OnMouseUp(MouseEventArgs e)
+            {
+                base.OnMouseUp(e);
+                if (_last == null) return;
+                _last = null;
+                Capture = false;
+                _source.EndDrag();
+            }
         }
 
-        /// <summary>Shows no drop preview (an outline form does not work well under Mono); drops still work.</summary>
+        /// <summary>Shows no drop preview; drops still work. (Like the drop targets below it is only used on
+        /// Windows: DockPanelSuite turns drag-docking off under Mono.)</summary>
         private sealed class PlainOutline : DockOutlineBase
         {
             protected override void OnShow() { }
             protected override void OnClose() { }
         }
 
-        // ---------- drop targets shown while a window is dragged ----------
-        private const int Cell = 24;
-
-        private static void PaintTarget(Graphics g, Rectangle r, string glyph, bool hot)
+        /// <summary>Drop targets shown while a window is dragged: one arrow square at each edge of the
+        /// panel, and a cross of five squares (left, right, top, bottom, fill) over a pane.</summary>
+        private sealed class DropTarget : Control, DockPanel.IPaneIndicator, DockPanel.IPanelIndicator, DockPanel.IHitTest
         {
-            g.FillRectangle(hot ? SystemBrushes.Highlight : SystemBrushes.Window, r);
-            g.DrawRectangle(SystemPens.ControlDark, r.X, r.Y, r.Width - 1, r.Height - 1);
-            TextRenderer.DrawText(g, glyph, TextFont, r, hot ? SystemColors.HighlightText : SystemColors.WindowText,
-                TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
-        }
-
-        private static string Glyph(DockStyle s) =>
-            s == DockStyle.Left ? "<" : s == DockStyle.Right ? ">" : s == DockStyle.Top ? "^" : s == DockStyle.Bottom ? "v" : "+";
-
-        /// <summary>One arrow square at an edge of the panel.</summary>
-        private sealed class PanelIndicator : Control, DockPanel.IPanelIndicator, DockPanel.IHitTest
-        {
-            private readonly DockStyle _style;
+            private const int Cell = 24;
+            private readonly DockStyle[] _styles;
             private DockStyle _status = DockStyle.None;
-            public PanelIndicator(DockStyle style) { _style = style; Size = new Size(Cell, Cell); }
-            public DockStyle Status { get => _status; set { if (_status != value) { _status = value; Invalidate(); } } }
-            public DockStyle HitTest(Point pt) => Visible && ClientRectangle.Contains(PointToClient(pt)) ? _style : DockStyle.None;
-            protected override void OnPaint(PaintEventArgs e) => PaintTarget(e.Graphics, ClientRectangle, Glyph(_style), _status != DockStyle.None);
-        }
 
-        /// <summary>The cross of five squares over a pane: left, right, top, bottom, fill.</summary>
-        private sealed class PaneIndicator : Control, DockPanel.IPaneIndicator, DockPanel.IHitTest
-        {
-            private DockStyle _status = DockStyle.None;
-            private static readonly DockStyle[] Styles = { DockStyle.Left, DockStyle.Right, DockStyle.Top, DockStyle.Bottom, DockStyle.Fill };
-            public PaneIndicator() { Size = new Size(3 * Cell, 3 * Cell); }
-
-            private static Rectangle CellOf(DockStyle s)
+            public DropTarget(params DockStyle[] styles)
             {
+                _styles = styles;
+                Size = styles.Length == 1 ? new Size(Cell, Cell) : new Size(3 * Cell, 3 * Cell);
+            }
+
+            private Rectangle CellOf(DockStyle s)
+            {
+                if (_styles.Length == 1) return new Rectangle(0, 0, Cell, Cell);
                 int col = s == DockStyle.Left ? 0 : s == DockStyle.Right ? 2 : 1;
                 int row = s == DockStyle.Top ? 0 : s == DockStyle.Bottom ? 2 : 1;
                 return new Rectangle(col * Cell, row * Cell, Cell, Cell);
@@ -482,9 +512,7 @@ namespace DockPanelTheme
                 get
                 {
                     var path = new GraphicsPath();
-                    path.AddRectangle(new Rectangle(Cell, 0, Cell, 3 * Cell));
-                    path.AddRectangle(new Rectangle(0, Cell, 3 * Cell, Cell));
-                    path.FillMode = FillMode.Winding;
+                    foreach (var s in _styles) path.AddRectangle(CellOf(s));
                     return path;
                 }
             }
@@ -493,14 +521,23 @@ namespace DockPanelTheme
             {
                 if (!Visible) return DockStyle.None;
                 var p = PointToClient(pt);
-                foreach (var s in Styles)
+                foreach (var s in _styles)
                     if (CellOf(s).Contains(p)) return s;
                 return DockStyle.None;
             }
 
             protected override void OnPaint(PaintEventArgs e)
             {
-                foreach (var s in Styles) PaintTarget(e.Graphics, CellOf(s), Glyph(s), _status == s);
+                foreach (var s in _styles)
+                {
+                    var r = CellOf(s);
+                    bool hot = _status == s;
+                    e.Graphics.FillRectangle(hot ? SystemBrushes.Highlight : SystemBrushes.Window, r);
+                    e.Graphics.DrawRectangle(SystemPens.ControlDark, r.X, r.Y, r.Width - 1, r.Height - 1);
+                    string glyph = s == DockStyle.Left ? "<" : s == DockStyle.Right ? ">" : s == DockStyle.Top ? "^" : s == DockStyle.Bottom ? "v" : "+";
+                    TextRenderer.DrawText(e.Graphics, glyph, TextFont, r, hot ? SystemColors.HighlightText : SystemColors.WindowText,
+                        TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
+                }
             }
         }
     }

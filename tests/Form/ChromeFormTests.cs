@@ -17,6 +17,12 @@ namespace Tests.Form
     {
         public readonly ChromeForm Form = new ChromeForm();
 
+        public MainWindow()
+        {
+            // The form marshals some of its work to its own thread, which needs a window handle.
+            _ = Form.Handle;
+        }
+
         public T Field<T>(string name) => (T)typeof(ChromeForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
 
         public void SetField(string name, object value) => typeof(ChromeForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Form, value);
@@ -68,6 +74,45 @@ namespace Tests.Form
             handler.CanDevice.ReadMessages();
 
             Assert.Equal(payload, BitConverter.ToString(mWindow.Field<CanBus>("mCanBus").CanMessages.Single(m => m.MessageId == id).RawBytes));
+        }
+
+        [Fact]
+        public void ASavedSimulatorOpensAgainWithItsSettings()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".Simulator");
+            mWindow.Call("toolStripButton_NewFile_Click", null, EventArgs.Empty);
+            var settings = mWindow.Field<CommunicationSimulatorSettings>("mSimulatorSettings");
+            settings.Communication_Type = global::Common.CommunicationType.TCP_Listen;
+            settings.TCP_Port = 4321;
+            settings.Device_Commands.Add(new global::Common.DeviceCommand() { Name = "Reset", SendText = "RST" });
+            mWindow.SetField("mCurrentFullPathForSimulator", file);
+
+            mWindow.Call("toolStripButton_Save_Click", "", EventArgs.Empty);
+            mWindow.Call("toolStripButton_NewFile_Click", null, EventArgs.Empty);
+            Assert.Equal(10000, mWindow.Field<CommunicationSimulatorSettings>("mSimulatorSettings").TCP_Port);
+            Assert.True((bool)mWindow.Call("LoadSimulatorFile", file));
+
+            var loaded = mWindow.Field<CommunicationSimulatorSettings>("mSimulatorSettings");
+            Assert.Equal((global::Common.CommunicationType.TCP_Listen, 4321, "RST"), (loaded.Communication_Type, loaded.TCP_Port, loaded.Device_Commands.Single().SendText));
+            File.Delete(file);
+        }
+
+        [Fact]
+        public void CanTransmitRowsOfAFileReachTheTransmitWindow()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".Simulator");
+            var settings = new CommunicationSimulatorSettings() { Communication_Type = global::Common.CommunicationType.CAN };
+            settings.CanBus.CanTxMessages.Add(new CanTxMessage() { ChannelNumber = "1", MessageId = "h100", DataType = "RawHex", Data = "01", Dlc = 1 });
+            using (var writer = new StreamWriter(file))
+            {
+                new System.Xml.Serialization.XmlSerializer(typeof(CommunicationSimulatorSettings)).Serialize(writer, settings);
+            }
+
+            Assert.True((bool)mWindow.Call("LoadSimulatorFile", file));
+
+            var rows = (CanTxMessages)mWindow.Field<CanTransmitDockableWindow>("mCanTransmitDockableWindow").DataGridView.DataSource;
+            Assert.Equal("h100", rows.Single().MessageId);
+            File.Delete(file);
         }
 
         [Fact]
