@@ -186,6 +186,11 @@ namespace CommunicationSimulator
 
         private void BindAiConversation()
         {
+            // Keys are never in the simulator file; a remembered one is taken from the store.
+            if (mSimulatorSettings.AI_RememberKey && string.IsNullOrEmpty(mSimulatorSettings.AI_ApiKey))
+            {
+                mSimulatorSettings.AI_ApiKey = AiKeyStore.Recall(mSimulatorSettings.AI_Provider);
+            }
             mAiAgentWindow.BindConversation(mSimulatorSettings);
         }
 

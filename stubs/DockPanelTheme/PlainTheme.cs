@@ -17,18 +17,13 @@ namespace DockPanelTheme
 
         public PlainTheme()
         {
+            // every factory must be set (ThemeBase.ApplyTo checks); DockPane and FloatWindow keep the library's
             var x = Extender;
-            x.DockPaneStripFactory = new Factory(this);
-            x.DockPaneCaptionFactory = new Factory(this);
-            x.AutoHideStripFactory = new Factory(this);
-            x.AutoHideWindowFactory = new Factory(this);
-            x.DockWindowFactory = new Factory(this);
-            x.WindowSplitterControlFactory = new Factory(this);
-            x.DockPaneSplitterControlFactory = new Factory(this);
-            x.DockOutlineFactory = new Factory(this);
-            x.DockIndicatorFactory = new Factory(this);
-            x.PaneIndicatorFactory = new Factory(this);
-            x.PanelIndicatorFactory = new Factory(this);
+            var f = new Factory(this);
+            x.DockPaneStripFactory = f; x.DockPaneCaptionFactory = f; x.AutoHideStripFactory = f;
+            x.AutoHideWindowFactory = f; x.DockWindowFactory = f; x.WindowSplitterControlFactory = f;
+            x.DockPaneSplitterControlFactory = f; x.DockOutlineFactory = f; x.DockIndicatorFactory = f;
+            x.PaneIndicatorFactory = f; x.PanelIndicatorFactory = f;
         }
 
         internal void CloseActive(DockPane pane)
@@ -75,7 +70,7 @@ namespace DockPanelTheme
         {
             private readonly Control _control;
             private readonly DockPane _pane;
-            public bool Painted;
+            private bool _wasActive;
             public FocusWatch(Control control, DockPane pane)
             {
                 _control = control;
@@ -85,12 +80,15 @@ namespace DockPanelTheme
             }
             private void OnIdle(object sender, EventArgs e)
             {
-                if (!_control.IsDisposed && _control.IsHandleCreated && IsActive(_pane) != Painted) _control.Invalidate();
+                bool active = IsActive(_pane);
+                if (active == _wasActive) return;
+                _wasActive = active;
+                if (!_control.IsDisposed && _control.IsHandleCreated) _control.Invalidate();
             }
         }
 
         /// <summary>A small flat button that paints a text glyph ("x", "-", "+").</summary>
-        internal sealed class GlyphButton : Control
+        private sealed class GlyphButton : Control
         {
             public GlyphButton(string glyph)
             {
@@ -120,7 +118,6 @@ namespace DockPanelTheme
         {
             private readonly PlainTheme _theme;
             private readonly GlyphButton _close = new GlyphButton("x");
-            private readonly FocusWatch _focus;
             private const int Pad = 6, MaxTab = 200;
 
             public PlainStrip(DockPane pane, PlainTheme theme) : base(pane)
@@ -130,7 +127,7 @@ namespace DockPanelTheme
                          | ControlStyles.OptimizedDoubleBuffer, true);
                 _close.Click += (s, e) => _theme.CloseActive(DockPane);
                 Controls.Add(_close);
-                _focus = new FocusWatch(this, pane);
+                new FocusWatch(this, pane);
             }
 
             private bool IsDocument => Appearance == DockPane.AppearanceStyle.Document;
@@ -177,7 +174,6 @@ namespace DockPanelTheme
                 var g = e.Graphics;
                 g.FillRectangle(SystemBrushes.Control, ClientRectangle);
                 LayoutTabs();
-                _focus.Painted = IsActive(DockPane);
                 for (int i = 0; i < Tabs.Count; i++)
                 {
                     var r = GetTabBounds(Tabs[i]);
@@ -226,7 +222,6 @@ namespace DockPanelTheme
         {
             private readonly PlainTheme _theme;
             private readonly GlyphButton _close = new GlyphButton("x"), _pin = new GlyphButton("-");
-            private readonly FocusWatch _focus;
 
             public PlainCaption(DockPane pane, PlainTheme theme) : base(pane)
             {
@@ -237,7 +232,7 @@ namespace DockPanelTheme
                 _pin.Click += (s, e) => DockPane.DockState = DockHelper.ToggleAutoHideState(DockPane.DockState);
                 Controls.Add(_close);
                 Controls.Add(_pin);
-                _focus = new FocusWatch(this, pane);
+                new FocusWatch(this, pane);
             }
 
             protected override int MeasureHeight() => TextFont.Height + 8;
@@ -262,7 +257,6 @@ namespace DockPanelTheme
             {
                 var g = e.Graphics;
                 bool active = IsActive(DockPane);
-                _focus.Painted = active;
                 var back = active ? SystemColors.ActiveCaption : SystemColors.InactiveCaption;
                 var fore = active ? SystemColors.ActiveCaptionText : SystemColors.InactiveCaptionText;
                 using (var b = new SolidBrush(back)) g.FillRectangle(b, ClientRectangle);
@@ -509,12 +503,7 @@ namespace DockPanelTheme
 
             public GraphicsPath DisplayingGraphicsPath
             {
-                get
-                {
-                    var path = new GraphicsPath();
-                    foreach (var s in _styles) path.AddRectangle(CellOf(s));
-                    return path;
-                }
+                get { var path = new GraphicsPath(); foreach (var s in _styles) path.AddRectangle(CellOf(s)); return path; }
             }
 
             public DockStyle HitTest(Point pt)

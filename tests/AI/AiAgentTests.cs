@@ -61,6 +61,20 @@ namespace Tests.AI
             Assert.Equal(provider + " stand-in, model m1: 3 message(s), last \"again\", context none, web search off", replies[1]);
         }
 
+        [Theory]
+        [InlineData(AiAgentProvider.ChatGPT, "openai")]
+        [InlineData(AiAgentProvider.Grok, "xai")]
+        [InlineData(AiAgentProvider.Claude, "anthropic")]
+        [InlineData(AiAgentProvider.Gemini, "gemini")]
+        public void TheModelEditorOffersTheModelsTheProviderLists(AiAgentProvider provider, string standInName)
+        {
+            var settings = new CommunicationSimulatorSettings() { AI_Provider = provider, AI_ApiKey = "key" };
+
+            var models = (System.Collections.Generic.List<string>)typeof(CommunicationSimulator.AiModelEditor).GetMethod("ListModels", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { settings });
+
+            Assert.Equal(new[] { standInName + "-stand-in-small", standInName + "-stand-in-large" }, models);
+        }
+
         [Fact]
         public void ConversationIsSavedWithTheSimulator()
         {
