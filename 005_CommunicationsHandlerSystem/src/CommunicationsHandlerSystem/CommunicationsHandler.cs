@@ -1110,11 +1110,12 @@ namespace CommunicationsHandlerSystem
                         if (mTCP_Connect_Socket != null)
                         {
                             // BeginConnect returns at once, so Connected is normally still false
-                            // at the return below. Success arrives through the Connected event
-                            // from TCP_Connect_Connected. The port is marked open now and cleared
-                            // there if the connect fails.
-                            mTCP_Connect_Socket.BeginConnect(mTCP_Remote_EndPoint, new AsyncCallback(TCP_Connect_Connected), mTCP_Connect_Socket);
+                            // at the return below. Success arrives through the Opened event
+                            // from TCP_Connect_Connected. The port is marked open first and cleared
+                            // there if the connect fails, which can happen before BeginConnect
+                            // returns.
                             mPortsAlreadOpen = true;
+                            mTCP_Connect_Socket.BeginConnect(mTCP_Remote_EndPoint, new AsyncCallback(TCP_Connect_Connected), mTCP_Connect_Socket);
 
                             //----Adding 1 second connect timeout----
                             mTimer_Connection = new System.Timers.Timer();
