@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Common;
 using Common_DataTypes;
 using MessageHandlerSystem;
@@ -38,27 +37,10 @@ namespace FilterHandlerSystem
             var rules = (FilterRuleLines ?? new FilterRuleLines())
                 .Where(rule => !rule.Disable && (localSide ? rule.ApplyToLocalOrDevice1 : rule.ApplyToRemoteOrDevice2)).ToList();
             string text = Utilities.ByteArrayToString(messagePacket.Data ?? new byte[0]);
-            bool matched = rules.Any(rule => Matches(rule, text, bracketDataType));
+            bool matched = rules.Any(rule => mMessageHandler.PatternMatches(rule.Mode, rule.MatchPattern, text, bracketDataType, null));
 
             messagePacket.MarkAsFiltered = enabled && ((FilterSystemMode == FilterSystemMode.Blacklist) ? matched : (rules.Count > 0) && !matched);
             return messagePacket;
-        }
-
-        private bool Matches(FilterRuleLine rule, string text, BracketDataType bracketDataType)
-        {
-            switch (rule.Mode)
-            {
-                case PatternMatchMode.Exact:
-                    return text == mMessageHandler.ReplaceAllTokensInString(rule.MatchPattern, bracketDataType);
-                case PatternMatchMode.Contains:
-                    return text.Contains(mMessageHandler.ReplaceAllTokensInString(rule.MatchPattern, bracketDataType));
-                case PatternMatchMode.StartsWith:
-                    return text.StartsWith(mMessageHandler.ReplaceAllTokensInString(rule.MatchPattern, bracketDataType), StringComparison.Ordinal);
-                case PatternMatchMode.RegEx:
-                    return Regex.IsMatch(text, rule.MatchPattern);
-                default:
-                    return false;
-            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -103,32 +104,36 @@ namespace MessageHandlerSystem
             }
         }
 
-        /// <summary>
-        /// Whether the line's pattern matches the whole message (Exact), a part of it (Contains,
-        /// RegEx) or its start (StartsWith). A RegEx match stores its groups in the line's
-        /// variables, in order.
-        /// </summary>
         private bool Matches(AutoResponseLine line, string received, BracketDataType bracketDataType)
         {
-            switch (line.Mode)
+            return PatternMatches(line.Mode, line.ReceivedMessagePattern, received, bracketDataType, line.RegexVariableNamesAsList);
+        }
+
+        /// <summary>
+        /// Whether the pattern matches the whole text (Exact), a part of it (Contains, RegEx) or its
+        /// start (StartsWith); tokens in the other patterns are replaced first. A RegEx match
+        /// stores its groups in the named variables, in order.
+        /// </summary>
+        public bool PatternMatches(PatternMatchMode mode, string pattern, string text, BracketDataType bracketDataType, IList<string> regexVariableNames)
+        {
+            if (mode == PatternMatchMode.RegEx)
+            {
+                Match match = Regex.Match(text, pattern);
+                for (int i = 0; match.Success && (regexVariableNames != null) && (i < regexVariableNames.Count) && (i + 1 < match.Groups.Count); i++)
+                {
+                    Utilities.SetSimulatorVariableValue(regexVariableNames[i], match.Groups[i + 1].Value);
+                }
+                return match.Success;
+            }
+            string expected = ReplaceAllTokensInString(pattern, bracketDataType);
+            switch (mode)
             {
                 case PatternMatchMode.Exact:
-                    return received == ReplaceAllTokensInString(line.ReceivedMessagePattern, bracketDataType);
+                    return text == expected;
                 case PatternMatchMode.Contains:
-                    return received.Contains(ReplaceAllTokensInString(line.ReceivedMessagePattern, bracketDataType));
+                    return text.Contains(expected);
                 case PatternMatchMode.StartsWith:
-                    return received.StartsWith(ReplaceAllTokensInString(line.ReceivedMessagePattern, bracketDataType), StringComparison.Ordinal);
-                case PatternMatchMode.RegEx:
-                    Match match = Regex.Match(received, line.ReceivedMessagePattern);
-                    if (!match.Success)
-                    {
-                        return false;
-                    }
-                    for (int i = 0; (i < line.RegexVariableNamesAsList.Count) && (i + 1 < match.Groups.Count); i++)
-                    {
-                        Utilities.SetSimulatorVariableValue(line.RegexVariableNamesAsList[i], match.Groups[i + 1].Value);
-                    }
-                    return true;
+                    return text.StartsWith(expected, StringComparison.Ordinal);
                 default:
                     return false;
             }

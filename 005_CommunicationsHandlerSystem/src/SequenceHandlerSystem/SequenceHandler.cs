@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Threading;
 using Common;
 using Common_DataTypes;
@@ -205,7 +204,10 @@ namespace SequenceHandlerSystem
         {
             int timeout = (int.TryParse(line.Timeout, out int t) && (t > 0)) ? t : Timeout.Infinite;
             var deadline = DateTime.Now.AddMilliseconds(Math.Max(timeout, 0));
-            string pattern = (line.Mode == SequenceLineMode.Wait_ResponseRegExMatch) ? line.Command : Tokens(line.Command);
+            PatternMatchMode mode = (line.Mode == SequenceLineMode.Wait_ResponseExact) ? PatternMatchMode.Exact
+                : (line.Mode == SequenceLineMode.Wait_ResponseContains) ? PatternMatchMode.Contains
+                : (line.Mode == SequenceLineMode.Wait_ResponseStartsWith) ? PatternMatchMode.StartsWith
+                : PatternMatchMode.RegEx;
             while (!stop.IsCancellationRequested)
             {
                 int wait = (timeout == Timeout.Infinite) ? Timeout.Infinite : (int)Math.Max(0, (deadline - DateTime.Now).TotalMilliseconds);
@@ -221,29 +223,9 @@ namespace SequenceHandlerSystem
                 {
                     return false;
                 }
-                switch (line.Mode)
+                if (MessageHandler.PatternMatches(mode, line.Command, received, BracketDataType, line.RegexVariableNamesAsList))
                 {
-                    case SequenceLineMode.Wait_ResponseExact:
-                        if (received == pattern) return true;
-                        break;
-                    case SequenceLineMode.Wait_ResponseContains:
-                        if (received.Contains(pattern)) return true;
-                        break;
-                    case SequenceLineMode.Wait_ResponseStartsWith:
-                        if (received.StartsWith(pattern, StringComparison.Ordinal)) return true;
-                        break;
-                    default:
-                        Match match = Regex.Match(received, pattern);
-                        if (match.Success)
-                        {
-                            var names = line.RegexVariableNamesAsList;
-                            for (int i = 0; (i < names.Count) && (i + 1 < match.Groups.Count); i++)
-                            {
-                                Utilities.SetSimulatorVariableValue(names[i], match.Groups[i + 1].Value);
-                            }
-                            return true;
-                        }
-                        break;
+                    return true;
                 }
             }
             return false;
