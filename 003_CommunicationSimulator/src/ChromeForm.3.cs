@@ -774,9 +774,12 @@ namespace CommunicationSimulator
 
             if (mSimulatorSettings.Communication_Type is (CommunicationType.Serial_MITM or CommunicationType.Serial_Sniffer))
             {
-                // Both two-port serial modes need both handlers open.
-                mCommunicationsHandler1.OpenCommunications();
-                mCommunicationsHandler2.OpenCommunications();
+                // Both two-port serial modes need both handlers open; if either fails, what
+                // opened is closed again.
+                if (!(mCommunicationsHandler1.OpenCommunications() && mCommunicationsHandler2.OpenCommunications()))
+                {
+                    CloseAllCommunications();
+                }
                 return;
             }
             else if (mSimulatorSettings.Communication_Type == CommunicationType.TCP_MITM)

@@ -432,15 +432,15 @@ namespace CommunicationSimulator
         {
             if (pd.Category.Contains(CatagoryName))
             {
-                // In TCPConnect mode TCP_Remote_IP is left hidden, and in TCPListen mode
+                // In TCPListen mode TCP_Remote_IP is left hidden, and in TCPConnect mode
                 // AutoTCPListenDisconnectTimeMS is left hidden, even though their category is
                 // exposed.
-                if ((css.Communication_Type == CommunicationType.TCP_Connect) &&
+                if ((css.Communication_Type == CommunicationType.TCP_Listen) &&
                     (pd.Name == "TCP_Remote_IP"))
                 {
                     return;
                 }
-                if ((css.Communication_Type == CommunicationType.TCP_Listen) &&
+                if ((css.Communication_Type == CommunicationType.TCP_Connect) &&
                     (pd.Name == "AutoTCPListenDisconnectTimeMS"))
                 {
                     return;

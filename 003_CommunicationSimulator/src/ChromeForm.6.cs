@@ -480,10 +480,12 @@ namespace CommunicationSimulator
 			tScriptingSystemEditor.AllowDebug = mAllowDebug;
 			tScriptingSystemEditor.ShowDialog();
 			// On Cancel the stored script and the compiled assembly stay unchanged. On OK the
-			// script is recompiled and passed to the message handler.
+			// docked editor takes the script too, and it is recompiled and passed to the message
+			// handler.
 			if (tScriptingSystemEditor.DialogResult == DialogResult.OK)
 			{
 				mSimulatorSettings.ScriptingCode.ScriptCode = tScriptingSystemEditor.ScriptCode;
+				mScriptingSystemEditorDockableWindow.ScriptCode = tScriptingSystemEditor.ScriptCode;
 				CompilerResult compilerResult = CompileScript(mSimulatorSettings.ScriptingCode.ScriptCode, "SimulatorScripting");
 				mCompiledScript = compilerResult.CompiledAssembly;
 				mMessageHandler.CompiledScript = mCompiledScript;
@@ -509,6 +511,30 @@ namespace CommunicationSimulator
 			else
 			{
 				mDeviceCommandsToolDockableWindow.Hide();
+			}
+		}
+
+		private void toolStripButton_Sequences_Click(object sender, EventArgs e)
+		{
+			if (mSequenceBuilderDockableWindow.IsHidden)
+			{
+				mSequenceBuilderDockableWindow.Show(dockPanel1);
+			}
+			else
+			{
+				mSequenceBuilderDockableWindow.Hide();
+			}
+		}
+
+		private void toolStripButton_MessageTracer_Click(object sender, EventArgs e)
+		{
+			if (mMessageTracerDockableWindow.IsHidden)
+			{
+				mMessageTracerDockableWindow.Show(dockPanel1);
+			}
+			else
+			{
+				mMessageTracerDockableWindow.Hide();
 			}
 		}
 
@@ -691,8 +717,7 @@ namespace CommunicationSimulator
 				Directory.CreateDirectory(tPath);
 			}
 			saveFileDialog1.InitialDirectory = tPath;
-			saveFileDialog1.ShowDialog();
-			if (saveFileDialog1.FileName != "")
+			if (saveFileDialog1.ShowDialog() == DialogResult.OK && saveFileDialog1.FileName != "")
 			{
 				dockPanel1.SaveAsXml(saveFileDialog1.FileName, Encoding.UTF8);
 				mCurrentFullPathForDesktop = saveFileDialog1.FileName;

@@ -34,6 +34,8 @@ namespace CommunicationSimulator
             this.toolStripButton_EditDeviceCommands = new System.Windows.Forms.ToolStripButton();
             this.toolStripButton_ShowVariableWindow = new System.Windows.Forms.ToolStripButton();
             this.toolStripButton_InitVariableWindow = new System.Windows.Forms.ToolStripButton();
+            this.toolStripButton_Sequences = new System.Windows.Forms.ToolStripButton();
+            this.toolStripButton_MessageTracer = new System.Windows.Forms.ToolStripButton();
             this.toolStripButton_OpenDesktop = new System.Windows.Forms.ToolStripButton();
             this.toolStripButton_SaveDesktop = new System.Windows.Forms.ToolStripButton();
             this.toolStripButton_CreateShortCut = new System.Windows.Forms.ToolStripButton();
@@ -57,6 +59,8 @@ namespace CommunicationSimulator
             // toolStrip1
             //
             this.toolStrip1.GripStyle = System.Windows.Forms.ToolStripGripStyle.Hidden;
+            // Items wrap onto a second row instead of going into the overflow menu.
+            this.toolStrip1.LayoutStyle = System.Windows.Forms.ToolStripLayoutStyle.Flow;
             this.toolStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.toolStripButton_NewFile,
             this.toolStripButton_Open,
@@ -78,6 +82,8 @@ namespace CommunicationSimulator
             this.toolStripButton_EditDeviceCommands,
             this.toolStripButton_ShowVariableWindow,
             this.toolStripButton_InitVariableWindow,
+            this.toolStripButton_Sequences,
+            this.toolStripButton_MessageTracer,
             new System.Windows.Forms.ToolStripSeparator(),
             this.toolStripButton_OpenDesktop,
             this.toolStripButton_SaveDesktop,
@@ -150,6 +156,12 @@ namespace CommunicationSimulator
             this.toolStripButton_InitVariableWindow.Name = "toolStripButton_InitVariableWindow";
             this.toolStripButton_InitVariableWindow.Text = "Initial Variables";
             this.toolStripButton_InitVariableWindow.Click += new System.EventHandler(this.toolStripButton_InitVariableWindow_Click);
+            this.toolStripButton_Sequences.Name = "toolStripButton_Sequences";
+            this.toolStripButton_Sequences.Text = "Sequences";
+            this.toolStripButton_Sequences.Click += new System.EventHandler(this.toolStripButton_Sequences_Click);
+            this.toolStripButton_MessageTracer.Name = "toolStripButton_MessageTracer";
+            this.toolStripButton_MessageTracer.Text = "Message Tracer";
+            this.toolStripButton_MessageTracer.Click += new System.EventHandler(this.toolStripButton_MessageTracer_Click);
             this.toolStripButton_OpenDesktop.Name = "toolStripButton_OpenDesktop";
             this.toolStripButton_OpenDesktop.Text = "Open Desktop";
             this.toolStripButton_OpenDesktop.Click += new System.EventHandler(this.toolStripButton_OpenDesktop_Click);
@@ -204,8 +216,6 @@ namespace CommunicationSimulator
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
-            this.Location = Properties.Settings.Default.MainForm_Location;
-            this.Size = Properties.Settings.Default.MainForm_Size;
             this.Controls.Add(this.dockPanel1);
             this.Controls.Add(this.statusStrip1);
             this.Controls.Add(this.toolStrip1);
@@ -220,6 +230,9 @@ namespace CommunicationSimulator
             this.contextMenuStrip_SendText.ResumeLayout(false);
             this.ResumeLayout(false);
             this.PerformLayout();
+            // The saved bounds are applied after the font auto-scaling, which would scale them again.
+            this.Location = Properties.Settings.Default.MainForm_Location;
+            this.Size = Properties.Settings.Default.MainForm_Size;
         }
 
         private System.Windows.Forms.ToolStrip toolStrip1;
@@ -240,6 +253,8 @@ namespace CommunicationSimulator
         private System.Windows.Forms.ToolStripButton toolStripButton_EditDeviceCommands;
         private System.Windows.Forms.ToolStripButton toolStripButton_ShowVariableWindow;
         private System.Windows.Forms.ToolStripButton toolStripButton_InitVariableWindow;
+        private System.Windows.Forms.ToolStripButton toolStripButton_Sequences;
+        private System.Windows.Forms.ToolStripButton toolStripButton_MessageTracer;
         private System.Windows.Forms.ToolStripButton toolStripButton_OpenDesktop;
         private System.Windows.Forms.ToolStripButton toolStripButton_SaveDesktop;
         private System.Windows.Forms.ToolStripButton toolStripButton_CreateShortCut;

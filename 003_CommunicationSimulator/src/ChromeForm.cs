@@ -680,7 +680,11 @@ namespace CommunicationSimulator
             mBlinkBufferButton.Interval = 750;
             mBlinkBufferButton.Elapsed += mBlinkBufferButton_Elapsed;
 
-            LoadDesktopLayout();
+            // A layout loaded by /d: stands.
+            if (mCurrentFullPathForDesktop == "")
+            {
+                LoadDesktopLayout();
+            }
         }
 
         // Executes Ever 1 Second
@@ -706,14 +710,14 @@ namespace CommunicationSimulator
 
         private void MHeartbeatMessageTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            // Heartbeats go out only in TCP modes, through the second handler.
+            // Heartbeats go out only in TCP modes, through the handler those modes use.
             if (mSimulatorSettings.Communication_Type == CommunicationType.TCP_Listen || mSimulatorSettings.Communication_Type == CommunicationType.TCP_Connect)
             {
-                mCommunicationsHandler2.SendData(Utilities.StringToByteArray(mMessageHandler.ReplaceAllTokensInString(mSimulatorSettings.Heartbeat_Message, mSimulatorSettings.Bracket_DataType)));
+                mCommunicationsHandler1.SendData(Utilities.StringToByteArray(mMessageHandler.ReplaceAllTokensInString(mSimulatorSettings.Heartbeat_Message, mSimulatorSettings.Bracket_DataType)));
                 if (mSimulatorSettings.Heartbeat_Message_Timeout > 0)
                 {
                     // With a reply timeout set, further sends are queued until the device answers.
-                    mCommunicationsHandler2.QueueSendsUntilReponse = true;
+                    mCommunicationsHandler1.QueueSendsUntilReponse = true;
                 }
             }
         }

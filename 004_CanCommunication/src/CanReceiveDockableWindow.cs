@@ -39,6 +39,7 @@ namespace CanCommunication
             dataGridView_CanBusReceive.AllowUserToAddRows = false;
             dataGridView_CanBusReceive.AllowUserToDeleteRows = false;
             dataGridView_CanBusReceive.RowHeadersVisible = false;
+            dataGridView_CanBusReceive.SelectionMode = DataGridViewSelectionMode.FullRowSelect;
             dataGridView_CanBusReceive.EditMode = DataGridViewEditMode.EditOnEnter;
             dataGridView_CanBusReceive.DefaultCellStyle.Font = new Font("Courier New", 8);
             AddColumn("TIMESTAMP", "Time", "TimeStamp", 90, true).DefaultCellStyle.Format = "HH:mm:ss.fff";

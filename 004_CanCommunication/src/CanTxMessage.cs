@@ -36,7 +36,7 @@ namespace CanCommunication
         { }
 
         /// <summary>
-        /// Stopwatch, Notes and CanMessageDictionaryRef are not copied. A copy has no stopwatch, so
+        /// Stopwatch and CanMessageDictionaryRef are not copied. A copy has no stopwatch, so
         /// one must be assigned before DataFromGenerator is read for a waveform.
         /// </summary>
         public CanTxMessage(CanTxMessage o)
@@ -53,6 +53,7 @@ namespace CanCommunication
             RepeatEnabled = o.repeatEnabled;
             Gain = o.gain;
             Offset = o.offset;
+            notes = o.notes;
         }
 
 

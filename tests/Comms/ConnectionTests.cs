@@ -68,7 +68,7 @@ namespace Tests.Comms
         [Theory]
         [InlineData(ReceiveTermMode.STX_ETX_Bytes, "\u0002AB\u0003\u0002C|D\u0003", 100, "\u0002AB\u0003|\u0002CD\u0003")]
         [InlineData(ReceiveTermMode.Byte_Count, "ABCDE|F", 100, "ABC|DEF")]
-        [InlineData(ReceiveTermMode.RegEx, "AB;C|D;", 100, "AB;|CD;")]
+        [InlineData(ReceiveTermMode.RegEx, "xAB;yC|D;zEF;|G;", 100, "AB;|CD;|EF;|G;")]
         [InlineData(ReceiveTermMode.Timeout, "AB|CD", 10, "ABCD")]
         [InlineData(ReceiveTermMode.Packet, "AB|CD", 300, "AB|CD")]
         public void MessagesAreCutAsTheTerminationModeSays(ReceiveTermMode mode, string chunks, int gapMs, string expected)

@@ -1,11 +1,15 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
 using CanCommunication;
 using Common_DataTypes;
 using CommunicationSimulator;
 using CommunicationsHandlerSystem;
+using Tests.Comms;
 using Xunit;
 
 namespace Tests.Form
@@ -21,6 +25,7 @@ namespace Tests.Form
         {
             // The form marshals some of its work to its own thread, which needs a window handle.
             _ = Form.Handle;
+            Call("MainForm_Load", Form, EventArgs.Empty);
         }
 
         public T Field<T>(string name) => (T)typeof(ChromeForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
@@ -102,7 +107,7 @@ namespace Tests.Form
         {
             string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".Simulator");
             var settings = new CommunicationSimulatorSettings() { Communication_Type = global::Common.CommunicationType.CAN };
-            settings.CanBus.CanTxMessages.Add(new CanTxMessage() { ChannelNumber = "1", MessageId = "h100", DataType = "RawHex", Data = "01", Dlc = 1 });
+            settings.CanBus.CanTxMessages.Add(new CanTxMessage() { ChannelNumber = "1", MessageId = "h100", DataType = "RawHex", Data = "01", Dlc = 1, Notes = "start" });
             using (var writer = new StreamWriter(file))
             {
                 new System.Xml.Serialization.XmlSerializer(typeof(CommunicationSimulatorSettings)).Serialize(writer, settings);
@@ -111,7 +116,7 @@ namespace Tests.Form
             Assert.True((bool)mWindow.Call("LoadSimulatorFile", file));
 
             var rows = (CanTxMessages)mWindow.Field<CanTransmitDockableWindow>("mCanTransmitDockableWindow").DataGridView.DataSource;
-            Assert.Equal("h100", rows.Single().MessageId);
+            Assert.Equal(("h100", "start"), (rows.Single().MessageId, rows.Single().Notes));
             File.Delete(file);
         }
 
@@ -121,6 +126,80 @@ namespace Tests.Form
             Assert.Throws<ArgumentException>(() => mWindow.Call("BuildAndTransmitCanRow", new CanTxMessage() { ChannelNumber = "1", MessageId = "1", DataType = "RawHex", Data = "00", Dlc = 9, Function = "None" }));
             Assert.Throws<ArgumentException>(() => mWindow.Call("BuildAndTransmitCanRow", new CanTxMessage() { ChannelNumber = "1", MessageId = "h800", DataType = "RawHex", Data = "00", Dlc = 1, Function = "None" }));
             Assert.Throws<ArgumentException>(() => mWindow.Call("BuildAndTransmitCanRow", new CanTxMessage() { ChannelNumber = "1", MessageId = "1", DataType = "UInt8", Data = "300", Dlc = 1, Function = "None" }));
+        }
+    }
+
+    [Collection("WinForms")]
+    public class ChromeFormLinkTests : IClassFixture<MainWindow>
+    {
+        private readonly MainWindow mWindow;
+
+        public ChromeFormLinkTests(MainWindow window)
+        {
+            mWindow = window;
+        }
+
+        // Connection events reach the form from the link's threads, which wait for the form's thread.
+        private static void PumpUntil(Func<bool> condition)
+        {
+            var until = DateTime.Now.AddSeconds(20);
+            while (!condition() && (DateTime.Now < until))
+            {
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Assert.True(condition());
+        }
+
+        private CommunicationSimulatorSettings NewTcpListenSimulator()
+        {
+            mWindow.Call("toolStripButton_NewFile_Click", null, EventArgs.Empty);
+            var settings = mWindow.Field<CommunicationSimulatorSettings>("mSimulatorSettings");
+            settings.Communication_Type = global::Common.CommunicationType.TCP_Listen;
+            settings.TCP_Port = Link.FreeTcpPort();
+            return settings;
+        }
+
+        [Fact]
+        public void AListenerListensAgainAfterItsClientLeavesAndConnectsAgainAfterADisconnect()
+        {
+            int port = NewTcpListenSimulator().TCP_Port;
+            var handler = mWindow.Field<CommunicationsHandler>("mCommunicationsHandler1");
+            var disconnect = mWindow.Field<ToolStripButton>("toolStripButtonCloseDisconnect");
+            Func<bool> listening = () => disconnect.Enabled && !handler.PortsAlreadyOpen;
+
+            mWindow.Call("toolStripButtonOpenConnect_Click", null, EventArgs.Empty);
+            for (int client = 0; client < 2; client++)
+            {
+                PumpUntil(listening);
+                using (new TcpClient("127.0.0.1", port))
+                {
+                    PumpUntil(() => handler.PortsAlreadyOpen);
+                }
+            }
+            PumpUntil(listening);
+
+            mWindow.Call("toolStripButtonCloseDisconnect_Click", null, EventArgs.Empty);
+            Assert.True(mWindow.Field<ToolStripButton>("toolStripButtonOpenConnect").Enabled && !disconnect.Enabled);
+            mWindow.Call("toolStripButtonOpenConnect_Click", null, EventArgs.Empty);
+            PumpUntil(listening);
+            mWindow.Call("toolStripButtonCloseDisconnect_Click", null, EventArgs.Empty);
+        }
+
+        [Fact]
+        public void HeartbeatsReachThePeerWhenTheLineIsIdle()
+        {
+            var settings = NewTcpListenSimulator();
+            (settings.Heartbeat_Enabled, settings.Heartbeat_Message, settings.Heartbeat_Message_Repeat_Time) = (true, "HB", 200);
+            var handler = mWindow.Field<CommunicationsHandler>("mCommunicationsHandler1");
+            mWindow.Call("toolStripButtonOpenConnect_Click", null, EventArgs.Empty);
+            using (var client = new TcpClient("127.0.0.1", settings.TCP_Port))
+            {
+                PumpUntil(() => handler.PortsAlreadyOpen);
+                Assert.True((bool)mWindow.Call("CommunicationsFormSend", "X"));
+                Assert.Equal("X\rHB", Link.Read(client.GetStream(), 4));
+                mWindow.Call("toolStripButtonCloseDisconnect_Click", null, EventArgs.Empty);
+            }
         }
     }
 }

@@ -1735,6 +1735,8 @@ namespace CommunicationsHandlerSystem
                     matchedMessage = Regex.Matches(_byteBufferString, mRegExPatternForMessageDetection, RegexOptions.Singleline);
                 }
 
+                // Buffer position up to which earlier matches have been removed.
+                int removedUpTo = 0;
                 foreach (Match eachMessage in matchedMessage)
                 {
                     // With the default pattern ".*", a buffer "AB" yields the match "AB" and then
@@ -1753,11 +1755,11 @@ namespace CommunicationsHandlerSystem
                             ETX = this.mEndTerminatorsForReading
                         };
 
-                        // Drops as many bytes from the front of the buffer as the match holds.
-                        // That removes exactly the match when it starts at the head of the buffer,
-                        // as in the 02 ... 03 example above. Char counts equal byte counts only
-                        // because mEncoder maps one byte to one char.
-                        mByteBufferList.RemoveRange(0, eachMessage.Groups[0].Length);
+                        // Drops the buffer through the end of the match, with whatever came
+                        // before it. Char counts equal byte counts only because mEncoder maps one
+                        // byte to one char.
+                        mByteBufferList.RemoveRange(0, eachMessage.Index + eachMessage.Length - removedUpTo);
+                        removedUpTo = eachMessage.Index + eachMessage.Length;
 
                         if (MessageReceived != null)
                         {
