@@ -182,24 +182,25 @@ namespace Tests.Comms
         }
 
         [Fact]
-        public void SerialPortOpensAndSendsThroughAPseudoTerminal()
+        public void SerialPortSendsAndReceivesThroughAPseudoTerminal()
         {
-            // socat joins two pseudo terminals; the handler opens one end as its serial port.
             string port = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            var socat = Process.Start("socat", "pty,raw,echo=0,link=" + port + "A pty,raw,echo=0,link=" + port + "B");
+            var socat = Link.PseudoTerminalPair(port);
             try
             {
-                for (int i = 0; (i < 50) && !File.Exists(port + "B"); i++) Thread.Sleep(100);
-                using (var device = new FileStream(port + "B", FileMode.Open, FileAccess.Read))
+                using (var device = new FileStream(port + "B", FileMode.Open, FileAccess.ReadWrite))
                 {
-                    var settings = new CommunicationSimulatorSettings() { Serial_Port_Name = port + "A" };
+                    var settings = new CommunicationSimulatorSettings() { Serial_Port_Name = port + "A", Receive_End_Mode = ReceiveTermMode.STX_ETX_Bytes };
                     var link = new Link(settings);
                     link.Handler.Serial_SetupCommunications(settings.Serial_Port_Name, settings.Serial_BaudRate, settings.Serial_DataBits, settings.Serial_Parity, settings.Serial_StopBits, settings.Serial_Handshake);
 
                     Assert.True(link.Handler.OpenCommunications(), "Opening a pty needs stubs/PtyModemLines preloaded (tests/run does it).");
                     link.NextEvent(ConnectionEventTypes.Opened);
-                    link.Handler.SendData(Link.Latin1.GetBytes("AT"), true);
+                    device.Write(Link.Latin1.GetBytes("OK\r"), 0, 3);
+                    device.Flush();
+                    Assert.Equal("OK\r", link.NextMessage());
 
+                    link.Handler.SendData(Link.Latin1.GetBytes("AT"), true);
                     var received = new byte[3];
                     for (int read = 0; read < 3;) read += device.Read(received, read, 3 - read);
                     Assert.Equal("AT\r", Link.Latin1.GetString(received));
@@ -211,6 +212,45 @@ namespace Tests.Comms
             {
                 socat.Kill();
             }
+        }
+
+        [Fact]
+        public void UdpExchangesDatagramsWithAPeer()
+        {
+            using (var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                int port = Link.FreeTcpPort();
+                var link = new Link(new CommunicationSimulatorSettings() { Receive_End_Mode = ReceiveTermMode.STX_ETX_Bytes });
+                link.Handler.UDP_SetupCommunications(port, "127.0.0.1", ((IPEndPoint)peer.Client.LocalEndPoint).Port, "127.0.0.1");
+                Assert.True(link.Handler.OpenCommunications());
+
+                peer.Send(Link.Latin1.GetBytes("HI\r"), 3, new IPEndPoint(IPAddress.Loopback, port));
+                Assert.Equal("HI\r", link.NextMessage());
+                link.Handler.SendData(Link.Latin1.GetBytes("YO"), true);
+                IPEndPoint from = null;
+                peer.Client.ReceiveTimeout = 5000;
+                Assert.Equal("YO\r", Link.Latin1.GetString(peer.Receive(ref from)));
+                Assert.Equal(port, from.Port);
+                link.Handler.CloseCommunications();
+            }
+        }
+
+        [Fact]
+        public void VariableSyncReachesAnotherSimulatorOverMulticast()
+        {
+            // Two handlers set up as the main form sets up its variable synchroniser, on a group
+            // of their own (tests/run routes multicast through lo).
+            int port = Link.FreeTcpPort();
+            var simulators = Enumerable.Range(0, 2).Select(i => new Link(new CommunicationSimulatorSettings() { Receive_End_Mode = ReceiveTermMode.Packet })).ToList();
+            foreach (var simulator in simulators)
+            {
+                simulator.Handler.UDP_SetupCommunications(port, "239.255.0.1", port, "239.255.0.1");
+                Assert.True(simulator.Handler.OpenCommunications());
+            }
+
+            simulators[0].Handler.SendData(Link.Latin1.GetBytes("{\"LocalId\":\"1\",\"VaribleList\":[{\"Name\":\"V\",\"Value\":\"7\"}]}\r"));
+            Assert.Contains("\"Value\":\"7\"", simulators[1].NextMessage());
+            simulators.ForEach(simulator => simulator.Handler.CloseCommunications());
         }
 
         [Fact]

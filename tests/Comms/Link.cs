@@ -61,6 +61,16 @@ namespace Tests.Comms
             if (!condition) throw new TimeoutException(message);
         }
 
+        /// <summary>
+        /// socat joins two pseudo terminals, path + "A" and path + "B", as a serial cable would.
+        /// </summary>
+        public static System.Diagnostics.Process PseudoTerminalPair(string path)
+        {
+            var socat = System.Diagnostics.Process.Start("socat", "pty,raw,echo=0,link=" + path + "A pty,raw,echo=0,link=" + path + "B");
+            for (int i = 0; (i < 50) && !System.IO.File.Exists(path + "B"); i++) System.Threading.Thread.Sleep(100);
+            return socat;
+        }
+
         public static int FreeTcpPort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

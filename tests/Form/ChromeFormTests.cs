@@ -201,5 +201,33 @@ namespace Tests.Form
                 mWindow.Call("toolStripButtonCloseDisconnect_Click", null, EventArgs.Empty);
             }
         }
+
+        [Fact]
+        public void SerialSnifferShowsWhatBothPortsReceive()
+        {
+            mWindow.Call("toolStripButton_NewFile_Click", null, EventArgs.Empty);
+            var settings = mWindow.Field<CommunicationSimulatorSettings>("mSimulatorSettings");
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            var cables = new[] { Link.PseudoTerminalPair(path + "1"), Link.PseudoTerminalPair(path + "2") };
+            try
+            {
+                (settings.Communication_Type, settings.Serial_Port_Name, settings.Serial2_Port_Name, settings.Receive_End_Mode) = (global::Common.CommunicationType.Serial_Sniffer, path + "1A", path + "2A", global::Common.ReceiveTermMode.STX_ETX_Bytes);
+                mWindow.Call("toolStripButtonOpenConnect_Click", null, EventArgs.Empty);
+                foreach (var (end, text) in new[] { ("1B", "ONE\r"), ("2B", "TWO\r") })
+                {
+                    using (var device = new FileStream(path + end, FileMode.Open, FileAccess.Write))
+                    {
+                        device.Write(Link.Latin1.GetBytes(text), 0, text.Length);
+                    }
+                }
+                var output = mWindow.Field<CommunicationsDockableWindow>("mCommunicationsDockableWindow").OutputWindow;
+                PumpUntil(() => output.Text.Contains("ONE") && output.Text.Contains("TWO"));
+                mWindow.Call("toolStripButtonCloseDisconnect_Click", null, EventArgs.Empty);
+            }
+            finally
+            {
+                Array.ForEach(cables, cable => cable.Kill());
+            }
+        }
     }
 }

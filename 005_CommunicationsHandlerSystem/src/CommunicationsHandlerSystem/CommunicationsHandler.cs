@@ -35,6 +35,10 @@ namespace CommunicationsHandlerSystem
         private ReceiveTermMode mReceiveTermMode;
         private CommunicationType mCommunicationType;
         private SerialPort mSerialPort_Primary;
+        /// <summary>
+        /// Mono never raises SerialPort.DataReceived and has no Socket.BeginReceiveMessageFrom.
+        /// </summary>
+        private static readonly bool mMonoRuntime = Type.GetType("Mono.Runtime") != null;
         private MessageConverterType mMessageConverterType;
         private Socket mTCP_Listener_Handler_Socket;
         private Socket mTCP_Listener_Socket;
@@ -468,6 +472,29 @@ namespace CommunicationsHandlerSystem
             ProcessForMessageDetection(_dataPacket, MessageDetectionOverride.None);
 
         }
+
+        /// <summary>
+        /// Where DataReceived is not raised, hands the bytes that arrive while the port is open to
+        /// Serial_DataReceived, as the event would.
+        /// </summary>
+        private void Serial_ReadWhileOpen(SerialPort port)
+        {
+            try
+            {
+                while (port.IsOpen)
+                {
+                    if (port.BytesToRead > 0)
+                    {
+                        Serial_DataReceived(port, null);
+                    }
+                    Thread.Sleep(10);
+                }
+            }
+            catch (Exception ex) when (ex is System.IO.IOException || ex is InvalidOperationException)
+            {
+                // The port was closed while it was read.
+            }
+        }
         #endregion
 
         #region CAN
@@ -581,6 +608,21 @@ namespace CommunicationsHandlerSystem
         }
 
         /// <summary>
+        /// Posts the next receive, which UDP_Receive ends.
+        /// </summary>
+        private void UDP_BeginReceive(UDPData state)
+        {
+            if (mMonoRuntime)
+            {
+                state.receiveSocket.BeginReceiveFrom(state.receiveBuffer, 0, state.receiveBuffer.Length, SocketFlags.None, ref state.receiveEndpoint, new AsyncCallback(UDP_Receive), state);
+            }
+            else
+            {
+                state.receiveSocket.BeginReceiveMessageFrom(state.receiveBuffer, 0, state.receiveBuffer.Length, SocketFlags.None, ref state.receiveEndpoint, new AsyncCallback(UDP_Receive), state);
+            }
+        }
+
+        /// <summary>
         /// Listens for UDP data
         /// </summary>
         /// <param name="result"></param>
@@ -595,12 +637,15 @@ namespace CommunicationsHandlerSystem
             try
             {
                 SocketFlags flags = SocketFlags.None;
-                IPPacketInformation packetInformation;
+                IPPacketInformation packetInformation = default;
+                IPEndPoint localEndPoint = (IPEndPoint)state.receiveSocket.LocalEndPoint;
 
                 // EndReceiveMessageFrom fills packetInformation because PacketInformation was
                 // enabled on the socket in OpenCommunications. Its Address is the datagram's
-                // destination, for example a multicast or broadcast address.
-                int bytes = state.receiveSocket.EndReceiveMessageFrom(result, ref flags, ref state.receiveEndpoint, out packetInformation);
+                // destination, for example a multicast or broadcast address. Under Mono the
+                // datagram comes from BeginReceiveFrom, without that information.
+                int bytes = mMonoRuntime ? state.receiveSocket.EndReceiveFrom(result, ref state.receiveEndpoint)
+                    : state.receiveSocket.EndReceiveMessageFrom(result, ref flags, ref state.receiveEndpoint, out packetInformation);
 
                 remoteIpEndPoint = (IPEndPoint)state.receiveEndpoint;
                 receivedData = new byte[bytes];
@@ -614,9 +659,9 @@ namespace CommunicationsHandlerSystem
                     Data = receivedDataA,
                     SourceIP = remoteIpEndPoint.Address,
                     SourcePort = remoteIpEndPoint.Port,
-                    DestinationIP = packetInformation.Address,
-                    DestinationPort = ((IPEndPoint)state.receiveSocket.LocalEndPoint).Port,
-                    LocalAdapterIP = UDP_AdapterAddress(packetInformation, (IPEndPoint)state.receiveSocket.LocalEndPoint),
+                    DestinationIP = mMonoRuntime ? localEndPoint.Address : packetInformation.Address,
+                    DestinationPort = localEndPoint.Port,
+                    LocalAdapterIP = mMonoRuntime ? localEndPoint.Address : UDP_AdapterAddress(packetInformation, localEndPoint),
                     DeviceNickname = this.Remote1_Nickname,
                     TimeStamp = DateTime.Now
 
@@ -630,8 +675,7 @@ namespace CommunicationsHandlerSystem
 
                 // Posted only after this datagram is handled, so processing stays in order. An
                 // exception skips this step and ends the receive loop.
-                state.receiveSocket.BeginReceiveMessageFrom(state.receiveBuffer, 0, (state.receiveBuffer).Length, SocketFlags.None,
-                        ref state.receiveEndpoint, new AsyncCallback(UDP_Receive), state);
+                UDP_BeginReceive(state);
             }
             catch (ObjectDisposedException ex)
             {
@@ -1031,6 +1075,11 @@ namespace CommunicationsHandlerSystem
                         {
                             mSerialPort_Primary.Open();
                             mPortsAlreadOpen = true;
+                            if (mMonoRuntime)
+                            {
+                                SerialPort port = mSerialPort_Primary;
+                                new Thread(() => Serial_ReadWhileOpen(port)) { IsBackground = true }.Start();
+                            }
 
                             if (ConnectionEvents != null)
                             {
@@ -1179,7 +1228,7 @@ namespace CommunicationsHandlerSystem
 
                             // One receive is posted here; UDP_Receive posts the next one after
                             // each datagram, so the loop runs until the socket is closed.
-                            mUDP_Client.Client.BeginReceiveMessageFrom(mUDP_Receive_DataBuffer.receiveBuffer, 0, mUDP_Receive_DataBuffer.receiveBuffer.Length, SocketFlags.None, ref mUDP_Receive_DataBuffer.receiveEndpoint, new AsyncCallback(UDP_Receive), mUDP_Receive_DataBuffer);
+                            UDP_BeginReceive(mUDP_Receive_DataBuffer);
                             mPortsAlreadOpen = true;
 
                             if (ConnectionEvents != null)
