@@ -273,18 +273,11 @@ namespace CommunicationSimulator
 
                     break;
                 case ConnectionEventTypes.Error:
-
-                    mCommunicationsDockableWindow.AppendTextToLog(GenerateMessageHeader("SYSTEM", DateTime.Now) + connectionArgs.Message + Environment.NewLine);
-
-                    // A failed connection attempt is reported to scripts as a disconnection.
-                    ShowDisconnected();
-
-                    break;
-
                 case ConnectionEventTypes.Closed:
 
                     mCommunicationsDockableWindow.AppendTextToLog(GenerateMessageHeader("SYSTEM", DateTime.Now) + connectionArgs.Message + Environment.NewLine);
 
+                    // A failed connection attempt is reported to scripts as a disconnection.
                     ShowDisconnected();
 
                     // Removing a delegate built from the same method and target detaches the

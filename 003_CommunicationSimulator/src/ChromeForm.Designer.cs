@@ -59,12 +59,18 @@ namespace CommunicationSimulator
             // toolStrip1
             //
             this.toolStrip1.GripStyle = System.Windows.Forms.ToolStripGripStyle.Hidden;
-            // Items wrap onto a second row instead of going into the overflow menu.
+            // Items wrap onto a second row instead of going into the overflow menu. Both split
+            // buttons come first: Mono opens a split button's drop-down only on the first row.
             this.toolStrip1.LayoutStyle = System.Windows.Forms.ToolStripLayoutStyle.Flow;
             this.toolStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.toolStripButton_NewFile,
             this.toolStripButton_Open,
             this.toolStripSplitButton_Save,
+            new System.Windows.Forms.ToolStripSeparator(),
+            this.toolStripButton_OpenDesktop,
+            this.toolStripButton_SaveDesktop,
+            this.toolStripButton_CreateShortCut,
+            this.toolStripSplitButton_Grid,
             new System.Windows.Forms.ToolStripSeparator(),
             this.toolStripButtonOpenConnect,
             this.toolStripButtonCloseDisconnect,
@@ -84,11 +90,6 @@ namespace CommunicationSimulator
             this.toolStripButton_InitVariableWindow,
             this.toolStripButton_Sequences,
             this.toolStripButton_MessageTracer,
-            new System.Windows.Forms.ToolStripSeparator(),
-            this.toolStripButton_OpenDesktop,
-            this.toolStripButton_SaveDesktop,
-            this.toolStripButton_CreateShortCut,
-            this.toolStripSplitButton_Grid,
             this.toolStripButton_DataInBuffer});
             this.toolStrip1.Name = "toolStrip1";
             this.toolStripButton_NewFile.Name = "toolStripButton_NewFile";

@@ -710,6 +710,12 @@ namespace CommunicationSimulator
 
         private void MHeartbeatMessageTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
+            // Heartbeats turned off stop the timer; the next send starts it again if they are back on.
+            if (!mSimulatorSettings.Heartbeat_Enabled)
+            {
+                mHeartbeatMessageTimer.Stop();
+                return;
+            }
             // Heartbeats go out only in TCP modes, through the handler those modes use.
             if (mSimulatorSettings.Communication_Type == CommunicationType.TCP_Listen || mSimulatorSettings.Communication_Type == CommunicationType.TCP_Connect)
             {

@@ -65,6 +65,7 @@ namespace Tests.Can
         [InlineData("A5", 0, 8, CanBusDataType.SInt8, "LSB", 1, "-91")]
         [InlineData("A5", 0, 8, CanBusDataType.UInt8, "LSB", 0.5, "82.5")]
         [InlineData("3F", 0, 8, CanBusDataType.Ascii, "LSB", 1, "?")]
+        [InlineData("00-00-60-40", 0, 64, CanBusDataType.RawHex, "LSB", 1, "00-00-60-40")]
         public void WatchedSliceIsRenderedAsItsDataType(string payload, int startBit, int length, CanBusDataType dataType, string byteOrder, double gain, string expected)
         {
             var frame = new CanRxMessage() { ChannelNumber = "1", MessageId = "256", RawBytes = payload.HexStringToByteArray() };

@@ -1,8 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using CanCommunication;
@@ -23,6 +25,7 @@ namespace Tests.Form
 
         public MainWindow()
         {
+            RemoveWhatTheFormKeepsBesideTheTestHost();
             // The form marshals some of its work to its own thread, which needs a window handle.
             _ = Form.Handle;
             Call("MainForm_Load", Form, EventArgs.Empty);
@@ -44,7 +47,26 @@ namespace Tests.Form
             }
         }
 
-        public void Dispose() => Form.Dispose();
+        public void Dispose()
+        {
+            Form.Dispose();
+            RemoveWhatTheFormKeepsBesideTheTestHost();
+        }
+
+        /// <summary>
+        /// The form keeps its layout, last file and script builds beside the executable, which
+        /// here is the SDK's test host: no run may load what another left there.
+        /// </summary>
+        private static void RemoveWhatTheFormKeepsBesideTheTestHost()
+        {
+            string folder = Path.GetDirectoryName(Application.ExecutablePath);
+            File.Delete(Path.Combine(folder, "CommunicationsSimulatorDesktop.settings"));
+            File.Delete(Path.Combine(folder, "CommunicationsSimulatorLocalInstance.settings"));
+            if (Directory.Exists(Path.Combine(folder, "temp")))
+            {
+                Directory.Delete(Path.Combine(folder, "temp"), true);
+            }
+        }
     }
 
     [Collection("WinForms")]
@@ -190,7 +212,9 @@ namespace Tests.Form
         public void HeartbeatsReachThePeerWhenTheLineIsIdle()
         {
             var settings = NewTcpListenSimulator();
-            (settings.Heartbeat_Enabled, settings.Heartbeat_Message, settings.Heartbeat_Message_Repeat_Time) = (true, "HB", 200);
+            (settings.Heartbeat_Message, settings.Heartbeat_Message_Repeat_Time) = ("HB", 200);
+            var heartbeat = mWindow.Field<ToolStripButton>("toolStripButton_Heartbeat");
+            heartbeat.PerformClick();
             var handler = mWindow.Field<CommunicationsHandler>("mCommunicationsHandler1");
             mWindow.Call("toolStripButtonOpenConnect_Click", null, EventArgs.Empty);
             using (var client = new TcpClient("127.0.0.1", settings.TCP_Port))
@@ -198,6 +222,42 @@ namespace Tests.Form
                 PumpUntil(() => handler.PortsAlreadyOpen);
                 Assert.True((bool)mWindow.Call("CommunicationsFormSend", "X"));
                 Assert.Equal("X\rHB", Link.Read(client.GetStream(), 4));
+
+                // Turned off, no more heartbeats come, after one that may already be on its way.
+                heartbeat.PerformClick();
+                Thread.Sleep(300);
+                client.GetStream().Read(new byte[client.Available], 0, client.Available);
+                Thread.Sleep(1000);
+                Assert.Equal(0, client.Available);
+                mWindow.Call("toolStripButtonCloseDisconnect_Click", null, EventArgs.Empty);
+            }
+        }
+
+        [Fact]
+        public void AConnectAfterAFailedOpenShowsEachDatagramOnce()
+        {
+            mWindow.Call("toolStripButton_NewFile_Click", null, EventArgs.Empty);
+            var settings = mWindow.Field<CommunicationSimulatorSettings>("mSimulatorSettings");
+            var output = mWindow.Field<CommunicationsDockableWindow>("mCommunicationsDockableWindow").OutputWindow;
+            using (var peer = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                // Mono shares a UDP port between sockets unless the holder refuses to.
+                using (var holder = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+                {
+                    holder.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
+                    holder.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+                    (settings.Communication_Type, settings.Receive_End_Mode, settings.UDP_Local_IP, settings.UDP_Receive_Port, settings.UDP_Remote_IP, settings.UDP_Destination_Port) = (global::Common.CommunicationType.UDP, global::Common.ReceiveTermMode.STX_ETX_Bytes, "127.0.0.1", ((IPEndPoint)holder.LocalEndPoint).Port, "127.0.0.1", ((IPEndPoint)peer.Client.LocalEndPoint).Port);
+                    mWindow.Call("toolStripButtonOpenConnect_Click", null, EventArgs.Empty);
+                    PumpUntil(() => output.Text.Contains("Could not bind"));
+                }
+                mWindow.Call("toolStripButtonOpenConnect_Click", null, EventArgs.Empty);
+                PumpUntil(() => mWindow.Field<CommunicationsHandler>("mCommunicationsHandler1").PortsAlreadyOpen);
+
+                peer.Send(Link.Latin1.GetBytes("ONCE\r"), 5, new IPEndPoint(IPAddress.Loopback, settings.UDP_Receive_Port));
+                PumpUntil(() => output.Text.Contains("ONCE"));
+                Thread.Sleep(500);
+                Application.DoEvents();
+                Assert.Single(Regex.Matches(output.Text, "ONCE"));
                 mWindow.Call("toolStripButtonCloseDisconnect_Click", null, EventArgs.Empty);
             }
         }

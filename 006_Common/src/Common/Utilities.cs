@@ -321,11 +321,12 @@ namespace Common
         }
 
         /// <summary>
-        /// The bits from startBit on, length of them, packed from bit 0 of a new array of
-        /// length / 8 bytes, rounded up.
+        /// The bits from startBit on, length of them but none past the end of the data, packed
+        /// from bit 0 of a new array of length / 8 bytes, rounded up.
         /// </summary>
         public static byte[] ByteArrayBitSubset(byte[] data, int startBit, int length)
         {
+            length = Math.Max(0, Math.Min(length, data.Length * 8 - startBit));
             var source = new BitArray(data);
             var subset = new BitArray((length + 7) / 8 * 8);
             for (int i = 0; i < length; i++)
