@@ -160,14 +160,7 @@ namespace CommunicationSimulator
 
         private void MakeToolStripItemVisible(ToolStripItem item, bool visible)
         {
-            if (InvokeRequired)
-            {
-                Invoke((MethodInvoker)(() => item.Visible = visible));
-            }
-            else
-            {
-                item.Visible = visible;
-            }
+            Common_Win_UI.ThreadHelpers.OnOwnerThread(this, () => item.Visible = visible);
         }
 
         /// <summary>

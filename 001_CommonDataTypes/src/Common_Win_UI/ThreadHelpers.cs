@@ -3,7 +3,7 @@ using System.Windows.Forms;
 namespace Common_Win_UI
 {
     /// <summary>
-    /// Enables controls from any thread, such as the communication threads that report
+    /// Changes controls from any thread, such as the communication threads that report
     /// connection events: the change is made on the owner's thread.
     /// </summary>
     public static class ThreadHelpers
@@ -18,7 +18,10 @@ namespace Common_Win_UI
             OnOwnerThread(owner, () => item.Enabled = enabled);
         }
 
-        private static void OnOwnerThread(Control owner, MethodInvoker action)
+        /// <summary>
+        /// Runs the action on the owner's thread, waiting for it.
+        /// </summary>
+        public static void OnOwnerThread(Control owner, MethodInvoker action)
         {
             if (owner.InvokeRequired)
             {
