@@ -277,8 +277,22 @@ namespace CommunicationSimulator
 
                     mCommunicationsDockableWindow.AppendTextToLog(GenerateMessageHeader("SYSTEM", DateTime.Now) + connectionArgs.Message + Environment.NewLine);
 
+                    ThreadHelpers.EnableControl(this, mCommunicationsDockableWindow.SendButton, false);
+                    ThreadHelpers.EnableControl(this, mCommunicationsDockableWindow.RepeatButton, false);
+
+                    ThreadHelpers.EnableToolStripItem(this, toolStripButtonOpenConnect, true);
+                    ThreadHelpers.EnableToolStripItem(this, toolStripButton_NewFile, true);
+                    ThreadHelpers.EnableToolStripItem(this, toolStripButton_Open, true);
+
+                    ThreadHelpers.EnableToolStripItem(this, toolStripButtonCloseDisconnect, false);
+
+                    ThreadHelpers.EnableToolStripItem(this, mSequenceBuilderDockableWindow.PlayButton, false);
+                    ThreadHelpers.EnableToolStripItem(this, mSequenceBuilderDockableWindow.StopButton, false);
+
+                    SetConnectDisconnectReadonlys(false);
+
                     // A failed connection attempt is reported to scripts as a disconnection.
-                    ShowDisconnected();
+                    DisonnectionMadeCallScriptEvent();
 
                     // Removing a delegate built from the same method and target detaches the
                     // existing subscription, and removing one that is absent does nothing. After
@@ -367,28 +381,6 @@ namespace CommunicationSimulator
 
                     break;
             }
-        }
-
-        /// <summary>
-        /// Leaves the form in the disconnected state and tells the script.
-        /// </summary>
-        private void ShowDisconnected()
-        {
-            ThreadHelpers.EnableControl(this, mCommunicationsDockableWindow.SendButton, false);
-            ThreadHelpers.EnableControl(this, mCommunicationsDockableWindow.RepeatButton, false);
-
-            ThreadHelpers.EnableToolStripItem(this, toolStripButtonOpenConnect, true);
-            ThreadHelpers.EnableToolStripItem(this, toolStripButton_NewFile, true);
-            ThreadHelpers.EnableToolStripItem(this, toolStripButton_Open, true);
-
-            ThreadHelpers.EnableToolStripItem(this, toolStripButtonCloseDisconnect, false);
-
-            ThreadHelpers.EnableToolStripItem(this, mSequenceBuilderDockableWindow.PlayButton, false);
-            ThreadHelpers.EnableToolStripItem(this, mSequenceBuilderDockableWindow.StopButton, false);
-
-            SetConnectDisconnectReadonlys(false);
-
-            DisonnectionMadeCallScriptEvent();
         }
 
         private string OutputWindowBytesToStringConverter(MessagePacket messagePacket)
