@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using CanCommunication;
+using Common;
 using Common_DataTypes;
 using CommunicationSimulator;
 using CommunicationsHandlerSystem;
@@ -26,9 +27,11 @@ namespace Tests.Form
         public MainWindow()
         {
             RemoveWhatTheFormKeepsBesideTheTestHost();
-            // The form marshals some of its work to its own thread, which needs a window handle.
+            // The form and its message window marshal work from the links' threads to their own
+            // thread, which needs the window handles that showing them gives in the program.
             _ = Form.Handle;
             Call("MainForm_Load", Form, EventArgs.Empty);
+            _ = Field<CommunicationsDockableWindow>("mCommunicationsDockableWindow").OutputWindow.Handle;
         }
 
         public T Field<T>(string name) => (T)typeof(ChromeForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Form);
@@ -49,6 +52,8 @@ namespace Tests.Form
 
         public void Dispose()
         {
+            // The program's one form listens to scripts until the process ends; a test's form stops with it.
+            Utilities.WriteToOutputWindowEvent -= (Action<string>)Delegate.CreateDelegate(typeof(Action<string>), Form, "Utilities_ScriptWriteToOutputWindow");
             Form.Dispose();
             RemoveWhatTheFormKeepsBesideTheTestHost();
         }
