@@ -14,7 +14,12 @@ namespace CommunicationSimulator
         private void TextBox1_MouseUp(object sender, MouseEventArgs e)
         {
             // The grid cell must be in edit mode with a text editing control. EditingControl is
-            // what holds the user's current selection.
+            // what holds the user's current selection. Under Mono, the editing control still gets
+            // a right click's mouse-up after its edit has ended.
+            if (mCanReceiveDockableWindow.DataGridView.EditingControl == null)
+            {
+                return;
+            }
             var txt = (TextBoxBase)mCanReceiveDockableWindow.DataGridView.EditingControl;
             var selectedText = txt.SelectedText;
             var selectionStart = txt.SelectionStart;

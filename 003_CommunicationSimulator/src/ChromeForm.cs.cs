@@ -64,6 +64,9 @@ namespace CommunicationSimulator
         private void dataGridView_CanBus_EditingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e)
         {
             ((TextBoxBase)mCanReceiveDockableWindow.DataGridView.EditingControl).MouseUp += TextBox1_MouseUp;
+            // Mono gives a text box a ContextMenu of its own, shown on the right button's press
+            // instead of the strip that the mouse-up attaches.
+            mCanReceiveDockableWindow.DataGridView.EditingControl.ContextMenu = null;
         }
     }
 }

@@ -94,18 +94,50 @@ namespace Tests.Form
         [InlineData("Ascii", "AB", 2, 0, "LSB", 1, 0, "42-41")]
         public void CanRowsAreSentAsThePayloadsTheyDescribe(string dataType, string data, int dlc, int startBit, string byteOrder, double gain, double offset, string payload)
         {
-            var handler = mWindow.Field<CommunicationsHandler>("mCommunicationsHandler1");
-            if (handler.CanDevice == null)
-            {
-                handler.CAN_SetupCommunications(LoopbackCanDevice.LoopbackHardwareID, "500000", "", "500000", "");
-                handler.OpenCommunications();
-            }
+            var handler = OpenLoopbackCan();
             string id = (1 + Array.IndexOf(new[] { "RawHex", "RawDec", "RawBin", "SInt16", "UInt8", "Ascii" }, dataType) * 10 + dlc).ToString();
 
             mWindow.Call("BuildAndTransmitCanRow", new CanTxMessage() { ChannelNumber = "1", MessageId = id, DataType = dataType, Data = data, Dlc = dlc, StartBit = startBit, ByteOrder = byteOrder, Gain = gain, Offset = offset, Function = "None" });
             handler.CanDevice.ReadMessages();
 
             Assert.Equal(payload, BitConverter.ToString(mWindow.Field<CanBus>("mCanBus").CanMessages.Single(m => m.MessageId == id).RawBytes));
+        }
+
+        private CommunicationsHandler OpenLoopbackCan()
+        {
+            var handler = mWindow.Field<CommunicationsHandler>("mCommunicationsHandler1");
+            if (handler.CanDevice == null)
+            {
+                handler.CAN_SetupCommunications(LoopbackCanDevice.LoopbackHardwareID, "500000", "", "500000", "");
+                handler.OpenCommunications();
+            }
+            return handler;
+        }
+
+        [Fact]
+        public void WatchAsOnBytesSelectedInAnEditedCanCellWatchesThem()
+        {
+            var handler = OpenLoopbackCan();
+            mWindow.Call("BuildAndTransmitCanRow", new CanTxMessage() { ChannelNumber = "1", MessageId = "768", DataType = "RawHex", Data = "11-22-33-44", Dlc = 4, ByteOrder = "LSB", Gain = 1, Function = "None" });
+            handler.CanDevice.ReadMessages();
+            var bus = mWindow.Field<CanBus>("mCanBus");
+            var grid = mWindow.Field<CanReceiveDockableWindow>("mCanReceiveDockableWindow").DataGridView;
+            grid.CurrentCell = grid.Rows[bus.CanMessages.IndexOf(bus.CanMessages.Single(m => m.MessageId == "768"))].Cells["DATA"];
+            grid.BeginEdit(false);
+            var text = (TextBox)grid.EditingControl;
+            text.SelectAll();
+            Action rightClick = () => typeof(Control).GetMethod("OnMouseUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(text, new object[] { new MouseEventArgs(MouseButtons.Right, 1, 0, 0, 0) });
+
+            rightClick();
+            // Mono keeps a text box's own menu where the ContextMenu property hides it, and shows it on the press, before the strip.
+            Assert.Null(typeof(Control).GetField("context_menu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(text));
+            text.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text.StartsWith("UnSigned Integer 32 (MSB)")).PerformClick();
+            Assert.Equal("287454020", bus.CanMessagesWatchList.Last().DataAsString);
+
+            // The edit ends; the old editing control still gets the next right click.
+            grid.CancelEdit();
+            grid.EndEdit();
+            rightClick();
         }
 
         [Fact]
@@ -265,6 +297,22 @@ namespace Tests.Form
                 Assert.Single(Regex.Matches(output.Text, "ONCE"));
                 mWindow.Call("toolStripButtonCloseDisconnect_Click", null, EventArgs.Empty);
             }
+        }
+
+        [Fact]
+        public void SettingsLockedFromALinksThreadReachTheGridOnTheWindowsThread()
+        {
+            var properties = mWindow.Field<PropertyDockableWindow>("mPropertyDockableWindow");
+            _ = properties.Handle; // as showing it gives in the program
+            Thread setOn = null;
+            EventHandler recordThread = (s, e) => setOn = Thread.CurrentThread;
+            properties.Properties.SelectedObjectsChanged += recordThread;
+
+            var link = new Thread(() => mWindow.Call("SetConnectDisconnectReadonlys", false));
+            link.Start();
+            PumpUntil(() => !link.IsAlive);
+            properties.Properties.SelectedObjectsChanged -= recordThread;
+            Assert.Same(Thread.CurrentThread, setOn);
         }
 
         [Fact]

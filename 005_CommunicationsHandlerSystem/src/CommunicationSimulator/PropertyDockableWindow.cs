@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using Common_Win_UI;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace CommunicationSimulator
@@ -17,13 +18,17 @@ namespace CommunicationSimulator
             Properties = new PropertyGrid() { Dock = DockStyle.Fill };
             Controls.Add(Properties);
             // Mono's grid does not follow TypeDescriptor.Refresh, which is how the settings
-            // report properties hidden, shown or locked: it is given the object again.
+            // report properties hidden, shown or locked: it is given the object again, on the
+            // window's thread, since the links' threads refresh the settings too.
             TypeDescriptor.Refreshed += e =>
             {
                 if ((e.ComponentChanged != null) && (e.ComponentChanged == Properties.SelectedObject))
                 {
-                    Properties.SelectedObject = null;
-                    Properties.SelectedObject = e.ComponentChanged;
+                    ThreadHelpers.OnOwnerThread(this, () =>
+                    {
+                        Properties.SelectedObject = null;
+                        Properties.SelectedObject = e.ComponentChanged;
+                    });
                 }
             };
             FormClosing += (s, e) => { e.Cancel = true; Hide(); };
