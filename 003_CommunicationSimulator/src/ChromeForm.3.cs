@@ -138,7 +138,7 @@ namespace CommunicationSimulator
         private void CreateNewLogFile()
         {
             // The file name carries the current time to the second. Two rollovers within the same
-            // second produce the same name.
+            // second produce the same name, and the second one appends to that file.
             DateTimeStringForLogFile = DateTime.Now.ToString("ddMMyy_HHmmss");
             string myLogFileString = Application.StartupPath.ToString() + @"\Logs\" + Path.GetFileNameWithoutExtension(mCurrentFullPathForSimulator) + "_LogFile_" + DateTimeStringForLogFile + ".txt";
 
@@ -149,8 +149,10 @@ namespace CommunicationSimulator
             {
                 fs = File.Create(myLogFileString);
             }
-            // The writer wraps whatever is in fs at this point, so a new file must have been
-            // created above for it to point at the new log.
+            else
+            {
+                fs = new FileStream(myLogFileString, FileMode.Append);
+            }
             logFile = new System.IO.StreamWriter(fs);
         }
 
@@ -644,6 +646,7 @@ namespace CommunicationSimulator
                     {
                         mCommunicationsDockableWindow.AppendTextToLog(GenerateMessageHeader("SYSTEM", DateTime.Now) + "Could not find host: " + mSimulatorSettings.TCP_Remote_IP + Environment.NewLine);
                         CloseAllCommunications();
+                        return;
                     }
                     mCommunicationsHandler1.Remote1_Nickname = mSimulatorSettings.TCP_Remote_Nickname;
                     break;

@@ -100,12 +100,19 @@ namespace CommunicationSimulator
                     }
                     catch (FormatException error)
                     {
-                        // A bad Device1_IP only shows its message here. Device1IP keeps its
-                        // previous value and setup continues.
+                        // A bad device IP only shows its message here. The device's IP keeps its
+                        // previous value, which the filters below take, and setup continues.
                         MessageBox.Show(error.Message);
                     }
 
-                    communicationsHelper.Device2IP = IPAddress.Parse(mSimulatorSettings.Device2_IP);
+                    try
+                    {
+                        communicationsHelper.Device2IP = IPAddress.Parse(mSimulatorSettings.Device2_IP);
+                    }
+                    catch (FormatException error)
+                    {
+                        MessageBox.Show(error.Message);
+                    }
 
                     // The IP filter lists are cleared before being rebuilt, so repeated calls do
                     // not pile up entries. With neither flag set, a list stays empty.
@@ -113,24 +120,24 @@ namespace CommunicationSimulator
 
                     if (mSimulatorSettings.Device1_As_Destination == true)
                     {
-                        communicationsHelper.DestinationIpFilters.Add(IPAddress.Parse(mSimulatorSettings.Device1_IP));
+                        communicationsHelper.DestinationIpFilters.Add(communicationsHelper.Device1IP);
                     }
 
                     if (mSimulatorSettings.Device2_As_Destination == true)
                     {
-                        communicationsHelper.DestinationIpFilters.Add(IPAddress.Parse(mSimulatorSettings.Device2_IP));
+                        communicationsHelper.DestinationIpFilters.Add(communicationsHelper.Device2IP);
                     }
 
                     communicationsHelper.SourceIpFilters.Clear();
 
                     if (mSimulatorSettings.Device1_As_Source == true)
                     {
-                        communicationsHelper.SourceIpFilters.Add(IPAddress.Parse(mSimulatorSettings.Device1_IP));
+                        communicationsHelper.SourceIpFilters.Add(communicationsHelper.Device1IP);
                     }
 
                     if (mSimulatorSettings.Device2_As_Source == true)
                     {
-                        communicationsHelper.SourceIpFilters.Add(IPAddress.Parse(mSimulatorSettings.Device2_IP));
+                        communicationsHelper.SourceIpFilters.Add(communicationsHelper.Device2IP);
                     }
 
                     // The same sniffer port is used as both the source and the destination filter,
@@ -179,8 +186,8 @@ namespace CommunicationSimulator
                         ", Error Number: " + ((CompilerError)error).ErrorNumber +
                         ", '" + ((CompilerError)error).ErrorText + ";" +
                         Environment.NewLine + Environment.NewLine;
-                        Common.Utilities.WriteToOutputWindow(errors);
                     }
+                    Common.Utilities.WriteToOutputWindow(errors);
                     Common.Utilities.WriteToOutputWindow("!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!");
                     Common.Utilities.WriteToOutputWindow("!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!");
                 }
@@ -444,6 +451,10 @@ namespace CommunicationSimulator
             // The user script runs first, so source detection, filtering, logging, sequence
             // matching and auto-response all see the packet as the script returned it.
             messagePacket = RunMessagedJustReceivedUserScript(messagePacket);
+            if (messagePacket.DataPacket == null)
+            {
+                return;
+            }
 
             CommunicationsHandler.MessageSource from = DetermineMessageSource(sender, messagePacket);
 
@@ -618,8 +629,8 @@ namespace CommunicationSimulator
         {
             receivedMessagePacket = mMessageHandler.MessageReceivedScript(receivedMessagePacket);
 
-            // A missing DataPacket is only logged. The packet is still returned and continues
-            // through the pipeline.
+            // A missing DataPacket is only logged here. The packet is still returned, and the
+            // caller drops it.
             if(receivedMessagePacket.DataPacket == null)
             {
                 mCommunicationsDockableWindow.AppendTextToLog("ERROR - rawDataPacket is NULL, check user script" + Environment.NewLine);

@@ -38,9 +38,10 @@ namespace CommunicationSimulator
 					// XmlSerializer only ever sees the migrated element values.
 					simulatorCheckForFileMigration(file);
 					XmlSerializer xmlSerializer = new XmlSerializer(typeof(CommunicationSimulatorSettings));
-					TextReader textReader = new StreamReader(file);
-					mSimulatorSettings = (CommunicationSimulatorSettings)xmlSerializer.Deserialize(textReader);
-					textReader.Close();
+					using (TextReader textReader = new StreamReader(file))
+					{
+						mSimulatorSettings = (CommunicationSimulatorSettings)xmlSerializer.Deserialize(textReader);
+					}
 					// A newly deserialized settings object has no subscribers, so the handler is
 					// attached to each new instance.
 					mSimulatorSettings.PropertyChanged += SimulatorSettings_PropertyChanged;
@@ -89,9 +90,9 @@ namespace CommunicationSimulator
 			}
 			catch (Exception ex)
 			{
-				// Any failure, including in the migration step or in deserialization, falls back
-				// to default settings. The dirty flag is left as it was.
-				_ = ex.Message;
+				// Any failure, including in the migration step or in deserialization, is shown in the
+				// message window and falls back to default settings. The dirty flag is left as it was.
+				mCommunicationsDockableWindow.AppendTextToLog(GenerateMessageHeader("SYSTEM", DateTime.Now) + "Could not load simulator file: " + file + " - " + ex.Message + Environment.NewLine);
 				mSimulatorSettings = new CommunicationSimulatorSettings();
 				mIntiVariables = mSimulatorSettings.InitVariableValues;
 				mSimulatorSettings.PropertyChanged += SimulatorSettings_PropertyChanged;
@@ -189,10 +190,10 @@ namespace CommunicationSimulator
 			if (File.Exists(Path.GetDirectoryName(Application.ExecutablePath) + "\\CommunicationsSimulatorLocalInstance.settings"))
 			{
 				XmlSerializer xmlSerializer = new XmlSerializer(typeof(ProgramState));
-				TextReader textReader = new StreamReader(Path.GetDirectoryName(Application.ExecutablePath) + "\\CommunicationsSimulatorLocalInstance.settings");
-				ProgramState result = (ProgramState)xmlSerializer.Deserialize(textReader);
-				textReader.Close();
-				return result;
+				using (TextReader textReader = new StreamReader(Path.GetDirectoryName(Application.ExecutablePath) + "\\CommunicationsSimulatorLocalInstance.settings"))
+				{
+					return (ProgramState)xmlSerializer.Deserialize(textReader);
+				}
 			}
 			return new ProgramState();
 		}
@@ -352,6 +353,11 @@ namespace CommunicationSimulator
 				mCurrentlyRepeating = true;
 				mCommunicationsDockableWindow.SendButton.Enabled = false;
 				mCommunicationsDockableWindow.RepeatDelayTextbox.Enabled = false;
+				// A delay that is not a number takes the stored repeat value, as saving does.
+				if (!double.TryParse(mCommunicationsDockableWindow.RepeatDelayTextbox.Text, out _))
+				{
+					mCommunicationsDockableWindow.RepeatDelayTextbox.Text = mSimulatorSettings.RepeatValue.ToString();
+				}
 				if (Convert.ToDouble(mCommunicationsDockableWindow.RepeatDelayTextbox.Text) < 0.001)
 				{
 					mCommunicationsDockableWindow.RepeatDelayTextbox.Text = Convert.ToString(0.001);

@@ -401,14 +401,14 @@ namespace CommunicationSimulator
                             }
                             break;
                         case CanBusDataType.SInt32:
-                            tmpData = BitConverter.GetBytes(Convert.ToInt32((Convert.ToSingle(dataString) - canTxMessage.Offset) / canTxMessage.Gain));
+                            tmpData = BitConverter.GetBytes(Convert.ToInt32((Convert.ToDouble(dataString) - canTxMessage.Offset) / canTxMessage.Gain));
                             if (byteOrder == "MSB")
                             {
                                 Array.Reverse(tmpData);
                             }
                             break;
                         case CanBusDataType.UInt32:
-                            tmpData = BitConverter.GetBytes(Convert.ToUInt32((Convert.ToSingle(dataString) - canTxMessage.Offset) / canTxMessage.Gain));
+                            tmpData = BitConverter.GetBytes(Convert.ToUInt32((Convert.ToDouble(dataString) - canTxMessage.Offset) / canTxMessage.Gain));
                             if (byteOrder == "MSB")
                             {
                                 Array.Reverse(tmpData);
@@ -757,7 +757,7 @@ namespace CommunicationSimulator
                         continue;
                     }
 
-                    match = Regex.Match(s, "/s:\"?(.*)\"?");
+                    match = Regex.Match(s, "/s:\"?(.*?)\"?$");
                     if (match.Success)
                     {
                         var tmpPath = match.Groups[1].Value;
@@ -765,7 +765,7 @@ namespace CommunicationSimulator
                         continue;
                     }
 
-                    match = Regex.Match(s, "/d:\"?(.*)\"?");
+                    match = Regex.Match(s, "/d:\"?(.*?)\"?$");
                     if (match.Success)
                     {
                         var tmpPath = match.Groups[1].Value;

@@ -238,7 +238,7 @@ namespace CommunicationSimulator
 
         private void MCanTransmitDataGridView_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
-            if (e.ColumnIndex == ((DataGridView)sender).Columns["TRANSMITBUTTON"].Index)
+            if (e.ColumnIndex == ((DataGridView)sender).Columns["TRANSMITBUTTON"].Index && e.RowIndex >= 0)
             {
                 CanTxMessage selectedDataRow = (CanTxMessage)(((DataGridView)sender).Rows[e.RowIndex].DataBoundItem);
                 TransmitRowData(selectedDataRow);
@@ -326,7 +326,7 @@ namespace CommunicationSimulator
                                     mi.Tag = (object)(selectedRow.ChannelNumber + Signals);
                                 }
 
-                                ToolStripMenuItem menuSeparator = new ToolStripMenuItem("-");
+                                ToolStripSeparator menuSeparator = new ToolStripSeparator();
                                 mmsForm.Items.Add(menuSeparator);
                                 mmsForm.Items.Add(mi);
                             }

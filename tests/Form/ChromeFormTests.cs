@@ -158,6 +158,11 @@ namespace Tests.Form
 
             var loaded = mWindow.Field<CommunicationSimulatorSettings>("mSimulatorSettings");
             Assert.Equal((global::Common.CommunicationType.TCP_Listen, 4321, "RST"), (loaded.Communication_Type, loaded.TCP_Port, loaded.Device_Commands.Single().SendText));
+
+            // A file that is not a simulator loads the defaults and says so.
+            File.WriteAllText(file, "<CommunicationSimulatorSettings><XMLFileVersion>");
+            Assert.False((bool)mWindow.Call("LoadSimulatorFile", file));
+            Assert.Contains("Could not load simulator file: " + file, mWindow.Field<CommunicationsDockableWindow>("mCommunicationsDockableWindow").OutputWindow.Text);
             File.Delete(file);
         }
 
@@ -174,9 +179,13 @@ namespace Tests.Form
 
             Assert.True((bool)mWindow.Call("LoadSimulatorFile", file));
 
-            var rows = (CanTxMessages)mWindow.Field<CanTransmitDockableWindow>("mCanTransmitDockableWindow").DataGridView.DataSource;
+            var grid = mWindow.Field<CanTransmitDockableWindow>("mCanTransmitDockableWindow").DataGridView;
+            var rows = (CanTxMessages)grid.DataSource;
             Assert.Equal(("h100", "start"), (rows.Single().MessageId, rows.Single().Notes));
             File.Delete(file);
+
+            // The transmit column's header is no row to send (Windows reports a click on it; Mono's grid does not).
+            mWindow.Call("MCanTransmitDataGridView_CellContentClick", grid, new DataGridViewCellEventArgs(grid.Columns["TRANSMITBUTTON"].Index, -1));
         }
 
         [Fact]
@@ -297,6 +306,43 @@ namespace Tests.Form
                 Assert.Single(Regex.Matches(output.Text, "ONCE"));
                 mWindow.Call("toolStripButtonCloseDisconnect_Click", null, EventArgs.Empty);
             }
+        }
+
+        [Fact]
+        public void RepeatWithNoDelayTypedSendsAtTheStoredDelay()
+        {
+            var settings = NewTcpListenSimulator();
+            settings.RepeatValue = 0.2f;
+            var window = mWindow.Field<CommunicationsDockableWindow>("mCommunicationsDockableWindow");
+            mWindow.Call("toolStripButtonOpenConnect_Click", null, EventArgs.Empty);
+            using (var client = new TcpClient("127.0.0.1", settings.TCP_Port))
+            {
+                PumpUntil(() => mWindow.Field<CommunicationsHandler>("mCommunicationsHandler1").PortsAlreadyOpen);
+                (((Control)window.SendText).Text, window.RepeatDelayTextbox.Text) = ("R", "");
+                mWindow.Call("CommunicationsFormRepeatButton_Click", null, EventArgs.Empty);
+                PumpUntil(() => client.Available >= 4);
+                mWindow.Call("CommunicationsFormRepeatButton_Click", null, EventArgs.Empty);
+                Assert.Equal(("R\rR\r", "0.2"), (Link.Read(client.GetStream(), 4), window.RepeatDelayTextbox.Text));
+                mWindow.Call("toolStripButtonCloseDisconnect_Click", null, EventArgs.Empty);
+            }
+        }
+
+        [Fact]
+        public void ASnifferDeviceIpThatIsNoAddressIsShownAndTheOtherDeviceStillFiltered()
+        {
+            mWindow.Call("toolStripButton_NewFile_Click", null, EventArgs.Empty);
+            var settings = mWindow.Field<CommunicationSimulatorSettings>("mSimulatorSettings");
+            (settings.Communication_Type, settings.Device1_IP, settings.Device2_IP) = (global::Common.CommunicationType.LAN_Sniffer, "127.0.0.1", "");
+            var handler = mWindow.Field<CommunicationsHandler>("mCommunicationsHandler1");
+            int shown = 0;
+            using (var closer = new System.Windows.Forms.Timer() { Interval = 100 })
+            {
+                closer.Tick += (s, e) => Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Modal).ToList().ForEach(f => { shown++; f.Close(); });
+                closer.Start();
+                mWindow.Call("UpdateSupportSystemsWithCurrentSettings", handler, false, 1);
+            }
+            Assert.Equal(1, shown);
+            Assert.Equal(IPAddress.Loopback, handler.SourceIpFilters.First());
         }
 
         [Fact]
