@@ -361,7 +361,9 @@ namespace CanCommunication
                         {
                             // The second constructor argument becomes StartBit. Gain and Offset
                             // are not constructor arguments, so they are copied on the next lines.
-                            RenderableCanMessage rcanMessage = new(canMessage, p.StartBit, p.Length, p.TransmitOrRenderDataType, p.ByteOrder, p.Notes);
+                            // The frame is copied, because the first frame of a key is the stored
+                            // instance that later frames update in place.
+                            RenderableCanMessage rcanMessage = new(canMessage.Copy(), p.StartBit, p.Length, p.TransmitOrRenderDataType, p.ByteOrder, p.Notes);
                             // The interval is copied from the stored instance, because the frame
                             // object passed in was never diffed against an earlier stamp.
                             rcanMessage.CanMessage.DeltaMS = canMessageReferenceToRecord.DeltaMS;
@@ -622,10 +624,11 @@ namespace CanCommunication
             {
                 // Lengths 2 to 7 are read bit by bit with BitArray. Bit i is bit i%8 of byte i/8,
                 // so startBit 10 with length 3 reads bits 2 to 4 of byte 1. Only RawHex with
-                // length 4, RawBin and RawDec are handled on this path.
+                // length 4, RawBin and RawDec are handled on this path. The slice must end within
+                // the frame's data.
                 if ((length >= 2) & (length <= 7))
                 {
-                    if ((startBit+length)>64)
+                    if ((startBit+length)>(canMessage.RawBytes.Length*8))
                     {
                         return "";
                     }
@@ -922,6 +925,11 @@ namespace CanCommunication
 
         public CanRxMessage()
         {
+        }
+
+        public CanRxMessage Copy()
+        {
+            return (CanRxMessage)MemberwiseClone();
         }
 
         public byte[] RawBytes

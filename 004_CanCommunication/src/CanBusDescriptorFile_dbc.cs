@@ -1,6 +1,7 @@
 using Common;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -64,9 +65,8 @@ namespace CanCommunication
 
                     long intMessageID = long.Parse(messageDescriptor.MessageID);
                     // Extended IDs carry bit 31 (2147483648). The bit is removed and the ID gets
-                    // an "x" suffix, so 2147484320 becomes "672x". The comparison is strict, so
-                    // exactly 2147483648 stays unmarked.
-                    if (intMessageID > 2147483648)
+                    // an "x" suffix, so 2147484320 becomes "672x" and 2147483648 becomes "0x".
+                    if (intMessageID >= 2147483648)
                     {
                         intMessageID -= 2147483648;
                         messageDescriptor.MessageID = intMessageID.ToString() + "x";
@@ -93,12 +93,11 @@ namespace CanCommunication
                         // These are stored as "LSB" and "MSB".
                         signalDescriptor.ByteOrder = signalMatch.Groups["MsbLsb"].Value == "1" ? "LSB" : "MSB";
                         signalDescriptor.Signed = signalMatch.Groups["Signed"].Value == "-";
-                        // Numbers are parsed with the current culture, while DBC text uses '.' for
-                        // decimals.
-                        signalDescriptor.Factor = Convert.ToDouble(signalMatch.Groups["Factor"].Value);
-                        signalDescriptor.Offset = Convert.ToDouble(signalMatch.Groups["Offset"].Value);
-                        signalDescriptor.Min = Convert.ToDouble(signalMatch.Groups["Min"].Value);
-                        signalDescriptor.Max = Convert.ToDouble(signalMatch.Groups["Max"].Value);
+                        // DBC text uses '.' for decimals whatever the machine's culture.
+                        signalDescriptor.Factor = Convert.ToDouble(signalMatch.Groups["Factor"].Value, CultureInfo.InvariantCulture);
+                        signalDescriptor.Offset = Convert.ToDouble(signalMatch.Groups["Offset"].Value, CultureInfo.InvariantCulture);
+                        signalDescriptor.Min = Convert.ToDouble(signalMatch.Groups["Min"].Value, CultureInfo.InvariantCulture);
+                        signalDescriptor.Max = Convert.ToDouble(signalMatch.Groups["Max"].Value, CultureInfo.InvariantCulture);
                         signalDescriptor.Unit = signalMatch.Groups["Unit"].Value;
                         messageDescriptor.SignalDescriptors.Add(signalDescriptor);
                         signalDescriptors.Add(signalDescriptor);

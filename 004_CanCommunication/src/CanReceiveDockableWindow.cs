@@ -78,6 +78,8 @@ namespace CanCommunication
             get { return canBus; }
             set
             {
+                if (canBus != null)
+                    canBus.DeltaTypeChanged -= CanBus_DeltaTypeChanged;
                 canBus = null;
                 if (value != null)
                 {

@@ -24,6 +24,9 @@ namespace CanCommunication
         public CanBus CanBus {
             get { return canBus; }
             set {
+                // The previous bus no longer sets the label.
+                if (this.canBus != null)
+                    this.canBus.MessageIDRenderTypeChanged -= CanBus_MessageIDRenderTypeChanged;
                 this.canBus = value;
                 if (this.canBus != null)
                 {
@@ -126,6 +129,7 @@ namespace CanCommunication
                     CanChannelBrowser ccb = new CanChannelBrowser(chNum, this.CanBus);
                     ccb.ShowDialog();
                     DbcSignalDescriptor sig = ccb.SelectedSignalDescriptor;
+                    ccb.Dispose();
 
                     // A null descriptor means no signal was chosen, and the row is left unchanged.
                     if (sig != null)
@@ -568,6 +572,8 @@ namespace CanCommunication
                     ((DataGridView)sender).CurrentCell = ((DataGridView)sender).Rows[hit.RowIndex].Cells[0];
 
                     ContextMenuStrip cms = new ContextMenuStrip();
+                    // Disposed once closed, after a chosen item's Click has run.
+                    cms.Closed += (o, a) => { this.BeginInvoke(new Action(cms.Dispose)); };
 
                     ToolStripMenuItem tsmi = new ToolStripMenuItem("Delete");
                     // The handlers are called with null sender and args because neither handler

@@ -1,7 +1,9 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Xml.Serialization;
 using CanCommunication;
 using Common;
@@ -30,16 +32,20 @@ namespace Tests.Can
                 "SIG_VALTYPE_ 2147484320 Torque : 1;",
                 ""));
             var dbc = new CanBusDescriptorFileDbc();
+            var culture = Thread.CurrentThread.CurrentCulture;
+            // A culture with a decimal comma reads the file's dot decimals all the same.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
 
             dbc.LoadFile(path);
             dbc.LoadFile(path);
+            Thread.CurrentThread.CurrentCulture = culture;
 
             Assert.Equal(new[] { "256", "672x" }, dbc.MessageDescriptors.Select(m => m.MessageID));
             Assert.Equal("Engine data", dbc.MessageDescriptors[0].Comment);
             // Reloading does not repeat the signals.
             Assert.Equal(4, dbc.SignalDescriptors.Count);
             var speed = dbc.GetSignalInfo("256", "Speed");
-            Assert.Equal((0, 16, "LSB", 0.1, "km/h", CanBusDataType.UInt16), (speed.StartBit, speed.Length, speed.ByteOrder, speed.Factor, speed.Unit, speed.RenderDataType));
+            Assert.Equal((0, 16, "LSB", 0.1, 6553.5, "km/h", CanBusDataType.UInt16), (speed.StartBit, speed.Length, speed.ByteOrder, speed.Factor, speed.Max, speed.Unit, speed.RenderDataType));
             Assert.Equal(CanBusDataType.SInt8, dbc.GetSignalInfo("256", "Temp").RenderDataType);
             var mode = dbc.GetSignalInfo("672x", "Mode");
             Assert.Equal(("MSB", CanBusDataType.RawBin, "Operating mode", 8), (mode.ByteOrder, mode.RenderDataType, mode.Comment, mode.MessageDescriptor.Dlc));
@@ -53,6 +59,7 @@ namespace Tests.Can
         [InlineData("A5", 0, 3, CanBusDataType.RawDec, "LSB", 1, "5")]
         [InlineData("A5", 0, 4, CanBusDataType.RawBin, "LSB", 1, "1010")]
         [InlineData("A5", 7, 1, CanBusDataType.RawBit, "LSB", 1, "1")]
+        [InlineData("A5", 6, 4, CanBusDataType.RawBin, "LSB", 1, "")]
         [InlineData("00-A5", 8, 8, CanBusDataType.RawDec, "LSB", 1, "165")]
         [InlineData("40-04-00-00-00-00-00-00", 0, 64, CanBusDataType.Float64, "MSB", 1, "2.5")]
         [InlineData("FF-FF-FF-FF-FF-FF-FF-FF", 0, 64, CanBusDataType.SInt64, "LSB", 1, "-1")]
