@@ -101,6 +101,32 @@ namespace Tests.Comms
         }
 
         [Fact]
+        public void EndTerminatorsThatAreRegexSignsCutMessagesAsBytes()
+        {
+            var (link, client) = ListenAndConnect(new CommunicationSimulatorSettings() { Receive_End_Mode = ReceiveTermMode.STX_ETX_Bytes, Receive_End_Chars = "$" });
+            using (client)
+            {
+                Link.Write(client.GetStream(), "AB$CD$");
+                Assert.Equal("AB$", link.NextMessage());
+                Assert.Equal("CD$", link.NextMessage());
+            }
+            link.Handler.CloseCommunications();
+        }
+
+        [Fact]
+        public void RegExModeCutsMessagesWhenNoEndTerminatorsAreSet()
+        {
+            var (link, client) = ListenAndConnect(new CommunicationSimulatorSettings() { Receive_End_Mode = ReceiveTermMode.RegEx, MessageDetection_RegEx = "[A-Z]+;" });
+            link.Handler.EndTerminatorsForReading = null;
+            using (client)
+            {
+                Link.Write(client.GetStream(), "AB;");
+                Assert.Equal("AB;", link.NextMessage());
+            }
+            link.Handler.CloseCommunications();
+        }
+
+        [Fact]
         public void ScriptModeHandsOnlyPacketsOnAndDisabledModeKeepsTheBytes()
         {
             var (script, scriptClient) = ListenAndConnect(new CommunicationSimulatorSettings() { Receive_End_Mode = ReceiveTermMode.Script });
@@ -179,6 +205,32 @@ namespace Tests.Comms
             connect.Handler.OpenCommunications();
             connect.NextEvent(ConnectionEventTypes.ConnectionTimeout);
             Assert.False(connect.Handler.PortsAlreadyOpen);
+        }
+
+        [Fact]
+        public void ConnectionsResetByThePeerAreReportedAsForcedClosed()
+        {
+            var (listen, client) = ListenAndConnect(new CommunicationSimulatorSettings());
+            client.LingerState = new LingerOption(true, 0);
+            client.Client.Close();
+            listen.NextEvent(ConnectionEventTypes.ForcedClosed);
+            Assert.False(listen.Handler.PortsAlreadyOpen);
+            listen.Handler.CloseCommunications();
+
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            var connect = new Link(new CommunicationSimulatorSettings());
+            connect.Handler.TCP_Connect_SetupCommunications("127.0.0.1", ((IPEndPoint)server.LocalEndpoint).Port);
+            connect.Handler.OpenCommunications();
+            using (var peer = server.AcceptSocket())
+            {
+                connect.NextEvent(ConnectionEventTypes.Opened);
+                peer.LingerState = new LingerOption(true, 0);
+            }
+            connect.NextEvent(ConnectionEventTypes.ForcedClosed);
+            Assert.False(connect.Handler.PortsAlreadyOpen);
+            connect.Handler.CloseCommunications();
+            server.Stop();
         }
 
         [Fact]

@@ -51,5 +51,20 @@ namespace Tests.Windows
             Assert.Same(buttons[1], pressed);
             window.Close();
         }
+
+        [Fact]
+        public void AdapterPickerOkWithNoAdapterSelectedSelectsNone()
+        {
+            using (var window = new PickNetworkAdapterWindow() { CommunicationsHelper = new CommunicationsHandlerSystem.CommunicationsHandler() })
+            {
+                window.Init("");
+                window.Show();
+                // As the list stands when no adapter can be captured on.
+                window.Controls.OfType<ComboBox>().Single().SelectedIndex = -1;
+                window.Controls.OfType<Button>().Single(b => b.Text == "OK").PerformClick();
+                Assert.Equal(DialogResult.OK, window.DialogResult);
+                Assert.Null(window.SelectedAdapter);
+            }
+        }
     }
 }

@@ -26,8 +26,9 @@ namespace CommunicationSimulator
         }
 
         /// <summary>
-        /// CommunicationsHelper must be set first. Returns the adapter whose IP text equals
-        /// defaultIpAddress, or else the existing SelectedAdapter value.
+        /// CommunicationsHelper must be set first. Returns the adapter whose IP text (for 0.0.0.0,
+        /// the IP found by its MAC address) equals defaultIpAddress, or else the existing
+        /// SelectedAdapter value, and preselects it in the list.
         /// </summary>
         public CommunicationsHandlerSystem.PCAP_Adapter Init(string defaultIpAddress)
         {
@@ -52,14 +53,14 @@ namespace CommunicationSimulator
                 NICs.Add(nic);
 
                 string ipstr = adapter.IPsAsString;
+                if (ipstr == "0.0.0.0")
+                {
+                    ipstr = Common.NetworkTools.GetIPForGivenMacAddress(adapter.MAC.GetAddressBytes());
+                }
                 // An empty default is skipped so it cannot match adapters that have no IP address.
                 if ((defaultIpAddress != "") && (ipstr == defaultIpAddress))
                 {
                     SelectedAdapter = adapter;
-                }
-                if (ipstr == "0.0.0.0")
-                {
-                    ipstr = Common.NetworkTools.GetIPForGivenMacAddress(adapter.MAC.GetAddressBytes());
                 }
                 comboBox_AdapterList.DataSource = binding.DataSource;
                 comboBox_AdapterList.DisplayMember = "NicDescription";
@@ -68,7 +69,7 @@ namespace CommunicationSimulator
 
             if (mAdapters.Count > 0)
             {
-                comboBox_AdapterList.SelectedIndex = 0;
+                comboBox_AdapterList.SelectedIndex = Math.Max(0, mAdapters.IndexOf(SelectedAdapter));
             }
             return SelectedAdapter;
         }
@@ -81,8 +82,8 @@ namespace CommunicationSimulator
         private void button_OK_Click(object sender, EventArgs e)
         {
             // Relies on the combo list holding one entry per adapter, in mAdapters order. With no
-            // adapters, SelectedIndex is -1 and this throws.
-            SelectedAdapter = mAdapters[comboBox_AdapterList.SelectedIndex];
+            // adapters, SelectedIndex is -1 and no adapter is selected.
+            SelectedAdapter = (comboBox_AdapterList.SelectedIndex < 0) ? null : mAdapters[comboBox_AdapterList.SelectedIndex];
             DialogResult = DialogResult.OK;
         }
 

@@ -643,7 +643,8 @@ namespace CommunicationsHandlerSystem
                 // EndReceiveMessageFrom fills packetInformation because PacketInformation was
                 // enabled on the socket in OpenCommunications. Its Address is the datagram's
                 // destination, for example a multicast or broadcast address. Under Mono the
-                // datagram comes from BeginReceiveFrom, without that information.
+                // datagram comes from BeginReceiveFrom, without that information, and the listen
+                // address stands in for it (a group's socket is bound to IPAddress.Any).
                 int bytes = mMonoRuntime ? state.receiveSocket.EndReceiveFrom(result, ref state.receiveEndpoint)
                     : state.receiveSocket.EndReceiveMessageFrom(result, ref flags, ref state.receiveEndpoint, out packetInformation);
 
@@ -659,9 +660,9 @@ namespace CommunicationsHandlerSystem
                     Data = receivedDataA,
                     SourceIP = remoteIpEndPoint.Address,
                     SourcePort = remoteIpEndPoint.Port,
-                    DestinationIP = mMonoRuntime ? localEndPoint.Address : packetInformation.Address,
+                    DestinationIP = mMonoRuntime ? mUDP_Local_EndPoint.Address : packetInformation.Address,
                     DestinationPort = localEndPoint.Port,
-                    LocalAdapterIP = mMonoRuntime ? localEndPoint.Address : UDP_AdapterAddress(packetInformation, localEndPoint),
+                    LocalAdapterIP = mMonoRuntime ? mUDP_Local_EndPoint.Address : UDP_AdapterAddress(packetInformation, localEndPoint),
                     DeviceNickname = this.Remote1_Nickname,
                     TimeStamp = DateTime.Now
 
@@ -741,7 +742,7 @@ namespace CommunicationsHandlerSystem
             if (mTCP_Remote_EndPoint != null)
             {
                 //----Create Receiving Socket----              
-                mTCP_Connect_Socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+                mTCP_Connect_Socket = new Socket(mTCP_Remote_EndPoint.AddressFamily, SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
                 return true;
             }
             else
@@ -764,9 +765,9 @@ namespace CommunicationsHandlerSystem
                 return null;
             }
 
-            // Only the first address DNS returns is used. IPEndPoint throws
+            // The first IPv4 address DNS returns is used, else the first address. IPEndPoint throws
             // ArgumentOutOfRangeException for a port outside 0 to 65535.
-            return new IPEndPoint(addresses[0], port); // Port gets validated here.
+            return new IPEndPoint(addresses.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork) ?? addresses[0], port); // Port gets validated here.
         }
 
         /// <summary>
@@ -858,6 +859,15 @@ namespace CommunicationsHandlerSystem
                         ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ForcedClosed, Message = "Remote device has disconnected..." });
                     }
                     mPortsAlreadOpen = false;
+                }
+            }
+            catch (SocketException ex) when (ex.SocketErrorCode == SocketError.ConnectionReset)
+            {
+                // A connection reset by the remote end is reported as its close is.
+                mPortsAlreadOpen = false;
+                if (ConnectionEvents != null)
+                {
+                    ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ForcedClosed, Message = ex.Message });
                 }
             }
             catch (Exception ex)
@@ -992,6 +1002,15 @@ namespace CommunicationsHandlerSystem
                 }
             }
             catch (ObjectDisposedException) { } //ignore when shutting down
+            catch (SocketException ex) when (ex.SocketErrorCode == SocketError.ConnectionReset)
+            {
+                // A connection reset by the remote end is reported as its close is.
+                mPortsAlreadOpen = false;
+                if (ConnectionEvents != null)
+                {
+                    ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.ForcedClosed, Message = ex.Message });
+                }
+            }
             catch (SocketException) { }
         }
         #endregion
@@ -1199,19 +1218,23 @@ namespace CommunicationsHandlerSystem
                         {
 
                             // A first byte of 224 to 239 marks the IPv4 multicast range, so only a
-                            // multicast listen address joins a group. MulticastLoopback also
-                            // delivers this host's own sends to the group.
+                            // multicast listen address joins a group. The group is joined on a
+                            // socket bound to the port on every adapter, as a group address cannot
+                            // be bound to. MulticastLoopback also delivers this host's own sends to
+                            // the group.
                             byte[] multiByteIP = mUDP_Local_EndPoint.Address.GetAddressBytes();
                             if (multiByteIP[0] >= 224 & multiByteIP[0] <= 239)
                             {
+                                //Lets other programs on this host listen to the same group and port.
+                                mUDP_Client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
+                                mUDP_Client.Client.Bind(new IPEndPoint(IPAddress.Any, mUDP_Local_EndPoint.Port));
                                 mUDP_Client.JoinMulticastGroup(mUDP_Local_EndPoint.Address);
                                 mUDP_Client.MulticastLoopback = true;
-                                //Sets the Time-to-Live (TTL) value.
-                                mUDP_Client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, true);
                             }
                         }
 
-                        mUDP_Client.Client.Bind(new IPEndPoint(mUDP_Local_EndPoint.Address, mUDP_Local_EndPoint.Port));
+                        if (!mUDP_Client.Client.IsBound)
+                            mUDP_Client.Client.Bind(new IPEndPoint(mUDP_Local_EndPoint.Address, mUDP_Local_EndPoint.Port));
                         mUDP_Receive_DataBuffer = new UDPData();
                         mUDP_Receive_DataBuffer.client = mUDP_Client;
                         mUDP_Receive_DataBuffer.receiveSocket = mUDP_Client.Client;
@@ -1507,7 +1530,7 @@ namespace CommunicationsHandlerSystem
 
         public byte[] AppendReceivingTerminators(byte[] data)
         {
-            return Utilities.ByteArrayCombine(mStartTerminatorsForSending, data, mEndTerminatorsForSending);
+            return Utilities.ByteArrayCombine(mStartTerminatorsReading, data, mEndTerminatorsForReading);
         }
 
         /// <summary>
@@ -1617,7 +1640,8 @@ namespace CommunicationsHandlerSystem
                 // Kept so a later timeout flush, which passes no packet, has a timestamp and
                 // source to attach.
                 this.mlastDataPacket = dataPacket;
-                this.mByteBufferList.AddRange(dataPacket.Data);
+                lock (mByteBufferList)
+                    this.mByteBufferList.AddRange(dataPacket.Data);
             }
             else if (messageDetectionOverride == MessageDetectionOverride.SendMessageWithCurrentBufferData && this.ReceiveTermMode == ReceiveTermMode.Timeout && this.mlastDataPacket != null)
             {
@@ -1689,15 +1713,20 @@ namespace CommunicationsHandlerSystem
                 // handler, so a pending send queue stays as it is.
                 if (mByteBufferList.Count > 0)
                 {
-                    MessagePacket messagePacket = new MessagePacket()
+                    MessagePacket messagePacket;
+                    // The timer's thread takes the bytes while a receive thread may add more.
+                    lock (mByteBufferList)
                     {
-                        Data = mByteBufferList.ToArray(),
-                        TimeStamp = dataPacket.TimeStamp,
-                        SynchronousResponse = this.mQueueSendsUntilReponse,
-                        DataPacket = dataPacket
-                    };
+                        messagePacket = new MessagePacket()
+                        {
+                            Data = mByteBufferList.ToArray(),
+                            TimeStamp = dataPacket.TimeStamp,
+                            SynchronousResponse = this.mQueueSendsUntilReponse,
+                            DataPacket = dataPacket
+                        };
 
-                    mByteBufferList.Clear();
+                        mByteBufferList.Clear();
+                    }
 
                     if (MessageReceived != null)
                     {
@@ -1766,18 +1795,22 @@ namespace CommunicationsHandlerSystem
                 }
 
                 string endTerminatorString = "";
-                endTerminatorString = mEncoder.GetString(mEndTerminatorsForReading);
+                if (mEndTerminatorsForReading != null)
+                {
+                    endTerminatorString = mEncoder.GetString(mEndTerminatorsForReading);
+                }
 
                 string _byteBufferString = mEncoder.GetString(mByteBufferList.ToArray());
                 MatchCollection matchedMessage;
                 // Both modes use Singleline so '.' also matches CR and LF bytes inside a message.
                 if (ReceiveTermMode == ReceiveTermMode.STX_ETX_Bytes)
                 {
-                    // Builds "(start.*?end)" from the terminator text. The lazy ".*?" ends each
+                    // Builds "(start.*?end)" from the terminator text, escaped so that terminators
+                    // such as '$' or '.' match only themselves. The lazy ".*?" ends each
                     // match at the first end terminator after it. With start 02 and end 03, a
                     // buffer of 02 41 42 03 02 43 gives one message, 02 41 42 03; the trailing 02
                     // 43 stays buffered until its 03 arrives.
-                    matchedMessage = Regex.Matches(_byteBufferString, "(" + startTerminatorString + ".*?" + endTerminatorString + ")", RegexOptions.Singleline);
+                    matchedMessage = Regex.Matches(_byteBufferString, "(" + Regex.Escape(startTerminatorString) + ".*?" + Regex.Escape(endTerminatorString) + ")", RegexOptions.Singleline);
                 }
                 else
                 {
@@ -1896,8 +1929,8 @@ namespace CommunicationsHandlerSystem
                     break;
                 case CommunicationType.TCP_Listen:
                     // With a client connected, both the client socket and the listening socket are
-                    // closed. While still waiting, only the listener is closed, which ends the
-                    // pending accept.
+                    // closed. Otherwise the listener is closed, which ends a pending accept, and so
+                    // is a client socket whose remote end has already gone.
                     if (mTCP_Listener_Handler_Socket != null && mTCP_Listener_Handler_Socket.Connected)
                     {
                         mTCP_Listener_Handler_Socket.Shutdown(SocketShutdown.Both);
@@ -1918,6 +1951,8 @@ namespace CommunicationsHandlerSystem
                     }
                     else if (mTCP_Listener_Socket != null)
                     {
+                        mTCP_Listener_Handler_Socket?.Close();
+                        mTCP_Listener_Handler_Socket = null;
                         mTCP_Listener_Socket.Close();
                         mTCP_Listener_Socket = null;
                         MPortsAlreadOpen = false;
