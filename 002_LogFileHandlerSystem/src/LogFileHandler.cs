@@ -61,10 +61,15 @@ namespace LogFileHandlerSystem
 
         private void InitNewLogFile()
         {
-            // Rotated files are told apart only by their start time, to the second.
+            // Rotated files are told apart by their start time, to the second, and by a number
+            // when more than one starts within the same second.
             string timeStr = DateTime.Now.ToString("ddMMyy_HHmmss");
 
             mLogFilePath = mLogFileFolder + mLogFileNameBase + "_LogFile_" + timeStr + ".log";
+            for (int i = 2; File.Exists(mLogFilePath); i++)
+            {
+                mLogFilePath = mLogFileFolder + mLogFileNameBase + "_LogFile_" + timeStr + "_" + i + ".log";
+            }
 
             // Create the file if it does not exist
             Directory.CreateDirectory(Path.GetDirectoryName(mLogFilePath));
@@ -73,11 +78,12 @@ namespace LogFileHandlerSystem
                 fs = File.Create(mLogFilePath);
             }
 
-            // Flush the old writer before replacing it so its buffered lines reach the previous
-            // file.
+            // Flush and close the old writer before replacing it so its buffered lines reach the
+            // previous file and that file is released.
             if (mStreamWriter != null)
             {
                 mStreamWriter.Flush();
+                mStreamWriter.Close();
             }
             mStreamWriter = new StreamWriter(fs);
             mCurrentFileLineCount = 0;

@@ -36,13 +36,14 @@ namespace Tests.LogFile
 
             var files = Directory.GetFiles(folder).OrderBy(f => f).ToArray();
             Assert.Equal(2, files.Length);
-            Assert.Equal(1001, ReadOpenFile(files[0]).Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Length);
+            // The full file is read here, which works only once the handler has closed it.
+            Assert.Equal(1001, File.ReadAllText(files[0]).Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries).Length);
             Assert.Equal("line 1001" + Environment.NewLine, ReadOpenFile(files[1]));
             Assert.StartsWith("line 0\n", box.Text);
         }
 
-        // The handler keeps its files open and shared with no one, which Mono enforces within the
-        // process, so the file is read by another process.
+        // The handler keeps its current file open and shared with no one, which Mono enforces
+        // within the process, so that file is read by another process.
         private static string ReadOpenFile(string path)
         {
             var cat = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("cat", "\"" + path + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
