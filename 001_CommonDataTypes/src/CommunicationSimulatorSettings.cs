@@ -360,7 +360,7 @@ class SimulatorScripting : IMessageWindowConverters, ISendBoxConverters, IAutoRe
                 if (this.PropertyChanged != null)
                 {
 
-                    PropertyChanged(this, new PropertyChangedEventArgs("Simulator_Type"));
+                    PropertyChanged(this, new PropertyChangedEventArgs("Communication_Type"));
 
                 }
 
