@@ -33,6 +33,9 @@ namespace Common
 
         public new void Clear()
         {
+            // The removed items stop forwarding their edits to the list.
+            foreach (AutoResponseStaticVariable item in this)
+                item.PropertyChanged -= item_PropertyChanged;
             base.Clear();
             // OnAdd also fires after Clear, so handlers must treat it as any change to the list,
             // not only an addition. Its arguments are always null.
