@@ -1097,7 +1097,7 @@ class SimulatorScripting : IMessageWindowConverters, ISendBoxConverters, IAutoRe
         PasswordPropertyText(true), XmlIgnore,
         Description("Open the editor to enter a masked key, get a key or forget a stored key. Keys are never saved in simulator files."),
         Editor("CommunicationSimulator.AiApiKeyEditor, CommunicationSimulator", typeof(UITypeEditor))]
-        public string AI_ApiKey { get { return mAiApiKey; } set { var j=(value??"").Trim(); if(j.Length>8192||j.Any(char.IsWhiteSpace))throw new ArgumentException("API key must contain at most 8192 characters without whitespace."); mAiApiKey=j; } }
+        public string AI_ApiKey { get { return mAiApiKey; } set { var key=(value??"").Trim(); if(key.Length>8192||key.Any(char.IsWhiteSpace))throw new ArgumentException("API key must contain at most 8192 characters without whitespace."); mAiApiKey=key; } }
         /// <summary>
         /// The setter trims the value and treats null as an empty string. It rejects more than 200
         /// characters or any control character. Inner spaces are allowed, but a tab or line break
@@ -1108,7 +1108,7 @@ class SimulatorScripting : IMessageWindowConverters, ISendBoxConverters, IAutoRe
         DisplayName("Model"),
         Description("Open the dropdown to query models available to your API key. You can also type a model ID."),
         Editor("CommunicationSimulator.AiModelEditor, CommunicationSimulator", typeof(UITypeEditor))]
-        public string AI_Model { get { return mAiModel; } set { var j=(value??"").Trim(); if(j.Length>200||j.Any(char.IsControl))throw new ArgumentException("Model ID must contain at most 200 characters without control characters."); mAiModel=j; } }
+        public string AI_Model { get { return mAiModel; } set { var model=(value??"").Trim(); if(model.Length>200||model.Any(char.IsControl))throw new ArgumentException("Model ID must contain at most 200 characters without control characters."); mAiModel=model; } }
         /// <summary>
         /// Only this flag is saved in the file. The key itself is XmlIgnore.
         /// </summary>
