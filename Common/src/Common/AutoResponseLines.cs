@@ -145,13 +145,13 @@ namespace Common
         {
             // Example: variables A=1 and B="x y" produce "%A%=1; %B%=x y".
             String AutoResponseStaticVariableString = "";
-            int num = 0;
+            int index = 0;
             foreach (AutoResponseStaticVariable entry in Variables)
             {
-                if (num != 0)
+                if (index != 0)
                     AutoResponseStaticVariableString += "; ";
                 AutoResponseStaticVariableString += "%" + entry.Name + "%=" + entry.Value;
-                num++;
+                index++;
             }
             return (AutoResponseStaticVariableString);
         }
@@ -185,13 +185,13 @@ namespace Common
         {
             // Example: names a and b produce "%a%; %b%".
             String DynamicVariableNamesAsString = "";
-            int num = 0;
+            int index = 0;
             foreach (String entry in DynaimcVariableNamesAsList)
             {
-                if (num != 0)
+                if (index != 0)
                     DynamicVariableNamesAsString += "; ";
                 DynamicVariableNamesAsString += "%" + entry + "%";
-                num++;
+                index++;
             }
             return (DynamicVariableNamesAsString);
         }

@@ -183,13 +183,13 @@ namespace Common
         private string RegexVariableListToString(List<string> DynaimcVariableNamesAsList)
         {
             string DynamicVariableNamesAsString = "";
-            int num = 0;
+            int index = 0;
             foreach (string entry in DynaimcVariableNamesAsList)
             {
-                if (num != 0)
+                if (index != 0)
                     DynamicVariableNamesAsString += "; ";
                 DynamicVariableNamesAsString += "%" + entry + "%";
-                num++;
+                index++;
             }
             return (DynamicVariableNamesAsString);
         }
