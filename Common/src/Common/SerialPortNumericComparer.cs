@@ -33,10 +33,10 @@ namespace Common
 	          if(s2.Equals(string.Empty)) return 1;
 
 	          //special case
-	          bool s1bl = char.IsLetterOrDigit(s1, 0);
-	          bool s2bl = char.IsLetterOrDigit(s2, 0);
-	          if(s1bl && !s2bl) return 1;
-	          if(!s1bl && s2bl) return -1;
+	          bool s1LetterOrDigit = char.IsLetterOrDigit(s1, 0);
+	          bool s2LetterOrDigit = char.IsLetterOrDigit(s2, 0);
+	          if(s1LetterOrDigit && !s2LetterOrDigit) return 1;
+	          if(!s1LetterOrDigit && s2LetterOrDigit) return -1;
 
 	          int ptr1 = 0;  // pointer into s1
 	          int ptr2 = 0;  // pointer into s2
@@ -44,17 +44,17 @@ namespace Common
 
 	          do 
 	          {
-	               bool s1p = char.IsDigit(s1, ptr1);
-	               bool s2p = char.IsDigit(s2, ptr2);
+	               bool s1Digit = char.IsDigit(s1, ptr1);
+	               bool s2Digit = char.IsDigit(s2, ptr2);
 			
 	               // if both characters are not a digit
-	               if(!s1p && !s2p)
+	               if(!s1Digit && !s2Digit)
 	               {
-	                    bool b1 = char.IsLetter(s1, ptr1);
-	                    bool b2 = char.IsLetter(s2, ptr2);
-	                    if((b1 && b2) || (!b1 && !b2))
+	                    bool s1Letter = char.IsLetter(s1, ptr1);
+	                    bool s2Letter = char.IsLetter(s2, ptr2);
+	                    if((s1Letter && s2Letter) || (!s1Letter && !s2Letter))
 	                    {
-	                         if(b1 && b2) 
+	                         if(s1Letter && s2Letter) 
 	                         {
 	                              // Letters compare case-insensitively; two non-letters compare by
 	                              // UTF-16 code unit.
@@ -68,12 +68,12 @@ namespace Common
 	                    } 
 	                    else 
 	                    {
-	                         if(!b1 && b2) return -1;
-	                         if(b1 && !b2) return 1;
+	                         if(!s1Letter && s2Letter) return -1;
+	                         if(s1Letter && !s2Letter) return 1;
 	                    }
 	               }      
 	                    // both digits
-	               else if (s1p && s2p)  
+	               else if (s1Digit && s2Digit)  
 	               {
 	                    // CompareNum leaves both pointers on the last digit of their runs, so the
 	                    // increments below step past the whole numbers.
@@ -86,8 +86,8 @@ namespace Common
 	               { 
 	                    // A digit sorts before a non-digit at the same position, so "a1" comes
 	                    // before "ab".
-	                    if(s1p)  return -1;
-	                    if(s2p)  return 1;
+	                    if(s1Digit)  return -1;
+	                    if(s2Digit)  return 1;
 	               }
 	                    
 	               ptr1++;
