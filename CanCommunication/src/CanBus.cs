@@ -76,9 +76,9 @@ namespace CanCommunication
 
         public void UpdateSimulatorVariables()
         {
-            foreach (RenderableCanMessage temp in canMessagesWatchList)
+            foreach (RenderableCanMessage watchItem in canMessagesWatchList)
             {
-                temp.UpdateSimulatorVariables();
+                watchItem.UpdateSimulatorVariables();
             }
         }
 
@@ -87,9 +87,9 @@ namespace CanCommunication
         /// </summary>
         public void LoadRenderableCanMessages(RenderableCanMessages rcms)
         {
-            foreach (RenderableCanMessage temp in rcms)
+            foreach (RenderableCanMessage watchItem in rcms)
             {
-                AddMessageToWatchList(new RenderableCanMessage(temp));
+                AddMessageToWatchList(new RenderableCanMessage(watchItem));
             }
         }
 
@@ -260,12 +260,12 @@ namespace CanCommunication
             CanMessagesWatchList.Remove(renderableCanMessage);
             if (canMessagesWatchListDictionary.ContainsKey(renderableCanMessage.ChannelNumber + "_" + renderableCanMessage.MessageId))
             {
-                List<RenderableCanMessage> temp = canMessagesWatchListDictionary[renderableCanMessage.ChannelNumber + "_" + renderableCanMessage.MessageId];
-                if (temp.Contains(renderableCanMessage))
+                List<RenderableCanMessage> watchItems = canMessagesWatchListDictionary[renderableCanMessage.ChannelNumber + "_" + renderableCanMessage.MessageId];
+                if (watchItems.Contains(renderableCanMessage))
                 {
-                    temp.Remove(renderableCanMessage);
+                    watchItems.Remove(renderableCanMessage);
                 }
-                if (temp.Count == 0)
+                if (watchItems.Count == 0)
                 {
                     canMessagesWatchListDictionary.Remove(renderableCanMessage.ChannelNumber + "_" + renderableCanMessage.MessageId);
                 }
@@ -294,20 +294,20 @@ namespace CanCommunication
             {
                 canMessageDictionary.Add(canMessage.ChannelNumber + "_" + canMessage.MessageId, canMessage);
                 string tempNotes="";
-                CanBusDescriptorFileDbc temp;
+                CanBusDescriptorFileDbc descriptorFile;
                 
                 // Any channel other than "2" takes its notes from channel 1's descriptor file.
                 if (canMessage.ChannelNumber=="2")
                 {
-                    temp = channel2CanBusDescriptorFile;
+                    descriptorFile = channel2CanBusDescriptorFile;
                 }
                 else
                 {
-                    temp = channel1CanBusDescriptorFile;
+                    descriptorFile = channel1CanBusDescriptorFile;
                 }
                 // The ID is compared as a string, so the descriptor must use the same text form.
                 // With signals Speed in km/h and Rpm in rpm the notes read "Speed km/h, Rpm rpm".
-                foreach (DbcMessageDescriptor descriptor in temp.MessageDescriptors)
+                foreach (DbcMessageDescriptor descriptor in descriptorFile.MessageDescriptors)
                 {
                     if (descriptor.MessageID==canMessage.MessageId)
                     {
@@ -339,14 +339,14 @@ namespace CanCommunication
                 // The stored instance is updated in place, so grid rows and the CanMessage
                 // references held by watch items stay valid. Assigning HardwareTimeStamp here is
                 // what computes DeltaMS against the previous frame.
-                CanRxMessage temp = canMessageDictionary[canMessage.ChannelNumber + "_" + canMessage.MessageId];
-                canMessageReferenceToRecord = temp;
-                temp.RawBytes = canMessage.RawBytes;                
-                temp.TimeStamp = canMessage.TimeStamp;
-                temp.HardwareTimeStamp = canMessage.HardwareTimeStamp;
-                temp.ByteCount = canMessage.ByteCount;
-                temp.TxRx = canMessage.TxRx;
-                temp.IsRemote = canMessage.IsRemote;                
+                CanRxMessage storedMessage = canMessageDictionary[canMessage.ChannelNumber + "_" + canMessage.MessageId];
+                canMessageReferenceToRecord = storedMessage;
+                storedMessage.RawBytes = canMessage.RawBytes;                
+                storedMessage.TimeStamp = canMessage.TimeStamp;
+                storedMessage.HardwareTimeStamp = canMessage.HardwareTimeStamp;
+                storedMessage.ByteCount = canMessage.ByteCount;
+                storedMessage.TxRx = canMessage.TxRx;
+                storedMessage.IsRemote = canMessage.IsRemote;                
             }
             // Each frame adds one log entry per watched slice with Record set on its key. The log
             // only shrinks through ClearCanWatchRecordings.
@@ -355,20 +355,20 @@ namespace CanCommunication
                 if (canMessagesWatchListDictionary.ContainsKey(canMessage.ChannelNumber + "_" + canMessage.MessageId))
                 {
                     List<RenderableCanMessage> renderableCanMessages = canMessagesWatchListDictionary[canMessage.ChannelNumber + "_" + canMessage.MessageId];
-                    foreach (RenderableCanMessage p in renderableCanMessages)
+                    foreach (RenderableCanMessage watchItem in renderableCanMessages)
                     {
-                        if (p.Record)
+                        if (watchItem.Record)
                         {
                             // The second constructor argument becomes StartBit. Gain and Offset
                             // are not constructor arguments, so they are copied on the next lines.
                             // The frame is copied, because the first frame of a key is the stored
                             // instance that later frames update in place.
-                            RenderableCanMessage rcanMessage = new(canMessage.Copy(), p.StartBit, p.Length, p.TransmitOrRenderDataType, p.ByteOrder, p.Notes);
+                            RenderableCanMessage rcanMessage = new(canMessage.Copy(), watchItem.StartBit, watchItem.Length, watchItem.TransmitOrRenderDataType, watchItem.ByteOrder, watchItem.Notes);
                             // The interval is copied from the stored instance, because the frame
                             // object passed in was never diffed against an earlier stamp.
                             rcanMessage.CanMessage.DeltaMS = canMessageReferenceToRecord.DeltaMS;
-                            rcanMessage.Offset = p.Offset;
-                            rcanMessage.Gain = p.Gain;
+                            rcanMessage.Offset = watchItem.Offset;
+                            rcanMessage.Gain = watchItem.Gain;
                             canMessagesWatchListLog.Add(rcanMessage);
                         }
                     }
@@ -389,9 +389,9 @@ namespace CanCommunication
             }
             else
             {
-                List<RenderableCanMessage> temp = [];
-                temp.Add(canMessage);
-                canMessagesWatchListDictionary.Add(canMessage.ChannelNumber + "_" + canMessage.MessageId, temp);
+                List<RenderableCanMessage> watchItems = [];
+                watchItems.Add(canMessage);
+                canMessagesWatchListDictionary.Add(canMessage.ChannelNumber + "_" + canMessage.MessageId, watchItems);
             }
         }
 
