@@ -496,10 +496,10 @@ namespace CanCommunication
         private byte[] lastRenderedData;
         private string lastRenderedDataAsString="";
 
-        public RenderableCanMessage(CanRxMessage canMessage, int offset, int length, CanBusDataType renderAsDataType, string byteOrder, string notes)
+        public RenderableCanMessage(CanRxMessage canMessage, int startBit, int length, CanBusDataType renderAsDataType, string byteOrder, string notes)
         {
             this.canMessage = canMessage;
-            startBit = offset;
+            this.startBit = startBit;
             this.length = length;
             dataType = renderAsDataType;
             ByteOrder = byteOrder;
