@@ -646,8 +646,7 @@ namespace CanCommunication
                                     tempdata |= (byte)(1 << i);
                                 }
                             }
-                            string hexformat = "x2";
-                            return tempdata.ToString(hexformat);
+                            return tempdata.ToString("x2");
                         }
 
                         // Bits are printed from startBit upward, so the lowest bit comes first.
