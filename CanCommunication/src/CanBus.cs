@@ -1039,7 +1039,7 @@ namespace CanCommunication
                   {
                       // In rate mode the gap becomes frames per second if stamps are in
                       // milliseconds. For example, a 20 ms gap gives 1 / 0.02 = 50.
-                      DeltaMS = 1 / (((double)(value - hardwareTimeStamp) / 1000));
+                      DeltaMS = 1 / ((value - hardwareTimeStamp) / 1000);
                   }
                 }
                 hardwareTimeStamp = value;
