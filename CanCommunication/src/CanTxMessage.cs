@@ -131,7 +131,7 @@ namespace CanCommunication
         {
             get
             {
-                double amplitude = 0;
+                double frequency = 0;
                 double end = 0;
                 
                 double range = 0;
@@ -206,7 +206,7 @@ namespace CanCommunication
                     {
                         try // to catch bad data entered by user
                         {
-                            amplitude = Convert.ToSingle(tokens[0]);    // in Hz
+                            frequency = Convert.ToSingle(tokens[0]);    // in Hz
                             offset = Convert.ToSingle(tokens[1]);       // window start
                             end = Convert.ToSingle(tokens[2]) - offset; // window end
                             
@@ -229,25 +229,25 @@ namespace CanCommunication
                     switch (transmitFunction)
                     {
                         case CanBusTransmitFunction.SineWave:
-                            data = Math.Sin((amplitude * 2 * Math.PI * stopwatch.Elapsed.TotalSeconds)) * range + offset;
+                            data = Math.Sin((frequency * 2 * Math.PI * stopwatch.Elapsed.TotalSeconds)) * range + offset;
                             break;
 
                         case CanBusTransmitFunction.SquareWave:
                             // Math.Sign yields -1, 0 or 1, so the output is min, the midpoint at
                             // zero crossings, or max.
-                            data = Math.Sign(Math.Sin((amplitude * 2 * Math.PI * stopwatch.Elapsed.TotalSeconds))) * range + offset;
+                            data = Math.Sign(Math.Sin((frequency * 2 * Math.PI * stopwatch.Elapsed.TotalSeconds))) * range + offset;
                             break;
 
                         case CanBusTransmitFunction.SawtoothWave:
                             // -(end/π)·atan(cot(π·f·t)) rises linearly from min to max once every
                             // 1/f seconds. At t=0 the cotangent is infinite and the value is min.
-                            data = -((2 * (end / 2) / Math.PI) * Math.Atan(1 / Math.Tan((Math.PI * Convert.ToDouble(stopwatch.Elapsed.TotalSeconds)) / (1 / amplitude)))) + offset;
+                            data = -((2 * (end / 2) / Math.PI) * Math.Atan(1 / Math.Tan((Math.PI * Convert.ToDouble(stopwatch.Elapsed.TotalSeconds)) / (1 / frequency)))) + offset;
                             break;
 
                         case CanBusTransmitFunction.TriangleWave:
                             // asin(sin(2π·f·t)) stays within ±π/2, so scaling by end/π bounds the
                             // triangle to offset ± range, with period 1/f.
-                            data = ((2 * (end / 2) / Math.PI) * Math.Asin(Math.Sin(2 * (Math.PI / (1 / amplitude)) * Convert.ToDouble(stopwatch.Elapsed.TotalSeconds)))) + offset;
+                            data = ((2 * (end / 2) / Math.PI) * Math.Asin(Math.Sin(2 * (Math.PI / (1 / frequency)) * Convert.ToDouble(stopwatch.Elapsed.TotalSeconds)))) + offset;
                             break;
 
                         default:
