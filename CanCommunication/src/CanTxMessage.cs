@@ -241,13 +241,13 @@ namespace CanCommunication
                         case CanBusTransmitFunction.SawtoothWave:
                             // -(end/π)·atan(cot(π·f·t)) rises linearly from min to max once every
                             // 1/f seconds. At t=0 the cotangent is infinite and the value is min.
-                            data = -((2 * (end / 2) / Math.PI) * Math.Atan(1 / Math.Tan((Math.PI * Convert.ToDouble(stopwatch.Elapsed.TotalSeconds)) / (1 / frequency)))) + offset;
+                            data = -((2 * (end / 2) / Math.PI) * Math.Atan(1 / Math.Tan((Math.PI * stopwatch.Elapsed.TotalSeconds) / (1 / frequency)))) + offset;
                             break;
 
                         case CanBusTransmitFunction.TriangleWave:
                             // asin(sin(2π·f·t)) stays within ±π/2, so scaling by end/π bounds the
                             // triangle to offset ± range, with period 1/f.
-                            data = ((2 * (end / 2) / Math.PI) * Math.Asin(Math.Sin(2 * (Math.PI / (1 / frequency)) * Convert.ToDouble(stopwatch.Elapsed.TotalSeconds)))) + offset;
+                            data = ((2 * (end / 2) / Math.PI) * Math.Asin(Math.Sin(2 * (Math.PI / (1 / frequency)) * stopwatch.Elapsed.TotalSeconds))) + offset;
                             break;
 
                         default:
