@@ -986,19 +986,19 @@ namespace CanCommunication
         public string MessageIdAsString
         {
             get {
-                string tempvalue = messageId;
+                string idText = messageId;
                 if (messageIDRenderType==CanBusDataType.RawHex)
                 {
                     if (messageId.Contains("x"))
                     {
-                        tempvalue = tempvalue.Replace("x", "");
+                        idText = idText.Replace("x", "");
                     }
-                    tempvalue = "h " + Convert.ToInt32(tempvalue).ToString("X2");
+                    idText = "h " + Convert.ToInt32(idText).ToString("X2");
                     if (messageId.Contains("x"))
                     {
-                        tempvalue+="x";
+                        idText+="x";
                     }
-                    return tempvalue;
+                    return idText;
 
                 }
                 else
