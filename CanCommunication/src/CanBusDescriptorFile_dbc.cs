@@ -75,14 +75,14 @@ namespace CanCommunication
                     messageDescriptor.Dlc = Convert.ToInt32(message.Groups["DLC"].Value);
                     messageDescriptor.Node = message.Groups["Node"].Value;
 
-                    string data = message.Groups["Signals"].Value;
+                    string signalsText = message.Groups["Signals"].Value;
 
 
                     // Mode optionally captures a multiplexer field with its trailing space and is
                     // not stored. Without Singleline each signal match stays on one line, so the
                     // greedy Min and Max groups cannot run past it.
                     string pattern = @"SG_ (?<SignalName>.*?) (?<Mode>.*? )?: (?<PosOffset>.*?)\|(?<BitCount>.*?)@(?<MsbLsb>.*?)(?<Signed>[+-]) \((?<Factor>(-)?.*?),(?<Offset>(-)?.*?)\) \[(?<Min>(-)?.*)\|(?<Max>(-)?.*)\] ""(?<Unit>.*?)""";
-                    foreach (Match signalMatch in Regex.Matches(data, pattern))
+                    foreach (Match signalMatch in Regex.Matches(signalsText, pattern))
                     {
                         DbcSignalDescriptor signalDescriptor = new DbcSignalDescriptor();
                         signalDescriptor.MessageDescriptor = messageDescriptor;
