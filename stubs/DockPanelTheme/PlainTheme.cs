@@ -18,19 +18,19 @@ namespace DockPanelTheme
         public PlainTheme()
         {
             // every factory must be set (ThemeBase.ApplyTo checks); DockPane and FloatWindow keep the library's
-            var x = Extender;
-            var f = new Factory(this);
-            x.DockPaneStripFactory = f; x.DockPaneCaptionFactory = f; x.AutoHideStripFactory = f;
-            x.AutoHideWindowFactory = f; x.DockWindowFactory = f; x.WindowSplitterControlFactory = f;
-            x.DockPaneSplitterControlFactory = f; x.DockOutlineFactory = f; x.DockIndicatorFactory = f;
-            x.PaneIndicatorFactory = f; x.PanelIndicatorFactory = f;
+            var extender = Extender;
+            var factory = new Factory(this);
+            extender.DockPaneStripFactory = factory; extender.DockPaneCaptionFactory = factory; extender.AutoHideStripFactory = factory;
+            extender.AutoHideWindowFactory = factory; extender.DockWindowFactory = factory; extender.WindowSplitterControlFactory = factory;
+            extender.DockPaneSplitterControlFactory = factory; extender.DockOutlineFactory = factory; extender.DockIndicatorFactory = factory;
+            extender.PaneIndicatorFactory = factory; extender.PanelIndicatorFactory = factory;
         }
 
         internal void CloseActive(DockPane pane)
         {
-            var c = pane?.ActiveContent;
-            if (c == null || !c.DockHandler.CloseButton) return;
-            if (CloseButtonHides) c.DockHandler.Hide(); else pane.CloseActiveContent();
+            var content = pane?.ActiveContent;
+            if (content == null || !content.DockHandler.CloseButton) return;
+            if (CloseButtonHides) content.DockHandler.Hide(); else pane.CloseActiveContent();
         }
 
         /// <summary>DockPanelSuite tracks no active pane under Mono (no focus hook), so focus counts too.</summary>
@@ -47,17 +47,17 @@ namespace DockPanelTheme
             DockPanelExtender.IDockIndicatorFactory, DockPanelExtender.IPaneIndicatorFactory,
             DockPanelExtender.IPanelIndicatorFactory
         {
-            private readonly PlainTheme _t;
-            public Factory(PlainTheme t) { _t = t; }
-            public DockPaneStripBase CreateDockPaneStrip(DockPane pane) => new PlainStrip(pane, _t);
-            public DockPaneCaptionBase CreateDockPaneCaption(DockPane pane) => new PlainCaption(pane, _t);
+            private readonly PlainTheme _theme;
+            public Factory(PlainTheme theme) { _theme = theme; }
+            public DockPaneStripBase CreateDockPaneStrip(DockPane pane) => new PlainStrip(pane, _theme);
+            public DockPaneCaptionBase CreateDockPaneCaption(DockPane pane) => new PlainCaption(pane, _theme);
             public AutoHideStripBase CreateAutoHideStrip(DockPanel panel) => new PlainAutoHideStrip(panel);
             public DockPanel.AutoHideWindowControl CreateAutoHideWindow(DockPanel panel) => new PlainAutoHideWindow(panel);
             public DockWindow CreateDockWindow(DockPanel panel, DockState state) => new PlainDockWindow(panel, state);
             public SplitterBase CreateSplitterControl(ISplitterHost host) => new PlainSplitter(host);
             public DockPane.SplitterControlBase CreateSplitterControl(DockPane pane) => new DockPane.SplitterControlBase(pane);
             public DockOutlineBase CreateDockOutline() => new PlainOutline();
-            public DockPanel.DockDragHandler.DockIndicator CreateDockIndicator(DockPanel.DockDragHandler h) => new DockPanel.DockDragHandler.DockIndicator(h);
+            public DockPanel.DockDragHandler.DockIndicator CreateDockIndicator(DockPanel.DockDragHandler dragHandler) => new DockPanel.DockDragHandler.DockIndicator(dragHandler);
             public DockPanel.IPaneIndicator CreatePaneIndicator(ThemeBase theme) =>
                 new DropTarget(DockStyle.Left, DockStyle.Right, DockStyle.Top, DockStyle.Bottom, DockStyle.Fill);
             public DockPanel.IPanelIndicator CreatePanelIndicator(DockStyle style, ThemeBase theme) => new DropTarget(style);
@@ -187,8 +187,8 @@ namespace DockPanelTheme
                     }
                     else if (i + 1 < Tabs.Count && Tabs[i + 1].Content != DockPane.ActiveContent)
                         g.DrawLine(SystemPens.ControlDark, r.Right - 1, r.Y + 3, r.Right - 1, r.Bottom - 4);
-                    var tr = new Rectangle(r.X + Pad / 2, r.Y, r.Width - Pad, r.Height);
-                    TextRenderer.DrawText(g, TabText(i), hot ? BoldFont : TextFont, tr,
+                    var textBounds = new Rectangle(r.X + Pad / 2, r.Y, r.Width - Pad, r.Height);
+                    TextRenderer.DrawText(g, TabText(i), hot ? BoldFont : TextFont, textBounds,
                         active ? SystemColors.WindowText : SystemColors.ControlText,
                         TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis
                         | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
@@ -244,8 +244,8 @@ namespace DockPanelTheme
             // (Control.Visible reads false while the pane is hidden, so the wanted state is kept apart.)
             private void PlaceButtons()
             {
-                var c = DockPane.ActiveContent;
-                _close.Visible = _showClose = c != null && c.DockHandler.CloseButtonVisible;
+                var content = DockPane.ActiveContent;
+                _close.Visible = _showClose = content != null && content.DockHandler.CloseButtonVisible;
                 _pin.Visible = _showPin = DockPane.DockState != DockState.Float && DockPane.DockState != DockState.Document;
                 _pin.Text = DockHelper.IsDockStateAutoHide(DockPane.DockState) ? "+" : "-";
                 int x = Width - 3;
@@ -263,8 +263,8 @@ namespace DockPanelTheme
                 _close.BackColor = _pin.BackColor = back;
                 _close.ForeColor = _pin.ForeColor = fore;
                 int right = (_showPin ? _pin.Left : _showClose ? _close.Left : Width) - 2;
-                var tr = new Rectangle(4, 0, Math.Max(0, right - 4), Height);
-                TextRenderer.DrawText(g, DockPane.CaptionText ?? string.Empty, TextFont, tr, fore,
+                var textBounds = new Rectangle(4, 0, Math.Max(0, right - 4), Height);
+                TextRenderer.DrawText(g, DockPane.CaptionText ?? string.Empty, TextFont, textBounds, fore,
                     TextFormatFlags.Left | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis
                     | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
             }
@@ -361,10 +361,10 @@ namespace DockPanelTheme
                     if (r.Width <= 2 || r.Height <= 2) return;
                     using (var bmp = new Bitmap(r.Height - 2, r.Width - 2))
                     {
-                        using (var bg = Graphics.FromImage(bmp))
+                        using (var bitmapGraphics = Graphics.FromImage(bmp))
                         {
-                            bg.Clear(active ? SystemColors.Window : SystemColors.ControlLightLight);
-                            TextRenderer.DrawText(bg, text, TextFont, new Rectangle(Point.Empty, bmp.Size), SystemColors.ControlText,
+                            bitmapGraphics.Clear(active ? SystemColors.Window : SystemColors.ControlLightLight);
+                            TextRenderer.DrawText(bitmapGraphics, text, TextFont, new Rectangle(Point.Empty, bmp.Size), SystemColors.ControlText,
                                 TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
                         }
                         bmp.RotateFlip(RotateFlipType.Rotate90FlipNone);
