@@ -318,7 +318,7 @@ namespace Tests.Form
             using (var client = new TcpClient("127.0.0.1", settings.TCP_Port))
             {
                 PumpUntil(() => mWindow.Field<CommunicationsHandler>("mCommunicationsHandler1").PortsAlreadyOpen);
-                (((Control)window.SendText).Text, window.RepeatDelayTextbox.Text) = ("R", "");
+                (window.SendText.Text, window.RepeatDelayTextbox.Text) = ("R", "");
                 mWindow.Call("CommunicationsFormRepeatButton_Click", null, EventArgs.Empty);
                 PumpUntil(() => client.Available >= 4);
                 mWindow.Call("CommunicationsFormRepeatButton_Click", null, EventArgs.Empty);
