@@ -141,7 +141,7 @@ namespace CommunicationSimulator
 
             // CAN REPEAT TIMER (so the repeat-on-update works)
             mCAN_GUI_RepeatTimer = new Timer();
-            mCAN_GUI_RepeatTimer.Elapsed += RepeatTimer_Elapsed;
+            mCAN_GUI_RepeatTimer.Elapsed += MCAN_GUI_RepeatTimer_Elapsed;
             mCAN_GUI_RepeatTimer.Interval = 300;
 
             // CAN HW REPEAT TIMER
@@ -156,13 +156,13 @@ namespace CommunicationSimulator
             // multiples of 50 keep their stated rate.
             mCANTransmit_RepeatTimer.Period = 50;               //set timer period in milliseconds
             mCANTransmit_RepeatTimer.Resolution = 1;            //set timer resolution in milliseconds
-            // Ticks run on the form's thread, which MRepeatTimer_Tick relies on to read the
+            // Ticks run on the form's thread, which MCANTransmit_RepeatTimer_Tick relies on to read the
             // transmit grid.
             mCANTransmit_RepeatTimer.SynchronizingObject = this; //set synchronizing object for Form
-            mCANTransmit_RepeatTimer.Tick += MRepeatTimer_Tick;
+            mCANTransmit_RepeatTimer.Tick += MCANTransmit_RepeatTimer_Tick;
 
             // Attach Scripting System Event
-            mScriptingSystemEditorDockableWindow.PlayButtonPressed += ScriptingSystemEditorDockableWindow_PlayButtonPressed1;
+            mScriptingSystemEditorDockableWindow.PlayButtonPressed += ScriptingSystemEditorDockableWindow_PlayButtonPressed;
 
             // Link The Filter Handler
             mFilterHandlerSystem = new FilterHandler(mSimulatorSettings.FilteringMode, mSimulatorSettings.FilterRules, mMessageHandler);
@@ -171,7 +171,7 @@ namespace CommunicationSimulator
             mSequenceHandler.MessageHandler = mMessageHandler;
         }
 
-        private void ScriptingSystemEditorDockableWindow_PlayButtonPressed1(object sender, EventArgs e)
+        private void ScriptingSystemEditorDockableWindow_PlayButtonPressed(object sender, EventArgs e)
         {
             // sender must be the ToolStripButton. Its checked state after the click decides
             // between start and stop.
@@ -211,8 +211,8 @@ namespace CommunicationSimulator
             }
         }
 
-        // Updates Can Grid At a Rate Of mGUI_RepeatTimer
-        private void RepeatTimer_Elapsed(object sender, ElapsedEventArgs e)
+        // Updates Can Grid At a Rate Of mCAN_GUI_RepeatTimer
+        private void MCAN_GUI_RepeatTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             try
             {
@@ -259,7 +259,7 @@ namespace CommunicationSimulator
         }
 
 
-        private void MRepeatTimer_Tick(object sender, EventArgs e)
+        private void MCANTransmit_RepeatTimer_Tick(object sender, EventArgs e)
         {
             foreach (DataGridViewRow row in mCanTransmitDockableWindow.DataGridView.Rows)
             {
