@@ -567,10 +567,10 @@ namespace CommunicationSimulator
                 {
                     if (packet?.Data == null) return;
 
-                    VariableBrodcast tmp;
+                    VariableBrodcast received;
                     try
                     {
-                        tmp = (VariableBrodcast)JsonConvert.DeserializeObject(Utilities.ByteArrayToString((byte[])packet.Data.Clone()), typeof(VariableBrodcast));
+                        received = (VariableBrodcast)JsonConvert.DeserializeObject(Utilities.ByteArrayToString((byte[])packet.Data.Clone()), typeof(VariableBrodcast));
                     }
                     catch (JsonException)
                     {
@@ -580,18 +580,18 @@ namespace CommunicationSimulator
                     // Packets carrying this instance's own LocalId are skipped. Only names already
                     // in the local list are updated. Unknown names are ignored, and duplicate
                     // local names all take the value.
-                    if (tmp != null && tmp.VaribleList != null && tmp.LocalId != mVariableBrodcast.LocalId)
+                    if (received != null && received.VaribleList != null && received.LocalId != mVariableBrodcast.LocalId)
                     {
-                        foreach (AutoResponseStaticVariable item1 in tmp.VaribleList)
+                        foreach (AutoResponseStaticVariable remoteVariable in received.VaribleList)
                         {
-                            if (item1 == null) continue;
-                            foreach (AutoResponseStaticVariable item2 in mGlobalVariables)
+                            if (remoteVariable == null) continue;
+                            foreach (AutoResponseStaticVariable localVariable in mGlobalVariables)
                             {
-                                if (item2.Name == item1.Name)
+                                if (localVariable.Name == remoteVariable.Name)
                                 {
-                                    if (item2.Value != item1.Value)
+                                    if (localVariable.Value != remoteVariable.Value)
                                     {
-                                        item2.Value = item1.Value;
+                                        localVariable.Value = remoteVariable.Value;
                                     }
                                 }
                             }
@@ -617,8 +617,8 @@ namespace CommunicationSimulator
                         // The whole broadcast object is sent, not only the changed item. This
                         // happens only for Value changes while the multicast port is open, and a
                         // trailing byte 13 ends each message.
-                        var tmp1 = JsonConvert.SerializeObject(mVariableBrodcast);
-                        mCommunicationsHandlerVariablesynchroniser.SendData(Utilities.ByteArrayCombine(Utilities.StringToByteArray(tmp1), 13));
+                        var json = JsonConvert.SerializeObject(mVariableBrodcast);
+                        mCommunicationsHandlerVariablesynchroniser.SendData(Utilities.ByteArrayCombine(Utilities.StringToByteArray(json), 13));
                     }
                 }
                 busy = false;
@@ -642,13 +642,13 @@ namespace CommunicationSimulator
             // loading a file.
             if (!ReadCommandLineArgs())
             {
-                var mProgramState = LoadProgramState();
+                var programState = LoadProgramState();
 
-                if (mProgramState != null)
+                if (programState != null)
                 {
-                    if (!string.IsNullOrEmpty(mProgramState.LastFileOpenPath))
+                    if (!string.IsNullOrEmpty(programState.LastFileOpenPath))
                     {
-                        LoadSimulatorFile(mProgramState.LastFileOpenPath);
+                        LoadSimulatorFile(programState.LastFileOpenPath);
                         HideOrExposePropertyGridSections();
                     }
                     else
@@ -750,10 +750,10 @@ namespace CommunicationSimulator
                     {
                         var x = match.Groups[1].Value;
                         var y = match.Groups[2].Value;
-                        var sx = match.Groups[3].Value;
-                        var sy = match.Groups[4].Value;
+                        var width = match.Groups[3].Value;
+                        var height = match.Groups[4].Value;
                         Location = new Point(int.Parse(x), int.Parse(y));
-                        Size = new Size(int.Parse(sx), int.Parse(sy));
+                        Size = new Size(int.Parse(width), int.Parse(height));
                         continue;
                     }
 
@@ -808,10 +808,10 @@ namespace CommunicationSimulator
                     try
                     {
                         // Get Target PID From Folder Name
-                        var getPIDFromFolder = Path.GetFileName(folder);
+                        var folderName = Path.GetFileName(folder);
 
                         // See if that PID Still Exists
-                        if (activeCsPids.Contains(int.Parse(getPIDFromFolder))) continue;
+                        if (activeCsPids.Contains(int.Parse(folderName))) continue;
 
                         // Remove That Folder
                         Directory.Delete(folder, true);
