@@ -26,18 +26,18 @@ namespace CommunicationSimulator
 
             // The current row must be bound to a CanRxMessage. Its render type decides how the
             // selected text is parsed into bytes.
-            CanCommunication.CanRxMessage m = (CanCommunication.CanRxMessage)mCanReceiveDockableWindow.DataGridView.CurrentRow.DataBoundItem;
+            CanCommunication.CanRxMessage rxMessage = (CanCommunication.CanRxMessage)mCanReceiveDockableWindow.DataGridView.CurrentRow.DataBoundItem;
             // Stays empty when the hex selection fails validation or the render type is neither
             // Hex nor Dec. Size is then 0 and the fallback menu below is used.
             byte[] fulldata = new byte[0];
-            if (m.DataRenderType == CanCommunication.CanBusDataType.RawHex)
+            if (rxMessage.DataRenderType == CanCommunication.CanBusDataType.RawHex)
             {
                 if (Utilities.HexStringCheckIfValid(selectedText))
                 {
                     fulldata = Utilities.HexStringToByteArray(selectedText);
                 }
             }
-            if (m.DataRenderType == CanCommunication.CanBusDataType.RawDec)
+            if (rxMessage.DataRenderType == CanCommunication.CanBusDataType.RawDec)
             {
                 fulldata = Utilities.DecStringToByteArray(selectedText);
             }
