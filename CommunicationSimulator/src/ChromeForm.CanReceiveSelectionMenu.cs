@@ -11,7 +11,7 @@ namespace CommunicationSimulator
         /// selected in the edited cell. The layout depends only on how many bytes the selection
         /// parses to.
         /// </summary>
-        private void TextBox1_MouseUp(object sender, MouseEventArgs e)
+        private void CanReceiveEditingTextBox_MouseUp(object sender, MouseEventArgs e)
         {
             // The grid cell must be in edit mode with a text editing control. EditingControl is
             // what holds the user's current selection. Under Mono, the editing control still gets

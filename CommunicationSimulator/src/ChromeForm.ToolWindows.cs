@@ -64,8 +64,8 @@ namespace CommunicationSimulator
         private void dataGridView_CanBus_EditingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e)
         {
             // The grid reuses its editing text box, so the handler is attached once.
-            ((TextBoxBase)mCanReceiveDockableWindow.DataGridView.EditingControl).MouseUp -= TextBox1_MouseUp;
-            ((TextBoxBase)mCanReceiveDockableWindow.DataGridView.EditingControl).MouseUp += TextBox1_MouseUp;
+            ((TextBoxBase)mCanReceiveDockableWindow.DataGridView.EditingControl).MouseUp -= CanReceiveEditingTextBox_MouseUp;
+            ((TextBoxBase)mCanReceiveDockableWindow.DataGridView.EditingControl).MouseUp += CanReceiveEditingTextBox_MouseUp;
             // Mono gives a text box a ContextMenu of its own, shown on the right button's press
             // instead of the strip that the mouse-up attaches.
             mCanReceiveDockableWindow.DataGridView.EditingControl.ContextMenu = null;
