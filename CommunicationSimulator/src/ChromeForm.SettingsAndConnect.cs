@@ -140,18 +140,18 @@ namespace CommunicationSimulator
             // The file name carries the current time to the second. Two rollovers within the same
             // second produce the same name, and the second one appends to that file.
             DateTimeStringForLogFile = DateTime.Now.ToString("ddMMyy_HHmmss");
-            string myLogFileString = Application.StartupPath.ToString() + @"\Logs\" + Path.GetFileNameWithoutExtension(mCurrentFullPathForSimulator) + "_LogFile_" + DateTimeStringForLogFile + ".txt";
+            string logFilePath = Application.StartupPath.ToString() + @"\Logs\" + Path.GetFileNameWithoutExtension(mCurrentFullPathForSimulator) + "_LogFile_" + DateTimeStringForLogFile + ".txt";
 
             // Creates the Logs folder on first use. CreateDirectory does nothing if the folder
             // already exists.
-            Directory.CreateDirectory(Path.GetDirectoryName(myLogFileString));
-            if (!File.Exists(myLogFileString))
+            Directory.CreateDirectory(Path.GetDirectoryName(logFilePath));
+            if (!File.Exists(logFilePath))
             {
-                fs = File.Create(myLogFileString);
+                fs = File.Create(logFilePath);
             }
             else
             {
-                fs = new FileStream(myLogFileString, FileMode.Append);
+                fs = new FileStream(logFilePath, FileMode.Append);
             }
             logFile = new System.IO.StreamWriter(fs);
         }
