@@ -433,12 +433,10 @@ namespace CommunicationSimulator
                             }
                             break;
                         case CanBusDataType.SInt8:
-                            var sByteData = Convert.ToSByte((Convert.ToSingle(dataString) - canTxMessage.Offset) / canTxMessage.Gain);
-                            tmpData = new[] { (byte)sByteData };
+                            tmpData = new[] { (byte)Convert.ToSByte((Convert.ToSingle(dataString) - canTxMessage.Offset) / canTxMessage.Gain) };
                             break;
                         case CanBusDataType.UInt8:
-                            var byteData = Convert.ToByte((Convert.ToSingle(dataString) - canTxMessage.Offset) / canTxMessage.Gain);
-                            tmpData = new[] { byteData };
+                            tmpData = new[] { Convert.ToByte((Convert.ToSingle(dataString) - canTxMessage.Offset) / canTxMessage.Gain) };
                             break;
                         case CanBusDataType.Ascii:
                             tmpData = Utilities.StringToByteArray(dataString);
@@ -760,16 +758,14 @@ namespace CommunicationSimulator
                     match = Regex.Match(s, "/s:\"?(.*?)\"?$");
                     if (match.Success)
                     {
-                        var tmpPath = match.Groups[1].Value;
-                        loadState = LoadSimulatorFile(tmpPath);
+                        loadState = LoadSimulatorFile(match.Groups[1].Value);
                         continue;
                     }
 
                     match = Regex.Match(s, "/d:\"?(.*?)\"?$");
                     if (match.Success)
                     {
-                        var tmpPath = match.Groups[1].Value;
-                        LoadDesktopFile(tmpPath);
+                        LoadDesktopFile(match.Groups[1].Value);
                         continue;
                     }
 
