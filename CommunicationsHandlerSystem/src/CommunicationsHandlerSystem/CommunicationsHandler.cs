@@ -824,11 +824,11 @@ namespace CommunicationsHandlerSystem
             ResetTerminatorTimer();
 
             //----Get State Object and Socket----
-            Socket _s = (Socket)iar.AsyncState;
+            Socket socket = (Socket)iar.AsyncState;
 
             try
             {
-                int bytesRead = _s.EndReceive(iar);
+                int bytesRead = socket.EndReceive(iar);
                 //----Decode Received Data and Shipoff to message received----
                 if (bytesRead > 0)
                 {
@@ -883,10 +883,10 @@ namespace CommunicationsHandlerSystem
         private void TCP_Connect_SendData(IAsyncResult iar)
         {
             //----Get State Object and Socket----
-            Socket _s = (Socket)iar.AsyncState;
+            Socket socket = (Socket)iar.AsyncState;
 
             //----Complete Send----              
-            _s.EndSend(iar);
+            socket.EndSend(iar);
         }
         #endregion
 
