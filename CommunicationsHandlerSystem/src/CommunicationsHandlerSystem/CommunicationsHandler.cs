@@ -1394,8 +1394,7 @@ namespace CommunicationsHandlerSystem
 
             if(SendQueue != null && SendQueue.Count > 0)
             {
-                var test = SendQueue.Dequeue();
-                this.SendData(test);
+                this.SendData(SendQueue.Dequeue());
                 SendQueue.Clear();
             }
         }
