@@ -880,7 +880,7 @@ namespace CommunicationsHandlerSystem
         /// Send data complete.
         /// </summary>
         /// <param name="iar"></param>
-        private void TCP_Connect_SendData(IAsyncResult iar)
+        private void TCP_Connect_EndSend(IAsyncResult iar)
         {
             //----Get State Object and Socket----
             Socket socket = (Socket)iar.AsyncState;
@@ -1460,9 +1460,9 @@ namespace CommunicationsHandlerSystem
                         break;
                     case CommunicationType.TCP_Connect:
                         // Asynchronous: the call returns before the bytes leave, and
-                        // TCP_Connect_SendData completes it. mTCP_Socket_Client is set only after
+                        // TCP_Connect_EndSend completes it. mTCP_Socket_Client is set only after
                         // a connect callback has run.
-                        mTCP_Socket_Client.BeginSend(Data, 0, Data.Length, SocketFlags.None, new AsyncCallback(TCP_Connect_SendData), mTCP_Socket_Client);
+                        mTCP_Socket_Client.BeginSend(Data, 0, Data.Length, SocketFlags.None, new AsyncCallback(TCP_Connect_EndSend), mTCP_Socket_Client);
                         break;
                     case CommunicationType.TCP_Listen:
                         // Blocking send on the accepted client socket. Before a client connects
