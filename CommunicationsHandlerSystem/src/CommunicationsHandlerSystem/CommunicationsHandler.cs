@@ -458,14 +458,14 @@ namespace CommunicationsHandlerSystem
             // Reads the bytes available now; bytes arriving meanwhile raise another DataReceived.
             int _bytesToRead = mSerialPort_Primary.BytesToRead;
 
-            byte[] _byteArray = new byte[_bytesToRead];
+            byte[] _receivedData = new byte[_bytesToRead];
 
-            mSerialPort_Primary.Read(_byteArray, 0, _bytesToRead);
+            mSerialPort_Primary.Read(_receivedData, 0, _bytesToRead);
 
             DataPacket _dataPacket = new DataPacket()
             {
                 DeviceNickname = this.Remote1_Nickname,
-                Data = _byteArray,
+                Data = _receivedData,
                 TimeStamp = DateTime.Now
             };
 
@@ -590,18 +590,18 @@ namespace CommunicationsHandlerSystem
                 IPv4InterfaceProperties ipv4 = ipProperties.GetIPv4Properties();
                 if ((ipv4 != null) && (ipv4.Index == info.Interface))
                 {
-                    IPAddress ipa = null;
+                    IPAddress firstAddress = null;
                     foreach (UnicastIPAddressInformation ip in ipProperties.UnicastAddresses)
                     {
                         if (ip.Address.AddressFamily == AddressFamily.InterNetwork)
                         {
                             if (ip.Address.Equals(info.Address) || ip.Address.Equals(local.Address))
                                 return ip.Address;
-                            if (ipa == null)
-                                ipa = ip.Address;
+                            if (firstAddress == null)
+                                firstAddress = ip.Address;
                         }
                     }
-                    return ipa; // Return first (only?) IPv4 address
+                    return firstAddress; // Return first (only?) IPv4 address
                 }
             }
             return null;
@@ -1222,8 +1222,8 @@ namespace CommunicationsHandlerSystem
                             // socket bound to the port on every adapter, as a group address cannot
                             // be bound to. MulticastLoopback also delivers this host's own sends to
                             // the group.
-                            byte[] multiByteIP = mUDP_Local_EndPoint.Address.GetAddressBytes();
-                            if (multiByteIP[0] >= 224 & multiByteIP[0] <= 239)
+                            byte[] listenAddressBytes = mUDP_Local_EndPoint.Address.GetAddressBytes();
+                            if (listenAddressBytes[0] >= 224 & listenAddressBytes[0] <= 239)
                             {
                                 //Lets other programs on this host listen to the same group and port.
                                 mUDP_Client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
@@ -1242,12 +1242,12 @@ namespace CommunicationsHandlerSystem
                         if (mUDP_Client != null)
                         {
 
-                            string tempPort = "None";
+                            string remotePort = "None";
                             if (mUDP_Remote_EndPoint != null)
-                                tempPort = mUDP_Remote_EndPoint.Port.ToString();
-                            string tempIP = "None";
+                                remotePort = mUDP_Remote_EndPoint.Port.ToString();
+                            string remoteIP = "None";
                             if (mUDP_Remote_EndPoint != null)
-                                tempIP = mUDP_Remote_EndPoint.Address.ToString();
+                                remoteIP = mUDP_Remote_EndPoint.Address.ToString();
 
                             // One receive is posted here; UDP_Receive posts the next one after
                             // each datagram, so the loop runs until the socket is closed.
@@ -1256,7 +1256,7 @@ namespace CommunicationsHandlerSystem
 
                             if (ConnectionEvents != null)
                             {
-                                ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Opened, Message = "UPD  - Listening: " + mUDP_Local_EndPoint.Port.ToString() + " Sending: " + tempPort + " IP: " + tempIP });
+                                ConnectionEvents(this, new ConnectionArgs() { connectionEventTypes = ConnectionEventTypes.Opened, Message = "UPD  - Listening: " + mUDP_Local_EndPoint.Port.ToString() + " Sending: " + remotePort + " IP: " + remoteIP });
                             }
                             return true;
                         }
@@ -2035,10 +2035,10 @@ namespace CommunicationsHandlerSystem
 
             if (devices.Count > 0)
             {
-                foreach (var dev2 in devices)
+                foreach (var liveDevice in devices)
                 {
                     PCAP_Adapter thisAdapter = new PCAP_Adapter();
-                    var dev = ((ICaptureDevice)dev2);
+                    var dev = ((ICaptureDevice)liveDevice);
                     //We'll grab some attributes of the PCAP devices.
                     // Open the device for capturing
                     int readTimeoutMilliseconds = 1000;
