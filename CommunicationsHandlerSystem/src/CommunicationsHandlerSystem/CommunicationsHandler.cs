@@ -941,7 +941,7 @@ namespace CommunicationsHandlerSystem
                 // Create the state object.
                 StateObject state = new StateObject();
                 state.workSocket = mTCP_Listener_Handler_Socket;
-                mTCP_Listener_Handler_Socket.BeginReceive(state.buffer, 0, 1024, 0, new AsyncCallback(TCP_Listen_ReadCallback), state);
+                mTCP_Listener_Handler_Socket.BeginReceive(state.buffer, 0, state.buffer.Length, SocketFlags.None, new AsyncCallback(TCP_Listen_ReadCallback), state);
             }
             catch
             { }
@@ -987,7 +987,7 @@ namespace CommunicationsHandlerSystem
 
                     // Posted only after processing, so chunks are handled one at a time and in
                     // order.
-                    handler.BeginReceive(state.buffer, 0, 1024, 0, new AsyncCallback(TCP_Listen_ReadCallback), state);
+                    handler.BeginReceive(state.buffer, 0, state.buffer.Length, SocketFlags.None, new AsyncCallback(TCP_Listen_ReadCallback), state);
 
                 }
                 else
