@@ -43,12 +43,12 @@ namespace CommunicationSimulator
                 nic.IPAddress = adapter.IPsAsString;
                 // Assumes every adapter's Device is a PcapDevice; any other type throws
                 // InvalidCastException.
-                nic.NicDescription = adapter.IPsAsString + "    ( " + ((SharpPcap.LibPcap.PcapDevice)(object)adapter.Device).Interface.FriendlyName + " )";
+                nic.NicDescription = adapter.IPsAsString + "    ( " + ((SharpPcap.LibPcap.PcapDevice)adapter.Device).Interface.FriendlyName + " )";
                 nic.pcap_Adapter = adapter;
                 // Adapters without an IP still get a readable label showing the interface name.
                 if (nic.IPAddress == "")
                 {
-                    nic.NicDescription = "XXX.XXX.XXX.XXX    ( " + ((SharpPcap.LibPcap.PcapDevice)(object)adapter.Device).Interface.FriendlyName + " )";
+                    nic.NicDescription = "XXX.XXX.XXX.XXX    ( " + ((SharpPcap.LibPcap.PcapDevice)adapter.Device).Interface.FriendlyName + " )";
                 }
                 NICs.Add(nic);
 
