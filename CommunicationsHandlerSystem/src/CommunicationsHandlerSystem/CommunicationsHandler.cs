@@ -1020,22 +1020,22 @@ namespace CommunicationsHandlerSystem
         /// </summary>
         private long Timing_MillisecondsSinceLastDataRecieved()
         {
-            long tempTimeVal = mStopwatchData.ElapsedMilliseconds;
+            long elapsedMilliseconds = mStopwatchData.ElapsedMilliseconds;
 
             mStopwatchData.Reset();
             mStopwatchData.Start();
 
-            return tempTimeVal;
+            return elapsedMilliseconds;
         }
 
         private long Timing_MillisecondsSinceLastMessageRecieved()
         {
-            long tempTimeVal = mStopwatchMessage.ElapsedMilliseconds;
+            long elapsedMilliseconds = mStopwatchMessage.ElapsedMilliseconds;
 
             mStopwatchMessage.Reset();
             mStopwatchMessage.Start();
 
-            return tempTimeVal;
+            return elapsedMilliseconds;
         }
 
         /// <summary>
@@ -2544,7 +2544,7 @@ namespace CommunicationsHandlerSystem
 
         public string GetLocalIpAddressesAsString()
         {
-            string myAddress = "";
+            string addresses = "";
             IPHostEntry host;
             host = Dns.GetHostEntry(Dns.GetHostName());
 
@@ -2554,21 +2554,21 @@ namespace CommunicationsHandlerSystem
             {
                 if (ip.AddressFamily == AddressFamily.InterNetwork)
                 {
-                    myAddress = myAddress + ip.ToString() + ", ";
+                    addresses = addresses + ip.ToString() + ", ";
                 }
             }
 
-            if (myAddress.EndsWith(", "))
+            if (addresses.EndsWith(", "))
             {
-                myAddress = myAddress.Substring(0, myAddress.Length - 2);
+                addresses = addresses.Substring(0, addresses.Length - 2);
             }
 
-            return myAddress;
+            return addresses;
         }
 
         public List<string> GetLocalIpAddressesAsListOfStrings()
         {
-            List<string> myAddress = new List<string> { };
+            List<string> addresses = new List<string> { };
             IPHostEntry host;
             host = Dns.GetHostEntry(Dns.GetHostName());
 
@@ -2576,10 +2576,10 @@ namespace CommunicationsHandlerSystem
             {
                 if (ip.AddressFamily == AddressFamily.InterNetwork)
                 {
-                    myAddress.Add(ip.ToString());
+                    addresses.Add(ip.ToString());
                 }
             }
-            return myAddress;
+            return addresses;
         }
 
         private class EcatDatagram
