@@ -1800,7 +1800,7 @@ namespace CommunicationsHandlerSystem
                 }
 
                 string _byteBufferString = mEncoder.GetString(mByteBufferList.ToArray());
-                MatchCollection matchedMessage;
+                MatchCollection matchedMessages;
                 // Both modes use Singleline so '.' also matches CR and LF bytes inside a message.
                 if (ReceiveTermMode == ReceiveTermMode.STX_ETX_Bytes)
                 {
@@ -1809,16 +1809,16 @@ namespace CommunicationsHandlerSystem
                     // match at the first end terminator after it. With start 02 and end 03, a
                     // buffer of 02 41 42 03 02 43 gives one message, 02 41 42 03; the trailing 02
                     // 43 stays buffered until its 03 arrives.
-                    matchedMessage = Regex.Matches(_byteBufferString, "(" + Regex.Escape(startTerminatorString) + ".*?" + Regex.Escape(endTerminatorString) + ")", RegexOptions.Singleline);
+                    matchedMessages = Regex.Matches(_byteBufferString, "(" + Regex.Escape(startTerminatorString) + ".*?" + Regex.Escape(endTerminatorString) + ")", RegexOptions.Singleline);
                 }
                 else
                 {
-                    matchedMessage = Regex.Matches(_byteBufferString, mRegExPatternForMessageDetection, RegexOptions.Singleline);
+                    matchedMessages = Regex.Matches(_byteBufferString, mRegExPatternForMessageDetection, RegexOptions.Singleline);
                 }
 
                 // Buffer position up to which earlier matches have been removed.
                 int removedUpTo = 0;
-                foreach (Match eachMessage in matchedMessage)
+                foreach (Match eachMessage in matchedMessages)
                 {
                     // With the default pattern ".*", a buffer "AB" yields the match "AB" and then
                     // an empty match at the end. The empty one is skipped here, so no zero-length
