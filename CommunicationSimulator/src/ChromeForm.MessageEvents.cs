@@ -480,13 +480,13 @@ namespace CommunicationSimulator
                 // The compiled script must expose a public method named PacketReceived that takes
                 // the DataPacket and returns a MessagePacket or null. A null result means no
                 // complete message yet.
-                var results = (MessagePacket)mCompiledScript.GetType().GetMethod("PacketReceived").Invoke(mCompiledScript, paramters);
+                var assembledPacket = (MessagePacket)mCompiledScript.GetType().GetMethod("PacketReceived").Invoke(mCompiledScript, paramters);
 
-                if (results != null)
+                if (assembledPacket != null)
                 {
                     // A message assembled by the script goes through the full receive pipeline
                     // with this form as sender.
-                    MessagePacketReceived(this, results);
+                    MessagePacketReceived(this, assembledPacket);
                 }
             }
 
@@ -571,22 +571,22 @@ namespace CommunicationSimulator
             {
                 List<string> headerParts = new List<string>();
 
-                bool isEcho = messageSource == CommunicationsHandler.MessageSource.Remote;
+                bool isReceived = messageSource == CommunicationsHandler.MessageSource.Remote;
 
                 if (messageSource == CommunicationsHandler.MessageSource.Remote && mSimulatorSettings.UDP_PrintSenderIP)
                 {
                     headerParts.Add("Sender=" + (messagePacket.DataPacket.SourceIP == null ? "unknown" : messagePacket.DataPacket.SourceIP.ToString()));
                 }
 
-                if (isEcho && mSimulatorSettings.UDP_PrintLocalAdapterIP)
+                if (isReceived && mSimulatorSettings.UDP_PrintLocalAdapterIP)
                 {
                     headerParts.Add("Adapter=" + (messagePacket.DataPacket.LocalAdapterIP == null ? "unknown" : messagePacket.DataPacket.LocalAdapterIP.ToString()));
                 }
 
-                // In UDP, a packet with source Unknown is treated as an echo and takes its
+                // In UDP, a packet with source Remote was received and takes its
                 // destination from the packet. Any other source takes it from handler 1's remote
                 // endpoint, or shows "unknown" when no endpoint is set.
-                IPAddress destinationAddress = isEcho
+                IPAddress destinationAddress = isReceived
                     ? messagePacket.DataPacket.DestinationIP
                     : mCommunicationsHandler1.UDP_RemoteEndPoint == null ? (IPAddress)null : mCommunicationsHandler1.UDP_RemoteEndPoint.Address;
 
@@ -614,14 +614,14 @@ namespace CommunicationSimulator
 
         public void AddUserMessageToLog()
         {
-            string tempString = "";
+            string userText = "";
 
-            if (Dialogs.InputBox("Message Log", "Add text to log:", ref tempString) == DialogResult.OK)
+            if (Dialogs.InputBox("Message Log", "Add text to log:", ref userText) == DialogResult.OK)
             {
-                string str = GenerateMessageHeader("USER", DateTime.Now) + tempString;
+                string logLine = GenerateMessageHeader("USER", DateTime.Now) + userText;
 
-                WriteToFile(str.Trim());
-                mCommunicationsDockableWindow.AppendTextToLog(str.Trim() + Environment.NewLine);
+                WriteToFile(logLine.Trim());
+                mCommunicationsDockableWindow.AppendTextToLog(logLine.Trim() + Environment.NewLine);
             }
         }
 
