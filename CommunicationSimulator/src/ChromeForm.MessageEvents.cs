@@ -588,7 +588,7 @@ namespace CommunicationSimulator
                 // endpoint, or shows "unknown" when no endpoint is set.
                 IPAddress destinationAddress = isReceived
                     ? messagePacket.DataPacket.DestinationIP
-                    : mCommunicationsHandler1.UDP_RemoteEndPoint == null ? (IPAddress)null : mCommunicationsHandler1.UDP_RemoteEndPoint.Address;
+                    : mCommunicationsHandler1.UDP_RemoteEndPoint == null ? null : mCommunicationsHandler1.UDP_RemoteEndPoint.Address;
 
                 if (mSimulatorSettings.UDP_PrintDestinationIP)
                 {
