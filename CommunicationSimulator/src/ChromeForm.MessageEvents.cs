@@ -332,7 +332,7 @@ namespace CommunicationSimulator
                     // For error code 10048 the listening restart is skipped. Otherwise TCP_Server
                     // and TCP_Loop restart listening after a delay, but only while the
                     // Close/Disconnect button is disabled.
-                    if (connectionArgs.errorCode != 10048)
+                    if (connectionArgs.errorCode != (int)SocketError.AddressAlreadyInUse)
                     {
                         if (mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_Listen)
                         {
@@ -343,7 +343,7 @@ namespace CommunicationSimulator
                         }
                     }
 
-                    if (connectionArgs.errorCode != 10048)
+                    if (connectionArgs.errorCode != (int)SocketError.AddressAlreadyInUse)
                     {
                         if (mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_MITM)
                         {
