@@ -132,13 +132,13 @@ namespace CommunicationSimulator
                 RootGridItem = RootGridItem.Parent;
             }
 
-            foreach (GridItem gi1 in RootGridItem.GridItems)
+            foreach (GridItem categoryItem in RootGridItem.GridItems)
             {
-                foreach (GridItem gi2 in gi1.GridItems)
+                foreach (GridItem propertyItem in categoryItem.GridItems)
                 {
-                    if (gi2.Label.Contains(GridItemLabel))
+                    if (propertyItem.Label.Contains(GridItemLabel))
                     {
-                        mSimulatorSettingsPropertyGrid.SelectedGridItem = gi2;
+                        mSimulatorSettingsPropertyGrid.SelectedGridItem = propertyItem;
                         break;
                     }
                 }
@@ -678,14 +678,14 @@ namespace CommunicationSimulator
         /// </summary>
         private void se_ApplyCodeChange(object sender, EventArgs e)
         {
-            ChromeForm.CompilerResult retRes;
+            ChromeForm.CompilerResult compilerResult;
             ScriptingSystemEditorDockableWindow se = (ScriptingSystemEditorDockableWindow)sender;
 
             mSimulatorSettings.ScriptingCode.ScriptCode = se.ScriptCode;
 
-            retRes = CompileScript(mSimulatorSettings.ScriptingCode.ScriptCode, "SimulatorScripting");
+            compilerResult = CompileScript(mSimulatorSettings.ScriptingCode.ScriptCode, "SimulatorScripting");
 
-            mCompiledScript = retRes.CompiledAssembly;
+            mCompiledScript = compilerResult.CompiledAssembly;
             mMessageHandler.CompiledScript = mCompiledScript;
 
             SetDirtyFlag();
