@@ -32,7 +32,7 @@ namespace CommunicationSimulator
 			{
 				if (File.Exists(file))
 				{
-					((TextBoxBase)mCommunicationsDockableWindow.OutputWindow).Clear();
+					mCommunicationsDockableWindow.OutputWindow.Clear();
 					mMessageTracerDockableWindow.CommandAndResponsesHandler.Clear();
 					// The file on disk is rewritten before it is deserialized, so the
 					// XmlSerializer only ever sees the migrated element values.
@@ -53,7 +53,7 @@ namespace CommunicationSimulator
 					PopulateDisplayNameToPropertyTable();
 					if (!string.IsNullOrEmpty(mSimulatorSettings.Notes))
 					{
-						((TextBoxBase)mCommunicationsDockableWindow.OutputWindow).AppendText("~~~~~~~~~~~~~~~~~~ Simulator Notes ~~~~~~~~~~~~~~~~~~~~~\n" + mSimulatorSettings.Notes + "\n~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~\n\n");
+						mCommunicationsDockableWindow.OutputWindow.AppendText("~~~~~~~~~~~~~~~~~~ Simulator Notes ~~~~~~~~~~~~~~~~~~~~~\n" + mSimulatorSettings.Notes + "\n~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~~\n\n");
 					}
 					addDeviceCommandsToSendBox();
 					// Only a successful load records the path. The missing-file and failure paths
@@ -61,7 +61,7 @@ namespace CommunicationSimulator
 					mCurrentFullPathForSimulator = file;
 					SetupGUIBinding();
 					HideOrExposePropertyGridSections();
-					((Control)mSimulatorSettingsPropertyGrid).Refresh();
+					mSimulatorSettingsPropertyGrid.Refresh();
 					SimulatorFileLoadedCallScriptEvent();
 					if (mSimulatorSettings.VariableMulticast)
 					{
@@ -82,7 +82,7 @@ namespace CommunicationSimulator
 				mIntiVariables = mSimulatorSettings.InitVariableValues;
 				mSimulatorSettings.PropertyChanged += SimulatorSettings_PropertyChanged;
 				SetupGUIBinding();
-				((Control)mSimulatorSettingsPropertyGrid).Refresh();
+				mSimulatorSettingsPropertyGrid.Refresh();
 				mMessageHandler.LocalVariables.Clear();
 				SimulatorFileLoadedCallScriptEvent();
 				ClearDirtyFlag();
@@ -98,7 +98,7 @@ namespace CommunicationSimulator
 				mSimulatorSettings.PropertyChanged += SimulatorSettings_PropertyChanged;
 				SetupGUIBinding();
 				UpdateFormTitle();
-				((Control)mSimulatorSettingsPropertyGrid).Refresh();
+				mSimulatorSettingsPropertyGrid.Refresh();
 				SimulatorFileLoadedCallScriptEvent();
 				return false;
 			}
@@ -154,7 +154,7 @@ namespace CommunicationSimulator
 			programState.LastFileOpenPath = mCurrentFullPathForSimulator;
 			try
 			{
-				XmlSerializer xmlSerializer = new XmlSerializer(((object)programState).GetType());
+				XmlSerializer xmlSerializer = new XmlSerializer(programState.GetType());
 				// The file sits beside the executable, so a failure to write there is swallowed.
 				// The desktop layout is saved only if this write succeeds.
 				TextWriter textWriter = new StreamWriter(Path.GetDirectoryName(Application.ExecutablePath) + "\\CommunicationsSimulatorLocalInstance.settings");
@@ -401,7 +401,7 @@ namespace CommunicationSimulator
 			{
 				try
 				{
-					CommunicationsFormSend(((Control)mCommunicationsDockableWindow.SendText).Text);
+					CommunicationsFormSend(mCommunicationsDockableWindow.SendText.Text);
 				}
 				finally
 				{
@@ -501,9 +501,9 @@ namespace CommunicationSimulator
 		private void removeToolStripMenuItem_Click(object sender, EventArgs e)
 		{
 			// Only an item whose text matches the combo box text exactly is removed.
-			if (mCommunicationsDockableWindow.SendText.Items.Contains(((Control)mCommunicationsDockableWindow.SendText).Text))
+			if (mCommunicationsDockableWindow.SendText.Items.Contains(mCommunicationsDockableWindow.SendText.Text))
 			{
-				mCommunicationsDockableWindow.SendText.Items.Remove(((Control)mCommunicationsDockableWindow.SendText).Text);
+				mCommunicationsDockableWindow.SendText.Items.Remove(mCommunicationsDockableWindow.SendText.Text);
 			}
 		}
 
