@@ -159,7 +159,7 @@ namespace CommunicationSimulator
         private void WatchAsDataType(object sender, EventArgs e)
         {
             CanBusDataType selectedDataType = (CanBusDataType)((ToolStripMenuItem)sender).Tag;
-            string selectedText = ((ToolStripMenuItem)sender).Text;
+            string menuItemText = ((ToolStripMenuItem)sender).Text;
 
             // The cast to TextBox below requires the editing control to be a TextBox, so this only
             // works while a text cell is being edited.
@@ -196,7 +196,7 @@ namespace CommunicationSimulator
                 // The menu text is read as "RawBit n" within its first 8 characters, so n is one
                 // digit and one-based; "RawBit 3" adds bit 2 to the start of the selected byte and
                 // watches a single bit.
-                int bit = Convert.ToInt32(selectedText.Substring(0, 8).Replace("RawBit ", "")) - 1;
+                int bit = Convert.ToInt32(menuItemText.Substring(0, 8).Replace("RawBit ", "")) - 1;
                 startBit += bit;
                 length = 1;
             }
@@ -660,14 +660,14 @@ namespace CommunicationSimulator
         private void mCommunicationsFormOutputWindow_SelectionChanged(object sender, EventArgs e)
         {
             /*** Timestamp Diff Calculation ***/
-            System.Text.RegularExpressions.MatchCollection mc = System.Text.RegularExpressions.Regex.Matches(((RichTextBox)sender).SelectedText.ToString(), @"\d\d:\d\d:\d\d.\d\d\d");
-            if (mc.Count > 1)
+            System.Text.RegularExpressions.MatchCollection timestamps = System.Text.RegularExpressions.Regex.Matches(((RichTextBox)sender).SelectedText.ToString(), @"\d\d:\d\d:\d\d.\d\d\d");
+            if (timestamps.Count > 1)
             {
-                DateTime MC1 = DateTime.Parse(mc[0].Value);
+                DateTime firstTime = DateTime.Parse(timestamps[0].Value);
                 // Only the first and last timestamps in the selection are compared; fewer than two
                 // gives zeros. The unescaped dot in the pattern matches any character.
-                DateTime MC2 = DateTime.Parse(mc[mc.Count - 1].Value);
-                TimeSpan span = MC2.Subtract(MC1);
+                DateTime lastTime = DateTime.Parse(timestamps[timestamps.Count - 1].Value);
+                TimeSpan span = lastTime.Subtract(firstTime);
                 // Only the Minutes, Seconds and Milliseconds parts are shown, so whole hours drop
                 // out. 10:00:01.250 to 10:02:03.100 shows 2min(s) 1sec(s) 850mil(s). Both times
                 // parse onto the same date, so a selection crossing midnight gives negative parts.
@@ -694,8 +694,8 @@ namespace CommunicationSimulator
                     //trying selected cells
                     string MC2 = ((DateTime)((DataGridView)sender).SelectedCells[((DataGridView)sender).SelectedCells.Count - 1].Value).ToString("MM/dd/yyyy HH:mm:ss.fff");
                     string MC1 = ((DateTime)((DataGridView)sender).SelectedCells[0].Value).ToString("MM/dd/yyyy HH:mm:ss.fff");
-                    System.Text.RegularExpressions.Match m1 = System.Text.RegularExpressions.Regex.Match(MC2, @"\d\d:\d\d:\d\d.\d\d\d");
-                    System.Text.RegularExpressions.Match m2 = System.Text.RegularExpressions.Regex.Match(MC1, @"\d\d:\d\d:\d\d.\d\d\d");
+                    System.Text.RegularExpressions.Match m2 = System.Text.RegularExpressions.Regex.Match(MC2, @"\d\d:\d\d:\d\d.\d\d\d");
+                    System.Text.RegularExpressions.Match m1 = System.Text.RegularExpressions.Regex.Match(MC1, @"\d\d:\d\d:\d\d.\d\d\d");
                     if (m1.Success && m2.Success)
                     {
                         DateTime time2 = DateTime.Parse(MC2);
@@ -722,12 +722,12 @@ namespace CommunicationSimulator
                 {
                     string MC2 = ((DataGridView)sender).SelectedRows[((DataGridView)sender).SelectedRows.Count - 1].Cells[0].Value.ToString();
                     string MC1 = ((DataGridView)sender).SelectedRows[0].Cells[0].Value.ToString();
-                    System.Text.RegularExpressions.Match m1 = System.Text.RegularExpressions.Regex.Match(MC2, @"\d\d:\d\d:\d\d.\d\d\d");
-                    System.Text.RegularExpressions.Match m2 = System.Text.RegularExpressions.Regex.Match(MC1, @"\d\d:\d\d:\d\d.\d\d\d");
+                    System.Text.RegularExpressions.Match m2 = System.Text.RegularExpressions.Regex.Match(MC2, @"\d\d:\d\d:\d\d.\d\d\d");
+                    System.Text.RegularExpressions.Match m1 = System.Text.RegularExpressions.Regex.Match(MC1, @"\d\d:\d\d:\d\d.\d\d\d");
                     if (m1.Success && m2.Success)
                     {
-                        DateTime time2 = DateTime.Parse(m1.Value);
-                        DateTime time1 = DateTime.Parse(m2.Value);
+                        DateTime time2 = DateTime.Parse(m2.Value);
+                        DateTime time1 = DateTime.Parse(m1.Value);
                         TimeSpan span = time1.Subtract(time2);
                         toolStripStatusLabel_TimeDiff.Text = span.Minutes.ToString() + "min(s) " + span.Seconds.ToString() + "sec(s) " + span.Milliseconds.ToString() + "mil(s) ";
                         return;
