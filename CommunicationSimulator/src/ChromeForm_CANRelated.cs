@@ -132,7 +132,7 @@ namespace CommunicationSimulator
                     case CanBusDataType.UInt8:
                         if (length == 1)
                         {
-                            result = ((byte)databytes[0]).ToString();
+                            result = databytes[0].ToString();
                         }
                         break;
                     case CanBusDataType.Ascii:
@@ -295,7 +295,7 @@ namespace CommunicationSimulator
                     mi.Click += new System.EventHandler(MiDbc_Click);
                     // Each item's Tag carries the channel number that AddSignal uses to pick the
                     // descriptor. A signal item's text is its signal name.
-                    mi.Tag = (object)selectedRow.ChannelNumber;
+                    mi.Tag = selectedRow.ChannelNumber;
                     mmsForm.Items.Add(mi);
 
                     // Every descriptor entry with a matching message ID adds its own section to
@@ -315,7 +315,7 @@ namespace CommunicationSimulator
                                     Signals += "," + signal.SignalName;
                                     ToolStripMenuItem si = new ToolStripMenuItem(signal.SignalName);
                                     si.Click += new System.EventHandler(MiDbc_Click);
-                                    si.Tag = (object)selectedRow.ChannelNumber;
+                                    si.Tag = selectedRow.ChannelNumber;
                                     mmsForm.Items.Add(si);
                                 }
                                 if (!String.IsNullOrEmpty(Signals))
@@ -323,7 +323,7 @@ namespace CommunicationSimulator
                                     // The Tag becomes the channel followed by comma-joined signal
                                     // names, e.g. "1,SigA,SigB"; MiDbc_Click splits it and takes
                                     // element 0 as the channel.
-                                    mi.Tag = (object)(selectedRow.ChannelNumber + Signals);
+                                    mi.Tag = selectedRow.ChannelNumber + Signals;
                                 }
 
                                 ToolStripSeparator menuSeparator = new ToolStripSeparator();
