@@ -289,14 +289,14 @@ namespace CommunicationSimulator
 
 
 
-                    ContextMenuStrip mmsForm = new ContextMenuStrip();
+                    ContextMenuStrip contextMenu = new ContextMenuStrip();
                     ToolStripMenuItem mi = new ToolStripMenuItem("Watch Message");
 
                     mi.Click += new System.EventHandler(MiDbc_Click);
                     // Each item's Tag carries the channel number that AddSignal uses to pick the
                     // descriptor. A signal item's text is its signal name.
                     mi.Tag = selectedRow.ChannelNumber;
-                    mmsForm.Items.Add(mi);
+                    contextMenu.Items.Add(mi);
 
                     // Every descriptor entry with a matching message ID adds its own section to
                     // the menu.
@@ -306,7 +306,7 @@ namespace CommunicationSimulator
                         {
                             if (item.SignalDescriptors.Count > 0)
                             {
-                                mmsForm.Items.Add(new ToolStripSeparator());
+                                contextMenu.Items.Add(new ToolStripSeparator());
                                 mi = new ToolStripMenuItem("Watch All Signals");
                                 mi.Click += new System.EventHandler(MiDbc_Click);
                                 string Signals = "";
@@ -316,7 +316,7 @@ namespace CommunicationSimulator
                                     ToolStripMenuItem si = new ToolStripMenuItem(signal.SignalName);
                                     si.Click += new System.EventHandler(MiDbc_Click);
                                     si.Tag = selectedRow.ChannelNumber;
-                                    mmsForm.Items.Add(si);
+                                    contextMenu.Items.Add(si);
                                 }
                                 if (!String.IsNullOrEmpty(Signals))
                                 {
@@ -327,19 +327,19 @@ namespace CommunicationSimulator
                                 }
 
                                 ToolStripSeparator menuSeparator = new ToolStripSeparator();
-                                mmsForm.Items.Add(menuSeparator);
-                                mmsForm.Items.Add(mi);
+                                contextMenu.Items.Add(menuSeparator);
+                                contextMenu.Items.Add(mi);
                             }
                             else
                             {
-                                mmsForm.Items.Add(new ToolStripSeparator());
+                                contextMenu.Items.Add(new ToolStripSeparator());
                                 mi = new ToolStripMenuItem("No signals found for message in CAN descriptor");
-                                mmsForm.Items.Add(mi);
+                                contextMenu.Items.Add(mi);
                             }
                         }
                     }
 
-                    mmsForm.Show(((DataGridView)sender), new Point(e.X, e.Y));
+                    contextMenu.Show(((DataGridView)sender), new Point(e.X, e.Y));
 
                 }
                 catch
