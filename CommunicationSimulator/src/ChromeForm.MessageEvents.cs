@@ -36,7 +36,7 @@ namespace CommunicationSimulator
 
         /// <summary>
         /// Pushes the current settings onto one communications handler and the shared message
-        /// systems. CommunicationIndex matters only for SerialLoopTest, where 1 and 2 select the
+        /// systems. CommunicationIndex matters only for Serial_Sniffer, where 1 and 2 select the
         /// first or second serial nickname. With CompileScripts false, the previously compiled
         /// script stays in use.
         /// </summary>
@@ -221,7 +221,7 @@ namespace CommunicationSimulator
 
                     mCommunicationsDockableWindow.AppendTextToLog(GenerateMessageHeader("SYSTEM", DateTime.Now) + connectionArgs.Message + Environment.NewLine);
 
-                    // In SerialLoopTest and TCP_SnifferInterceptor modes, the send and sequence
+                    // In Serial_Sniffer and LAN_Sniffer modes, the send and sequence
                     // controls are left as they were.
                     if ((mSimulatorSettings.Communication_Type != Common.CommunicationType.Serial_Sniffer) &&
                        (mSimulatorSettings.Communication_Type != Common.CommunicationType.LAN_Sniffer))
@@ -245,8 +245,8 @@ namespace CommunicationSimulator
                     }
 
                     // Both sides of & are always evaluated, so sender must be a
-                    // CommunicationsHandler on every ConnectionMade, not only in TCP_Loop. In
-                    // TCP_Loop, Device1 connecting opens handler 2, so the two sides come up one
+                    // CommunicationsHandler on every ConnectionMade, not only in TCP_MITM. In
+                    // TCP_MITM, Device1 connecting opens handler 2, so the two sides come up one
                     // after the other.
                     if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_MITM)
                          & ((CommunicationsHandler)sender).DeviceID == CommunicationsHandler.MessageSource.Device1)
@@ -329,8 +329,8 @@ namespace CommunicationSimulator
                     });
 
 
-                    // For error code 10048 the listening restart is skipped. Otherwise TCP_Server
-                    // and TCP_Loop restart listening after a delay, but only while the
+                    // For error code 10048 the listening restart is skipped. Otherwise TCP_Listen
+                    // and TCP_MITM restart listening after a delay, but only while the
                     // Close/Disconnect button is disabled.
                     if (connectionArgs.errorCode != (int)SocketError.AddressAlreadyInUse)
                     {
@@ -512,7 +512,7 @@ namespace CommunicationSimulator
                 }
             }
 
-            // In TCP_Loop, Device1 data is forwarded only once handler 2 is open, and Device2 data
+            // In TCP_MITM, Device1 data is forwarded only once handler 2 is open, and Device2 data
             // only while handler 1 is open. Only the Device1-to-Device2 direction resets the
             // heartbeat timer.
             if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.TCP_MITM)
@@ -531,7 +531,7 @@ namespace CommunicationSimulator
                 }
             }
 
-            // UDP interception forwards in either direction only while both handlers are open.
+            // Serial_MITM forwards in either direction only while both handlers are open.
             if ((mSimulatorSettings.Communication_Type == Common.CommunicationType.Serial_MITM)
               & (mCommunicationsHandler1.PortsAlreadyOpen)
               & (mCommunicationsHandler2.PortsAlreadyOpen))
@@ -641,7 +641,7 @@ namespace CommunicationSimulator
 
         /// <summary>
         /// Auto-responses are sent only for unfiltered packets, with Auto_Respond on, and never in
-        /// TCP_SnifferInterceptor or SerialLoopTest mode.
+        /// LAN_Sniffer or Serial_Sniffer mode.
         /// </summary>
         private void AutoRespondIfEnabled(MessagePacket receivedMessagePacket)
         {
