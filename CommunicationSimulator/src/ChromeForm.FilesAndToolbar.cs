@@ -243,7 +243,7 @@ namespace CommunicationSimulator
 			}
 			if (persistString == typeof(AutoResponseEditor).ToString())
 			{
-				return mMessageHandler.are;
+				return mMessageHandler.AutoResponseEditor;
 			}
 			if (persistString == typeof(MessageTracerDockableWindow).ToString())
 			{
@@ -544,7 +544,7 @@ namespace CommunicationSimulator
 			}
 		}
 
-		private void dctw_ButtonPressed(object sender, EventArgs e)
+		private void mDeviceCommandsToolDockableWindow_ButtonPressed(object sender, EventArgs e)
 		{
 			if ((sender as Button).Tag is string)
 			{

@@ -646,13 +646,13 @@ namespace CommunicationSimulator
 
         private void toolStripButtonEditAutoResponses_Click(object sender, EventArgs e)
         {
-            if (mMessageHandler.are.IsHidden)
+            if (mMessageHandler.AutoResponseEditor.IsHidden)
             {
                 mMessageHandler.DisplayEditor(dockPanel1);
             }
             else
             {
-                mMessageHandler.are.Hide();
+                mMessageHandler.AutoResponseEditor.Hide();
             }
         }
 

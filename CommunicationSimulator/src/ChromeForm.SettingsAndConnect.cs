@@ -299,7 +299,7 @@ namespace CommunicationSimulator
             mMessageHandler.AutoResponseLines = mSimulatorSettings.Autoresponses;
             // The same AutoResponseLines object is handed to the handler and to its are member, so
             // both see later edits to it.
-            mMessageHandler.are.AutoResponseLines = mSimulatorSettings.Autoresponses;
+            mMessageHandler.AutoResponseEditor.AutoResponseLines = mSimulatorSettings.Autoresponses;
 
             mDeviceCommandEditorDockableWindow.DeviceCommands = mSimulatorSettings.Device_Commands;
 

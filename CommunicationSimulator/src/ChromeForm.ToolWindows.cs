@@ -28,7 +28,7 @@ namespace CommunicationSimulator
         private void ConstructDeviceCommandsToolWindow()
         {
             mDeviceCommandsToolDockableWindow = new DeviceCommandsToolDockableWindow();
-            mDeviceCommandsToolDockableWindow.ButtonPressed += dctw_ButtonPressed;
+            mDeviceCommandsToolDockableWindow.ButtonPressed += mDeviceCommandsToolDockableWindow_ButtonPressed;
         }
 
         private void ConstructLocalVarWindow()

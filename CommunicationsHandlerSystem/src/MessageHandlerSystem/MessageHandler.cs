@@ -46,18 +46,18 @@ namespace MessageHandlerSystem
         /// </summary>
         public object CompiledScript { get; set; }
 
-        public AutoResponseEditor are { get; private set; }
+        public AutoResponseEditor AutoResponseEditor { get; private set; }
 
         public void ConstructEditor()
         {
-            are = new AutoResponseEditor() { AutoResponseLines = AutoResponseLines };
-            are.AutoResponseUpdated += (sender, lines) => AutoResponseUpdated?.Invoke(this, lines);
+            AutoResponseEditor = new AutoResponseEditor() { AutoResponseLines = AutoResponseLines };
+            AutoResponseEditor.AutoResponseUpdated += (sender, lines) => AutoResponseUpdated?.Invoke(this, lines);
         }
 
         public void DisplayEditor(DockPanel dockPanel)
         {
-            are.Show(dockPanel);
-            are.DockState = DockState.DockBottom;
+            AutoResponseEditor.Show(dockPanel);
+            AutoResponseEditor.DockState = DockState.DockBottom;
         }
 
         #region Auto response
