@@ -829,13 +829,13 @@ namespace CommunicationSimulator
                 saveFileDialog1.Title = "Save Simulator File";
                 saveFileDialog1.FileName = Path.GetFileName(mCurrentFullPathForSimulator);
 
-                string Directory = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Simulators");
+                string simulatorsFolder = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Simulators");
 
-                if (!System.IO.Directory.Exists(Directory))
-                    System.IO.Directory.CreateDirectory(Directory);
+                if (!Directory.Exists(simulatorsFolder))
+                    Directory.CreateDirectory(simulatorsFolder);
 
 
-                saveFileDialog1.InitialDirectory = Directory;
+                saveFileDialog1.InitialDirectory = simulatorsFolder;
 
                 if (saveFileDialog1.ShowDialog() == DialogResult.OK && saveFileDialog1.FileName != "")
                 {
@@ -886,12 +886,12 @@ namespace CommunicationSimulator
             openFileDialog1.FileName = "";
             openFileDialog1.Title = "Open Simulator File";
 
-            string Directory = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Simulators");
+            string simulatorsFolder = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "Simulators");
 
-            if (!System.IO.Directory.Exists(Directory))
-                System.IO.Directory.CreateDirectory(Directory);
+            if (!Directory.Exists(simulatorsFolder))
+                Directory.CreateDirectory(simulatorsFolder);
 
-            openFileDialog1.InitialDirectory = Directory;
+            openFileDialog1.InitialDirectory = simulatorsFolder;
 
             if (openFileDialog1.ShowDialog() == DialogResult.OK)
             {
