@@ -31,7 +31,7 @@ namespace CommunicationsHandlerSystem
         /// depends on this so that string offsets and lengths equal byte offsets in
         /// mByteBufferList.
         /// </summary>
-        private Encoding mEncoder = System.Text.Encoding.GetEncoding("iso-8859-1");
+        private Encoding mEncoding = System.Text.Encoding.GetEncoding("iso-8859-1");
         private ReceiveTermMode mReceiveTermMode;
         private CommunicationType mCommunicationType;
         private SerialPort mSerialPort_Primary;
@@ -47,7 +47,7 @@ namespace CommunicationsHandlerSystem
         private Socket mTCP_Connect_Socket;
         private Socket mTCP_Socket_Client;
         private UdpClient mUDP_Client;
-        private UDPData mUDP_Receive_DataBuffer;
+        private UDPData mUDP_Receive_State;
         /// <summary>
         /// Shared by every TCP connect receive; mTCP_Received_Data_Size must not exceed its length.
         /// </summary>
@@ -1235,10 +1235,10 @@ namespace CommunicationsHandlerSystem
 
                         if (!mUDP_Client.Client.IsBound)
                             mUDP_Client.Client.Bind(new IPEndPoint(mUDP_Local_EndPoint.Address, mUDP_Local_EndPoint.Port));
-                        mUDP_Receive_DataBuffer = new UDPData();
-                        mUDP_Receive_DataBuffer.client = mUDP_Client;
-                        mUDP_Receive_DataBuffer.receiveSocket = mUDP_Client.Client;
-                        mUDP_Receive_DataBuffer.remote = mUDP_Local_EndPoint;
+                        mUDP_Receive_State = new UDPData();
+                        mUDP_Receive_State.client = mUDP_Client;
+                        mUDP_Receive_State.receiveSocket = mUDP_Client.Client;
+                        mUDP_Receive_State.remote = mUDP_Local_EndPoint;
                         if (mUDP_Client != null)
                         {
 
@@ -1251,7 +1251,7 @@ namespace CommunicationsHandlerSystem
 
                             // One receive is posted here; UDP_Receive posts the next one after
                             // each datagram, so the loop runs until the socket is closed.
-                            UDP_BeginReceive(mUDP_Receive_DataBuffer);
+                            UDP_BeginReceive(mUDP_Receive_State);
                             mPortsAlreadOpen = true;
 
                             if (ConnectionEvents != null)
@@ -1790,16 +1790,16 @@ namespace CommunicationsHandlerSystem
 
                 if (mStartTerminatorsReading != null)
                 {
-                    startTerminatorString = mEncoder.GetString(mStartTerminatorsReading);
+                    startTerminatorString = mEncoding.GetString(mStartTerminatorsReading);
                 }
 
                 string endTerminatorString = "";
                 if (mEndTerminatorsForReading != null)
                 {
-                    endTerminatorString = mEncoder.GetString(mEndTerminatorsForReading);
+                    endTerminatorString = mEncoding.GetString(mEndTerminatorsForReading);
                 }
 
-                string _byteBufferString = mEncoder.GetString(mByteBufferList.ToArray());
+                string _byteBufferString = mEncoding.GetString(mByteBufferList.ToArray());
                 MatchCollection matchedMessages;
                 // Both modes use Singleline so '.' also matches CR and LF bytes inside a message.
                 if (ReceiveTermMode == ReceiveTermMode.STX_ETX_Bytes)
@@ -1825,7 +1825,7 @@ namespace CommunicationsHandlerSystem
                     // message is raised.
                     if (eachMessage.Value.Length > 0)
                     {
-                        byte[] bytes = mEncoder.GetBytes(eachMessage.Groups[0].Value);
+                        byte[] bytes = mEncoding.GetBytes(eachMessage.Groups[0].Value);
                         MessagePacket messagePacket = new MessagePacket()
                         {
                             Data = bytes,
@@ -1837,7 +1837,7 @@ namespace CommunicationsHandlerSystem
                         };
 
                         // Drops the buffer through the end of the match, with whatever came
-                        // before it. Char counts equal byte counts only because mEncoder maps one
+                        // before it. Char counts equal byte counts only because mEncoding maps one
                         // byte to one char.
                         mByteBufferList.RemoveRange(0, eachMessage.Index + eachMessage.Length - removedUpTo);
                         removedUpTo = eachMessage.Index + eachMessage.Length;
