@@ -692,14 +692,14 @@ namespace CommunicationSimulator
                 try
                 {
                     //trying selected cells
-                    string MC2 = ((DateTime)((DataGridView)sender).SelectedCells[((DataGridView)sender).SelectedCells.Count - 1].Value).ToString("MM/dd/yyyy HH:mm:ss.fff");
-                    string MC1 = ((DateTime)((DataGridView)sender).SelectedCells[0].Value).ToString("MM/dd/yyyy HH:mm:ss.fff");
-                    System.Text.RegularExpressions.Match m2 = System.Text.RegularExpressions.Regex.Match(MC2, @"\d\d:\d\d:\d\d.\d\d\d");
-                    System.Text.RegularExpressions.Match m1 = System.Text.RegularExpressions.Regex.Match(MC1, @"\d\d:\d\d:\d\d.\d\d\d");
+                    string lastCellText = ((DateTime)((DataGridView)sender).SelectedCells[((DataGridView)sender).SelectedCells.Count - 1].Value).ToString("MM/dd/yyyy HH:mm:ss.fff");
+                    string firstCellText = ((DateTime)((DataGridView)sender).SelectedCells[0].Value).ToString("MM/dd/yyyy HH:mm:ss.fff");
+                    System.Text.RegularExpressions.Match m2 = System.Text.RegularExpressions.Regex.Match(lastCellText, @"\d\d:\d\d:\d\d.\d\d\d");
+                    System.Text.RegularExpressions.Match m1 = System.Text.RegularExpressions.Regex.Match(firstCellText, @"\d\d:\d\d:\d\d.\d\d\d");
                     if (m1.Success && m2.Success)
                     {
-                        DateTime time2 = DateTime.Parse(MC2);
-                        DateTime time1 = DateTime.Parse(MC1);
+                        DateTime time2 = DateTime.Parse(lastCellText);
+                        DateTime time1 = DateTime.Parse(firstCellText);
                         TimeSpan span = time1.Subtract(time2);
                         toolStripStatusLabel_TimeDiff.Text = span.Minutes.ToString() + "min(s) " + span.Seconds.ToString() + "sec(s) " + span.Milliseconds.ToString() + "mil(s) ";
                         return;
@@ -720,10 +720,10 @@ namespace CommunicationSimulator
                 // reset to zeros.
                 try
                 {
-                    string MC2 = ((DataGridView)sender).SelectedRows[((DataGridView)sender).SelectedRows.Count - 1].Cells[0].Value.ToString();
-                    string MC1 = ((DataGridView)sender).SelectedRows[0].Cells[0].Value.ToString();
-                    System.Text.RegularExpressions.Match m2 = System.Text.RegularExpressions.Regex.Match(MC2, @"\d\d:\d\d:\d\d.\d\d\d");
-                    System.Text.RegularExpressions.Match m1 = System.Text.RegularExpressions.Regex.Match(MC1, @"\d\d:\d\d:\d\d.\d\d\d");
+                    string lastCellText = ((DataGridView)sender).SelectedRows[((DataGridView)sender).SelectedRows.Count - 1].Cells[0].Value.ToString();
+                    string firstCellText = ((DataGridView)sender).SelectedRows[0].Cells[0].Value.ToString();
+                    System.Text.RegularExpressions.Match m2 = System.Text.RegularExpressions.Regex.Match(lastCellText, @"\d\d:\d\d:\d\d.\d\d\d");
+                    System.Text.RegularExpressions.Match m1 = System.Text.RegularExpressions.Regex.Match(firstCellText, @"\d\d:\d\d:\d\d.\d\d\d");
                     if (m1.Success && m2.Success)
                     {
                         DateTime time2 = DateTime.Parse(m2.Value);
