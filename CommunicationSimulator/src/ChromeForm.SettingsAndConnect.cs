@@ -673,7 +673,7 @@ namespace CommunicationSimulator
                     mCommunicationsHandler2.DeviceID = CommunicationsHandler.MessageSource.Device2;
                     mCommunicationsHandler2.Serial_SetupCommunications(mSimulatorSettings.Serial2_Port_Name, mSimulatorSettings.Serial_BaudRate, mSimulatorSettings.Serial_DataBits, mSimulatorSettings.Serial_Parity, mSimulatorSettings.Serial_StopBits, mSimulatorSettings.Serial_Handshake);
                     mCommunicationsHandler2.Remote1_Nickname = mSimulatorSettings.Serial2_Remote_Nickname;
-                    break; ;
+                    break;
                 case CommunicationType.LAN_Sniffer:
                     mCommunicationsHandler1.DeviceID = CommunicationsHandler.MessageSource.Device1;
                     // IPAddress.Parse throws FormatException if a device IP setting is not a valid

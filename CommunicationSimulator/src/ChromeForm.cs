@@ -660,7 +660,7 @@ namespace CommunicationSimulator
                 }
             }
 
-            toolStripStatusLabel_IpAddresses.Text = "Local IPs:   " + NetworkTools.GetLocalIpAddressesAsString("  -  "); ;
+            toolStripStatusLabel_IpAddresses.Text = "Local IPs:   " + NetworkTools.GetLocalIpAddressesAsString("  -  ");
             toolStripStatusLabel_VersionNumber.Text = "v" + Assembly.GetExecutingAssembly().GetName().Version?.ToString() + " (..\\" + new System.IO.DirectoryInfo(ExecutableDirectory).Name + ")";
             toolStripStatusLabel_VersionNumber.ToolTipText = "Open the folder containing this running executable";
 
@@ -688,7 +688,7 @@ namespace CommunicationSimulator
         // Executes Ever 1 Second
         private void GeneralStatus_Tick(object sender, EventArgs e)
         {
-            toolStripStatusLabel_IpAddresses.Text = "Local IPs:   " + NetworkTools.GetLocalIpAddressesAsString("  -  "); ;
+            toolStripStatusLabel_IpAddresses.Text = "Local IPs:   " + NetworkTools.GetLocalIpAddressesAsString("  -  ");
 
             // Show Jitter Alert Messages
             if (OnBatteryPower)

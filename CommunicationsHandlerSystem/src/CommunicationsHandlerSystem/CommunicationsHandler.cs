@@ -2383,8 +2383,6 @@ namespace CommunicationsHandlerSystem
 
                             ipPacket = (IPPacket)udp.ParentPacket;
 
-                            ipPacket = (IPPacket)udp.ParentPacket;
-
                             int sPort = udp.SourcePort;
                             int dPort = udp.DestinationPort;
                             byte[] payloadData = udp.PayloadData;
