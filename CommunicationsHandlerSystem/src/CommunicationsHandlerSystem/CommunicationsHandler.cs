@@ -630,7 +630,6 @@ namespace CommunicationsHandlerSystem
         {
 
             UDPData state = (UDPData)result.AsyncState;
-            UdpClient socket = state.client;
             IPEndPoint remoteIpEndPoint = state.remote;
             byte[] receivedData;
 
@@ -652,12 +651,10 @@ namespace CommunicationsHandlerSystem
                 receivedData = new byte[bytes];
                 // Copied out because receiveBuffer is reused by the next receive posted below.
                 Buffer.BlockCopy(state.receiveBuffer, 0, receivedData, 0, bytes);
-                byte[] receivedDataA = receivedData;
-                System.Array.Resize(ref receivedDataA, bytes);
 
                 DataPacket _dataPacket = new DataPacket()
                 {
-                    Data = receivedDataA,
+                    Data = receivedData,
                     SourceIP = remoteIpEndPoint.Address,
                     SourcePort = remoteIpEndPoint.Port,
                     DestinationIP = mMonoRuntime ? mUDP_Local_EndPoint.Address : packetInformation.Address,
@@ -949,7 +946,6 @@ namespace CommunicationsHandlerSystem
 
         public void TCP_Listen_ReadCallback(IAsyncResult ar)
         {
-            String content = String.Empty;
             ResetBufferTimer();
 
             ResetTerminatorTimer();
@@ -2211,7 +2207,6 @@ namespace CommunicationsHandlerSystem
 
             //Local vars used during the process phase
             DateTime receivedTime = captured.Timeval.Date.ToLocalTime();
-            int capturedLen = captured.Data.Length;
 
             // receivedTime is the capture-header time converted to local time, so message
             // timestamps show capture time, not handling time.
