@@ -456,7 +456,7 @@ namespace CommunicationSimulator
 		{
 			mBlinkBufferButton.Stop();
 			toolStripButton_DataInBuffer.Visible = false;
-			// With UseByteForByte the bytes are shown as hex. Otherwise they are decoded with
+			// With the Hex message window converter the bytes are shown as hex. Otherwise they are decoded with
 			// mStandardStringEncoder, and whitespace is optionally shown in brackets.
 			byte[] tBytesInBuffer = mCommunicationsHandler1.DumpBuffer();
 			string tDumpString = "";

@@ -704,8 +704,8 @@ namespace CommunicationSimulator
         }
 
         /// <summary>
-        /// The first chain adds at most one blank line: AutoResponse, Unknown (for the Sequence
-        /// setting), or Any for every message. The Device1 and Device2 checks are separate.
+        /// The first chain adds at most one blank line: Local, Remote, or All for every message.
+        /// The Device1 and Device2 checks are separate.
         /// </summary>
         private void DetermineIfPostMesseageLineShouldBeAddedToLog(MessagePacket receivedMessagePacket, CommunicationsHandler.MessageSource messageSource)
         {
