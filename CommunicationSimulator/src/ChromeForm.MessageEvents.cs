@@ -392,7 +392,7 @@ namespace CommunicationSimulator
 
         private string OutputWindowBytesToStringConverter(MessagePacket messagePacket)
         {
-            string tempString = "";
+            string messageText = "";
             // Pure-ASCII packets bypass the window converter choice and the whitespace handling.
             if (messagePacket.TreatAsPureAscii == false)
             {
@@ -400,30 +400,30 @@ namespace CommunicationSimulator
                 {
                     case MessageWindowConverter.Ascii:
 
-                        tempString = Common.Utilities.ByteArrayToString(messagePacket.Data);
+                        messageText = Common.Utilities.ByteArrayToString(messagePacket.Data);
 
                         if (mSimulatorSettings.Show_Whitespace)
                         {
                             // With whitespace shown, whitespace is rewritten in bracket notation.
                             // Otherwise it is only trimmed from the ends.
-                            tempString = Common.Utilities.ReplaceWhitespaceWithBracketsInString(tempString, mSimulatorSettings.Bracket_DataType);
+                            messageText = Common.Utilities.ReplaceWhitespaceWithBracketsInString(messageText, mSimulatorSettings.Bracket_DataType);
                         }
                         else
                         {
-                            tempString = tempString.Trim();
+                            messageText = messageText.Trim();
                         }
 
                         break;
 
                     case MessageWindowConverter.Hex:
 
-                        tempString = Common.Utilities.ByteArrayToHexString(messagePacket.Data);
+                        messageText = Common.Utilities.ByteArrayToHexString(messagePacket.Data);
 
                         break;
 
                     case MessageWindowConverter.Script:
 
-                        tempString = MessageWindowConverterViaScript(messagePacket.Data);
+                        messageText = MessageWindowConverterViaScript(messagePacket.Data);
 
                         break;
 
@@ -433,17 +433,17 @@ namespace CommunicationSimulator
             }
             else
             {
-                tempString = Common.Utilities.ByteArrayToString(messagePacket.Data);
+                messageText = Common.Utilities.ByteArrayToString(messagePacket.Data);
             }
 
             // The script converter or an unmatched converter can leave null or nothing. Callers
             // always get a string, possibly empty.
-            if (tempString == null)
+            if (messageText == null)
             {
-                tempString = "";
+                messageText = "";
             }
 
-            return tempString;
+            return messageText;
         }
 
         private void MessagePacketReceived(object sender, MessagePacket messagePacket)
@@ -560,10 +560,10 @@ namespace CommunicationSimulator
             if (messagePacket.MarkAsFiltered == true) return;
             if (mSimulatorSettings.Heartbeat_Show_Messages == false & messagePacket.SynchronousResponse == true) return;
 
-            string tempString = "";
+            string messageText = "";
             string messageHeader = "";
 
-            tempString = OutputWindowBytesToStringConverter(messagePacket);
+            messageText = OutputWindowBytesToStringConverter(messagePacket);
 
             messageHeader = GenerateMessageHeader(messagePacket.DataPacket.DeviceNickname, messagePacket.TimeStamp);
 
@@ -601,13 +601,13 @@ namespace CommunicationSimulator
                 }
             }
 
-            tempString = messageHeader + tempString;
+            messageText = messageHeader + messageText;
 
             // The file gets the trimmed line with no newline. The window gets the same text plus a
             // newline, followed by any blank line the BlankLineAfter rule adds.
-            WriteToFile(tempString.Trim());
+            WriteToFile(messageText.Trim());
 
-            mCommunicationsDockableWindow.AppendTextToLog(tempString.Trim() + Environment.NewLine);
+            mCommunicationsDockableWindow.AppendTextToLog(messageText.Trim() + Environment.NewLine);
 
             DetermineIfPostMesseageLineShouldBeAddedToLog(messagePacket, messageSource);
         }
