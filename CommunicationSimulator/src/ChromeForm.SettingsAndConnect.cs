@@ -297,7 +297,7 @@ namespace CommunicationSimulator
             mMessageHandler.LocalVariables = mGlobalVariables;
             mMessageHandler.IntiVariables = mIntiVariables;
             mMessageHandler.AutoResponseLines = mSimulatorSettings.Autoresponses;
-            // The same AutoResponseLines object is handed to the handler and to its are member, so
+            // The same AutoResponseLines object is handed to the handler and to its AutoResponseEditor, so
             // both see later edits to it.
             mMessageHandler.AutoResponseEditor.AutoResponseLines = mSimulatorSettings.Autoresponses;
 
